@@ -1,0 +1,147 @@
+using System.Net.Sockets;
+using System.IO.Ports;
+
+using Weldador;
+using PluginData;
+
+
+#region Interface
+
+namespace ProtocolConnector
+{
+	/// <summary>
+	/// Interface specifying the methods any communication interface in the sms connector need
+	/// to implement. 
+	/// </summary>
+	public interface ICommunicationInterface
+	{
+		void SendComm(string connectionId, string communicationString);
+		void SendComm(string communicationString);
+		byte[] ReceiveCommLine(string connectionId);
+		byte[] ReceiveCommLine();
+		/// <summary>
+		/// Must be called for each new connection with the accept decision.
+		/// </summary>
+		void AcceptConnection(string connectionId, bool accept);
+		void CloseConnection(string connectionId);
+		string GetRemoteAddress(string connectionId);
+		bool IsConnected { get; }
+		System.Collections.ArrayList GetConnectionList();
+		void AddEventLog(string eventString, string eventTrace);
+		System.Collections.ArrayList GetEventList();
+		void AddTraceLog(CommunicationType communicationType, string ipNumber, string communicationLog);
+		System.Collections.ArrayList GetTraceLogList();
+
+		ConnectorStatusInfo GetConnectorStatus();
+	}
+
+	public enum CommunicationType { None, Information, Send, Receive };
+
+	/// <summary>
+	/// Interface for a connection that performs the communication and controls the protocol.
+	/// </summary>
+	public interface ILineInterface
+	{
+		string StatusText { get;}
+
+		void Close();
+		Protocol.Response StateMachine();
+		System.Collections.ArrayList GetMessageOutList();
+		ConnectorStatusInfo GetConnectorStatus();
+		System.Collections.ArrayList GetEventList();
+		void AddTraceLog(CommunicationType communicationType, string ipNumber, string communicationLog);
+		System.Collections.ArrayList GetTraceLogList();
+		int AdvisedSleepTime { get; }
+
+		/// <summary>
+		/// Reloads special global options not applied directly.
+		/// </summary>
+		void ReloadGlobalOptions();
+	}
+
+	/// <summary>
+	/// Interface for a protocol to implement.
+	/// </summary>
+	public interface IProtocolInterface
+	{
+		/// <summary>
+		/// Write-only; the line sets it before the first StateMachine call, and the protocol relies
+		/// on it for all I/O.
+		/// </summary>
+		ICommunicationInterface Connection {set;}
+
+		Protocol.Response StateMachine();
+		System.Collections.ArrayList GetMessageOutList();
+		ConnectorStatusInfo GetConnectorStatus();
+		void AddEventLog(string eventString, string eventTrace);
+		System.Collections.ArrayList GetEventList();
+		System.Collections.ArrayList GetTraceLogList();
+		/// <summary>
+		/// -1 means no advice; a positive value is a suggested wait between calls.
+		/// </summary>
+		int AdvisedSleepTime { get; }
+
+		/// <summary>
+		/// Reloads special global options not applied directly.
+		/// </summary>
+		void ReloadGlobalOptions();
+	}
+}
+
+#endregion
+
+#region SerialPort
+
+namespace Weldador.SerialPort
+{
+	// Information about parity bits
+	[System.Reflection.Obfuscation(Exclude=true)]
+	public enum Parity : byte
+	{
+		None = 0,
+		Odd = 1,
+		Even = 2,
+		Mark = 3,
+		Space = 4
+	}
+
+	// Information about stop bits
+	[System.Reflection.Obfuscation(Exclude=true)]
+	public enum StopBits : byte
+	{
+		One = 0,
+		OnePointFive = 1,
+		Two = 2
+	}
+
+	// Information about handshakes
+	[System.Reflection.Obfuscation(Exclude=true)]
+	public enum Handshake
+	{
+		None = 0,
+		XOnXOff = 1,
+		RequestToSend = 2,
+		RequestToSendXOnXOff = 3
+	}
+
+	// Information about rts control
+	[System.Reflection.Obfuscation(Exclude=true)]
+	public enum RtsControl
+	{
+		Disable = 0,
+		Enable = 1,
+		Handshake = 2,
+		Toggle = 3
+	}
+
+	// Information about dtr control
+	[System.Reflection.Obfuscation(Exclude=true)]
+	public enum DtrControl
+	{
+		Disable = 0,
+		Enable = 1,
+		Handshake = 2
+	}
+}
+
+#endregion
