@@ -10,7 +10,7 @@ namespace Weldador
 	/// Keeps the admin hash passed in by the caller and a user list loaded from a tab-separated
 	/// file, which is reloaded whenever its UTC write time changes.
 	/// </summary>
-	internal class UserAuthentication
+	public class UserAuthentication
 	{
 		private string passwordFilename;
 		private string adminPasswordHash;
@@ -44,7 +44,7 @@ namespace Weldador
 				// "admin" can never log in.
 				if (userId == "admin")
 				{
-					if (BCrypt.BCrypt.Verify(password + "<PASSWORD_SALT>", adminPasswordHash))
+					if (BCrypt.Net.BCrypt.Verify(password + "<PASSWORD_SALT>", adminPasswordHash))
 					{
 						valid = true;
 					}
@@ -59,7 +59,7 @@ namespace Weldador
 					{
 						if (userInfo.userId == userId)
 						{
-							if (BCrypt.BCrypt.Verify(password + "<PASSWORD_SALT>", userInfo.passwordHash))
+							if (BCrypt.Net.BCrypt.Verify(password + "<PASSWORD_SALT>", userInfo.passwordHash))
 							{
 								valid = true;
 								// The first matching entry wins; a duplicate id with a different
@@ -84,7 +84,7 @@ namespace Weldador
 			{
 				string userId = null;
 
-				if (BCrypt.BCrypt.Verify(password + "<PASSWORD_SALT>", adminPasswordHash))
+				if (BCrypt.Net.BCrypt.Verify(password + "<PASSWORD_SALT>", adminPasswordHash))
 				{
 					userId = "admin";
 				}
@@ -94,7 +94,7 @@ namespace Weldador
 
 					foreach (UserInfo userInfo in userList)
 					{
-						if (BCrypt.BCrypt.Verify(password + "<PASSWORD_SALT>", userInfo.passwordHash))
+						if (BCrypt.Net.BCrypt.Verify(password + "<PASSWORD_SALT>", userInfo.passwordHash))
 						{
 							userId = userInfo.userId;
 							break;
