@@ -437,6 +437,14 @@ namespace Weldador
 		}
 
 		/// <summary>
+		/// Queues an event packet without a trace.
+		/// </summary>
+		public void PostEventLog(DateTime eventTime, string eventType, string eventString)
+		{
+			PostEventLog(eventTime, eventType, eventString, "");
+		}
+
+		/// <summary>
 		/// Queues an event packet for the host. Exceptions are swallowed so that reporting an error
 		/// can never throw a new one.
 		/// </summary>
