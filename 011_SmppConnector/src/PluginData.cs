@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Text;
 using System.Web;
 using System.Xml;
-using Weldador.SMPP;
+using static Weldador.SMPP;
 
 namespace SmppConnector
 {
@@ -119,6 +119,7 @@ namespace SmppConnector
 		public enum PasswordListType
 		{
 			AdministratorOnly = 0,
+			WebConnectorAdmin = AdministratorOnly,
 			HTTPCallback = 1,
 			WebConnector = 2
 		}
@@ -126,6 +127,7 @@ namespace SmppConnector
 		public enum Status200DlrHandlingType
 		{
 			No = 0,
+			NoReceipt = No,
 			Delivered = 1,
 			Accepted = 2,
 			Unknown = 3

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Net.Security;
 using Weldador;
-using PluginData;
+using static SmppConnector.PluginData;
 using System.Security.Authentication;
 
 namespace SmppConnector

@@ -12,10 +12,8 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
 using System.Collections;
 using System.Collections.Generic;
-using PluginInterface;
 using Weldador;
-using Weldador.SMS;
-using Weldador.SMPP;
+using static Weldador.SMPP;
 
 namespace SmppConnector
 {

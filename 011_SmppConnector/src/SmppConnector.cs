@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Data.SQLite;
-using PluginInterface;
 
 namespace SmppConnector
 {
@@ -322,7 +321,7 @@ namespace SmppConnector
                     // an empty list.
                     eventLogList = this.eventLogList;
 
-                    this.eventLogList = new List<SmppConnector.DatabaseThreadBase.EventRecord>();
+                    this.eventLogList = new List<DatabaseThreadBase.EventRecord>();
                 }
             }
 
@@ -358,7 +357,7 @@ namespace SmppConnector
                     // result is null when nothing is pending.
                     traceLogList = this.traceLogList;
 
-                    this.traceLogList = new List<SmppConnector.DatabaseThreadBase.TraceLogRecord>();
+                    this.traceLogList = new List<DatabaseThreadBase.TraceLogRecord>();
                 }
             }
 

@@ -8,7 +8,6 @@ using System.Collections;
 using System.Data.SQLite;
 using SmppConnector;
 using Weldador;
-using Plugins;
 
 namespace SmppConnector
 {

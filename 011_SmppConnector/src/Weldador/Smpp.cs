@@ -14,6 +14,14 @@ namespace Weldador
 	/// </summary>
 	public class SMPP
 	{
+        // The short names that the connector's and the gateway's callers use.
+        public const long BindTransceiver = CommandId.BindTransceiver, BindTransmitter = CommandId.BindTransmitter, BindReceiver = CommandId.BindReceiver,
+            Unbind = CommandId.Unbind, EnquireLink = CommandId.EnquireLink, SubmitSm = CommandId.SubmitSm, DataSm = CommandId.DataSm,
+            DeliverSmResp = CommandId.DeliverSmResp, DataSmResp = CommandId.DataSmResp, Ok = CommandStatus.ESME_ROK, RejThrottled = CommandStatus.ESME_RTHROTTLED;
+        public const long DELIVER_SM = CommandId.DeliverSm, SUBMIT_SM = CommandId.SubmitSm, DATA_SM = CommandId.DataSm, DATA_SM_RESP = CommandId.DataSmResp,
+            SUBMIT_SM_RESP = CommandId.SubmitSmResp, ENQUIRE_LINK = CommandId.EnquireLink, ENQUIRE_LINK_RESP = CommandId.EnquireLinkResp, GENERIC_NACK = CommandId.GenericNack,
+            UNBIND_RESP = CommandId.UnbindResp, BIND_RECEIVER_RESP = CommandId.BindReceiverResp, BIND_TRANSCEIVER_RESP = CommandId.BindTransceiverResp,
+            BIND_TRANSMITTER_RESP = CommandId.BindTransmitterResp, RESULT_OK = CommandStatus.ESME_ROK;
 
         private byte smppVersion = 0x34;
         private long lastSequenceNumber = 0;

@@ -38,6 +38,7 @@ namespace SmppGateway
 		public enum MessageIdFormatType
 		{
 			Numeric = 0,
+			Automatic = Numeric,
 			Hexadecimal = 1,
 			Alphanumeric = 2
 		}
@@ -63,6 +64,7 @@ namespace SmppGateway
 		public enum MessageInHandlingType
 		{
 			SingleMessageParts = 0,
+			HandleAsSmppMessage = SingleMessageParts,
 			CombineMessageParts = 1,
 			Binary = 2,
 			SMPP_PDU = 3

@@ -10,7 +10,6 @@ using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using Weldador;
-using PluginInterface;
 
 namespace SmppGateway
 {

@@ -237,7 +237,7 @@ namespace SmppGateway
                             // transceiver attempt has been given up for transmitter mode,
                             // transceiverMode is false, so a bind_transmitter_resp read here is
                             // judged as a transmitter login.
-                            if (!transceiverMode && smppResp.commandId == SMPP.CommandIdResp.BindTransmitterResp)
+                            if (!transceiverMode && smppResp.commandId == SMPP.CommandId.BindTransmitterResp)
                             {//BindTransmitterResp
                                 if (smppResp.commandStatus == SMPP.CommandStatus.ESME_ROK)
                                 {
