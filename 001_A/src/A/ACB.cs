@@ -6,5 +6,13 @@ namespace A
     internal sealed class ACB
     {
         protected internal static readonly ACB art = new ACB();
+
+        /// <summary>
+        /// Proxy: Control.Name {get}.
+        /// </summary>
+        internal static string A(System.Windows.Forms.Control control)
+        {
+            return control.Name;
+        }
     }
 }

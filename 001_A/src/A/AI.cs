@@ -6,5 +6,13 @@ namespace A
     internal sealed class AI
     {
         protected internal static readonly AI asa = new AI();
+
+        /// <summary>
+        /// Proxy: Exception.Message.
+        /// </summary>
+        internal static string A(System.Exception ex)
+        {
+            return ex.Message;
+        }
     }
 }

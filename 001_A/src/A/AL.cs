@@ -9,5 +9,13 @@ namespace A
     internal sealed class AL
     {
         internal static readonly AL asg = new AL();
+
+        /// <summary>
+        /// Proxy: Form.ClientSize {set}.
+        /// </summary>
+        internal static void A(System.Windows.Forms.Form form, System.Drawing.Size size)
+        {
+            form.ClientSize = size;
+        }
     }
 }

@@ -14,9 +14,9 @@ namespace A {
     internal class MyApplication : Microsoft.VisualBasic.ApplicationServices.WindowsFormsApplicationBase {
         public MyApplication() {
             try {
-                RRB.A(this, true);
-                QRB.A(this, true);
-                PRB.A(this, Microsoft.VisualBasic.ApplicationServices.ShutdownMode.AfterMainFormCloses);
+                this.IsSingleInstance = true;
+                this.EnableVisualStyles = true;
+                this.ShutdownStyle = Microsoft.VisualBasic.ApplicationServices.ShutdownMode.AfterMainFormCloses;
                 // Later launches raise this event in the running copy instead of starting a second
                 // application.
                 ORB.A(this, new Microsoft.VisualBasic.ApplicationServices.StartupNextInstanceEventHandler(this.OnNextInstanceStarted));
@@ -28,7 +28,7 @@ namespace A {
 
         protected override void OnCreateMainForm() {
             try {
-                SRB.A(this, new XE());
+                this.MainForm = new XE();
             }
             catch (System.Exception ex) {
                 System.Windows.Forms.DialogResult result = Q.A(default(System.Windows.Forms.IWin32Window), AI.A(ex), IG.A(58262), OG.A(ex));
@@ -42,11 +42,11 @@ namespace A {
                 string[] argSs = new string[WRB.A(VRB.A(e))];
                 URB.A(VRB.A(e), argSs, 0);
                 object[] argArgs1 = new object[] {
-                        TRB.A(this),
+                        this.MainForm,
                         argSs};
                 // The call goes through the main form's own invoke path, because this handler may
                 // run on a thread other than the one that owns the window.
-                object invokeResult = UIB.B(TRB.A(this), new XE.WE(((XE)(TRB.A(this))).A), argArgs1);
+                object invokeResult = UIB.B(this.MainForm, new XE.WE(((XE)(this.MainForm)).A), argArgs1);
             }
             catch (System.Exception ex) {
                 System.Windows.Forms.DialogResult result = Q.A(default(System.Windows.Forms.IWin32Window), AI.A(ex), IG.A(89114), OG.A(ex));

@@ -155,7 +155,7 @@ namespace A
             {
                 FI.A(this.components);
             }
-            NK.A(this, disposing);
+            base.Dispose(disposing);
         }
 
         private void InitializeComponent()

@@ -47,7 +47,7 @@ public class WD : Form
 			// afterward.
 			FI.A(components);
 		}
-		NK.A(this, disposing);
+		base.Dispose(disposing);
 	}
 
 	[DebuggerStepThrough]

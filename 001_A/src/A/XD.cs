@@ -388,7 +388,7 @@ public class XD : Form
 		{
 			FI.A(components);
 		}
-		NK.A(this, disposing);
+		base.Dispose(disposing);
 	}
 
 	[DebuggerStepThrough]

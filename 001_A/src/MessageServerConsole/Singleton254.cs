@@ -1,17 +1,10 @@
 namespace MessageServerConsole
 {
-    using System.Data.SQLite;
     using System.Drawing.Design;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using System.Xml.Serialization;
-    using Weldador.SerialPort;
-    using LumiSoft.Net;
-    using LumiSoft.Net.IMAP;
-    using LumiSoft.Net.IMAP.Server;
-    using LumiSoft.Net.MIME;
     using Microsoft.VisualBasic.CompilerServices;
-    using PluginInterface;
 
     /// <summary>
     /// Being sealed, nothing can derive from this class, so a protected internal member here is

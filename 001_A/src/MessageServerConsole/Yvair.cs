@@ -1,10 +1,8 @@
 namespace MessageServerConsole
 {
-    using System.Data.SQLite;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using Microsoft.VisualBasic.CompilerServices;
-    using PluginInterface;
 
     /// <summary>
     /// Same single-instance pattern as the other holders. Each class owns exactly one static slot

@@ -1,10 +1,8 @@
 namespace MessageServerConsole
 {
-    using System.Data.SQLite;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using Microsoft.VisualBasic.CompilerServices;
-    using PluginInterface;
 
     /// <summary>
     /// Same single-instance pattern: a sealed class with one static readonly Instance field of its

@@ -1,10 +1,8 @@
 namespace MessageServerConsole
 {
-    using System.Data.SQLite;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using Microsoft.VisualBasic.CompilerServices;
-    using PluginInterface;
 
     /// <summary>
     /// Same single-instance pattern. The classes in this file are declared out of numeric order,

@@ -1,10 +1,8 @@
 namespace MessageServerConsole
 {
-    using System.Data.SQLite;
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using Microsoft.VisualBasic.CompilerServices;
-    using PluginInterface;
 
     /// <summary>
     /// The holders in this file follow one pattern: a sealed class exposing a single static

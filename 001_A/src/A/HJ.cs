@@ -1,0 +1,13 @@
+namespace A
+{
+    /// <summary>
+    /// Proxy: string !=.
+    /// </summary>
+    internal sealed class HJ
+    {
+        internal static bool A(string a, string b)
+        {
+            return a != b;
+        }
+    }
+}

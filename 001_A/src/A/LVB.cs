@@ -1,0 +1,13 @@
+namespace A
+{
+    /// <summary>
+    /// Proxy: Stream.ReadByte.
+    /// </summary>
+    internal sealed class LVB
+    {
+        internal static int A(System.IO.Stream stream)
+        {
+            return stream.ReadByte();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace A
+{
+    /// <summary>
+    /// Proxy: Application.EnableVisualStyles.
+    /// </summary>
+    internal sealed class NRB
+    {
+        internal static void A()
+        {
+            System.Windows.Forms.Application.EnableVisualStyles();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace A
+{
+    /// <summary>
+    /// Proxy: new object().
+    /// </summary>
+    internal sealed class SUB
+    {
+        internal static object A()
+        {
+            return new object();
+        }
+    }
+}

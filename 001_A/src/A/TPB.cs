@@ -1,0 +1,13 @@
+namespace A
+{
+    /// <summary>
+    /// Proxy: Encoding.UTF8.
+    /// </summary>
+    internal sealed class TPB
+    {
+        internal static System.Text.Encoding A()
+        {
+            return System.Text.Encoding.UTF8;
+        }
+    }
+}
