@@ -960,7 +960,7 @@ namespace WebConnector
 		/// Output is the exact counterpart of GetStatisticsFromXml, using the same element names
 		/// and tick-encoded times.
 		/// </summary>
-		public static string SetStatisticsToXml(WebConnector.PluginData.ConnectorStatistics statistics)
+		public static string SetStatisticsToXml(ConnectorStatistics statistics)
 		{
 			StringWriter stringWriter;
 			XmlTextWriter xmlWriter;

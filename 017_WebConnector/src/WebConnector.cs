@@ -18,6 +18,7 @@ using System.Threading;
 
 using Weldador;
 using HttpServer;
+using HttpListener = HttpServer.HttpListener;
 
 namespace WebConnector {
 	/// <summary>

@@ -14,9 +14,7 @@ using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Weldador;
-using PluginData;
 using HttpServer;
-using HttpServer.Authentication;
 
 namespace WebConnector
 {

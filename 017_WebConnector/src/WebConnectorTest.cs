@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Text;
 using Weldador;
-using Database;
+using static WebConnector.Database;
 
 namespace WebConnector
 {

@@ -5,8 +5,6 @@ using System.Xml;
 using System.IO;
 using System.Security.Cryptography;
 using Weldador;
-using PluginData;
-using PluginXmlDocument;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Data;
