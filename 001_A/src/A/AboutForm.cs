@@ -49,41 +49,41 @@ namespace A {
             String folder = new FileInfo(Application.ExecutablePath).DirectoryName;
             LoadBackground(Path.Combine(folder, "Info"));
             this.server = server;
-            Text = Text + " " + server.iw.A;
-            labelProductName.Text = server.iw.A;
-            labelVersion.Text = server.il.A + " (" + server.il.B + ")";
+            Text = Text + " " + server.License.ProductName;
+            labelProductName.Text = server.License.ProductName;
+            labelVersion.Text = server.Status.Title + " (" + server.Status.Text + ")";
             labelCopyright.Text = this.LegalCopyright;
             labelServerAddress.Text = "-";
             // An empty server address keeps the "-" placeholder set just above.
-            if (server.iw.F != "") {
-                labelServerAddress.Text = server.iw.F;
+            if (server.License.Organization != "") {
+                labelServerAddress.Text = server.License.Organization;
             }
-            labelWebSite.Text = server.iw.G;
-            labelUpdateServer.Text = server.iw.H;
-            labelSupportEmail.Text = server.iw.I;
+            labelWebSite.Text = server.License.Name;
+            labelUpdateServer.Text = server.License.Email;
+            labelSupportEmail.Text = server.License.Edition;
             // A value of int.MaxValue in ml or mm marks an unlimited licence. A value of 1 gets
             // its own singular wording. Any other count is printed as it is.
-            if (server.iw.ml == 1) {
+            if (server.License.MaxGateways == 1) {
                 labelLicenceStatus.Text = "" + "Seat Allocated";
-            } else if (server.iw.ml != int.MaxValue) {
-                labelLicenceStatus.Text = "" + server.iw.ml + " Seats Allocated";
+            } else if (server.License.MaxGateways != int.MaxValue) {
+                labelLicenceStatus.Text = "" + server.License.MaxGateways + " Seats Allocated";
             } else {
                 labelLicenceStatus.Text = "" + "Unlimited Use";
             }
-            if (server.iw.mm == 1) {
+            if (server.License.MaxConnectors == 1) {
                 labelLicenceStatus.Text = labelLicenceStatus.Text + ", " + "1 Portal Permitted";
-            } else if (server.iw.mm != int.MaxValue) {
-                labelLicenceStatus.Text = labelLicenceStatus.Text + ", " + server.iw.mm + " Virtual Portals";
+            } else if (server.License.MaxConnectors != int.MaxValue) {
+                labelLicenceStatus.Text = labelLicenceStatus.Text + ", " + server.License.MaxConnectors + " Virtual Portals";
             } else {
                 labelLicenceStatus.Text = labelLicenceStatus.Text + ", " + "Unlimited Virtual Portals";
             }
-            // Evaluation licences show a fixed caption instead of the value in server.iw.I.
-            if (server.iw.mj == CD.YC.C) {
+            // Evaluation licences show a fixed caption instead of the value in server.License.Edition.
+            if (server.License.Type == CD.LicenseType.C) {
                 labelLicencedTo.Text = "" + "Evaluation Licence";
             } else {
-                labelLicencedTo.Text = server.iw.I;
+                labelLicencedTo.Text = server.License.Edition;
             }
-            String expiry = server.iw.O;
+            String expiry = server.License.Expiry;
             DateTime maxDate = DateTime.MaxValue;
             long maxTicks = maxDate.Ticks;
             // A stored expiry equal to the tick count of DateTime.MaxValue means the licence never
@@ -97,17 +97,17 @@ namespace A {
             // The expiry is compared with the current ticks as text, not as numbers. A stored
             // value that sorts after the current tick string counts as a future expiry. Anything
             // else, including an empty value, falls through to "expired".
-            if (String.Compare(nowTicks.ToString(), server.iw.O) < 0) {
+            if (String.Compare(nowTicks.ToString(), server.License.Expiry) < 0) {
                 try {
                     // If parsing fails, expiryTicks keeps the construction-time DateTime.Now
                     // captured at the top of the constructor. The label then shows today's date
                     // instead of throwing.
-                    expiryTicks = long.Parse(server.iw.O);
+                    expiryTicks = long.Parse(server.License.Expiry);
                 } catch {}
                 DateTime expiryDate = new DateTime(expiryTicks);
-                // The date pattern comes from server.ih.F, so the shown format follows that
+                // The date pattern comes from server.Settings.DateFormat, so the shown format follows that
                 // setting rather than the current culture's default.
-                labelLicenceExpires.Text = "" + "License expires on " + expiryDate.ToString(server.ih.F);
+                labelLicenceExpires.Text = "" + "License expires on " + expiryDate.ToString(server.Settings.DateFormat);
                 return;
             }
             labelLicenceExpires.Text = "" + "License has expired";
@@ -145,7 +145,7 @@ namespace A {
                 // missing handler is reported to the user, and other exceptions propagate.
                 Process.Start(linkLabelSupport.Text);
             } catch (Win32Exception) {
-                MessageBox.Show("" + "There is no any programme assigned to start URL addresses. Would you like to windows find a one for you.", server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show("" + "There is no any programme assigned to start URL addresses. Would you like to windows find a one for you.", server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
         }
 

@@ -58,6 +58,13 @@ public class CD {
 	}
 
 	/// <summary>
+	/// The console's form: the program's folder is taken from its version information.
+	/// </summary>
+	public CD(TD host, string serverName, System.Diagnostics.FileVersionInfo version, string pluginPath, string dataPath, string userDataPath, string logPath)
+		: this(host, serverName, Path.GetDirectoryName(version.FileName), pluginPath, dataPath, userDataPath, logPath) {
+	}
+
+	/// <summary>
 	/// External entity resolution is disabled for every reader built here.
 	/// </summary>
 	private static XmlTextReader CreateXmlReader(string xml) {
@@ -1429,26 +1436,26 @@ public class CD {
 									SendSettingToGateway(gateway.Id, IG.A(53672), Settings.DateTimeFormat);
 									statuses[index].Name = gateway.Name;
 									statuses[index].Connected = false;
-									statuses[index].Text = UB.cjn(IG.A(56347));
+									statuses[index].Text = Localizer.GetString(IG.A(56347));
 								}
 								threadIndex++;
 							}
 							if (!started) {
 								statuses[index].Connected = false;
-								statuses[index].Text = string.Format(UB.cjn(IG.A(56398)), gateway.Type);
+								statuses[index].Text = string.Format(Localizer.GetString(IG.A(56398)), gateway.Type);
 							}
 						} else {
 							statuses[index].Connected = false;
-							statuses[index].Text = UB.cjn(IG.A(56465));
+							statuses[index].Text = Localizer.GetString(IG.A(56465));
 						}
 					} catch (Exception ex) {
 						statuses[index].Connected = false;
-						statuses[index].Text = UB.cjn(IG.A(56465));
+						statuses[index].Text = Localizer.GetString(IG.A(56465));
 						host.A(DateTime.Now, TD.C, ex.Message, ex.ToString());
 					}
 				} else {
 					statuses[index].Connected = false;
-					statuses[index].Text = UB.cjn(IG.A(56522));
+					statuses[index].Text = Localizer.GetString(IG.A(56522));
 				}
 			}
 			// Gateway.Status is handed to the plugin once at start and then cleared. It is cleared
@@ -1488,7 +1495,7 @@ public class CD {
 					foreach (ConnectionStatus status in Status.GatewayStatus) {
 						if (status.Id == instance.Id) {
 							status.Connected = false;
-							status.Text = UB.cjn(IG.A(56577));
+							status.Text = Localizer.GetString(IG.A(56577));
 						}
 					}
 				} catch (Exception ex) {
@@ -2283,7 +2290,7 @@ public class CD {
 									started = true;
 									statuses[index].Name = connector.Name;
 									statuses[index].Connected = false;
-									statuses[index].Text = UB.cjn(IG.A(56347));
+									statuses[index].Text = Localizer.GetString(IG.A(56347));
 									SendSettingToConnector(connector.Id, IG.A(53595), Settings.InstallationId);
 									SendSettingToConnector(connector.Id, IG.A(57476), Settings.UserName);
 									SendSettingToConnector(connector.Id, IG.A(57503), Settings.Password);
@@ -2302,20 +2309,20 @@ public class CD {
 							}
 							if (!started) {
 								statuses[index].Connected = false;
-								statuses[index].Text = string.Format(UB.cjn(IG.A(57522)), connector.Type);
+								statuses[index].Text = string.Format(Localizer.GetString(IG.A(57522)), connector.Type);
 							}
 						} else {
 							statuses[index].Connected = false;
-							statuses[index].Text = UB.cjn(IG.A(57593));
+							statuses[index].Text = Localizer.GetString(IG.A(57593));
 						}
 					} catch (Exception ex) {
 						statuses[index].Connected = false;
-						statuses[index].Text = UB.cjn(IG.A(57593));
+						statuses[index].Text = Localizer.GetString(IG.A(57593));
 						host.A(DateTime.Now, TD.C, ex.Message, ex.ToString());
 					}
 				} else {
 					statuses[index].Connected = false;
-					statuses[index].Text = UB.cjn(IG.A(56522));
+					statuses[index].Text = Localizer.GetString(IG.A(56522));
 				}
 			}
 			connector.Status = null;
@@ -2351,7 +2358,7 @@ public class CD {
 					foreach (ConnectionStatus status in Status.ConnectorStatus) {
 						if (status.Id == instance.Id) {
 							status.Connected = false;
-							status.Text = UB.cjn(IG.A(56577));
+							status.Text = Localizer.GetString(IG.A(56577));
 						}
 					}
 				} catch (Exception ex) {
@@ -3019,14 +3026,14 @@ public class CD {
 				regex = new Regex(filter.Substring(6).Trim(), RegexOptions.CultureInvariant);
 				matches = regex.IsMatch(value);
 			} catch {
-				host.A(DateTime.Now, TD.C, string.Format(UB.cjn(IG.A(57855)), filter), "");
+				host.A(DateTime.Now, TD.C, string.Format(Localizer.GetString(IG.A(57855)), filter), "");
 			}
 		} else if (filter.ToLower().StartsWith(IG.A(57916))) {
 			try {
 				regex = new Regex(filter.Substring(7).Trim(), RegexOptions.CultureInvariant);
 				matches = !regex.IsMatch(value);
 			} catch {
-				host.A(DateTime.Now, TD.C, string.Format(UB.cjn(IG.A(57855)), filter), "");
+				host.A(DateTime.Now, TD.C, string.Format(Localizer.GetString(IG.A(57855)), filter), "");
 			}
 		} else {
 			if (filter.StartsWith(IG.A(57931))) {
@@ -3049,7 +3056,7 @@ public class CD {
 						break;
 					}
 				} catch {
-					host.A(DateTime.Now, TD.C, string.Format(UB.cjn(IG.A(57855)), expression), "");
+					host.A(DateTime.Now, TD.C, string.Format(Localizer.GetString(IG.A(57855)), expression), "");
 				}
 			}
 			// Negation is applied after the whole list is evaluated. An empty list after the
@@ -3553,7 +3560,7 @@ public class CD {
 	public void LoadGatewayPlugins(D data, DateTime time) {
 		ArrayList selected = new ArrayList();
 		try {
-			YE.A(data, time);
+			MessageHelper.Process(data, time);
 			gatewayThreads = CreatePluginThreads(IG.A(58762), IG.A(51667));
 			string[] codes;
 			if (License.GatewayPlugins.Length > 0) {
@@ -3570,11 +3577,9 @@ public class CD {
 			selected.Clear();
 			if (License.ExcludedGatewayPlugins.Length > 0) {
 				codes = License.ExcludedGatewayPlugins.Split(';');
-				foreach (string code in codes) {
-					foreach (PluginThread pluginThread in gatewayThreads) {
-						if (pluginThread.Code != code) {
-							selected.Add(pluginThread);
-						}
+				foreach (PluginThread pluginThread in gatewayThreads) {
+					if (Array.IndexOf(codes, pluginThread.Code) < 0) {
+						selected.Add(pluginThread);
 					}
 				}
 				gatewayThreads = (ArrayList)selected.Clone();
@@ -3601,11 +3606,9 @@ public class CD {
 		selected.Clear();
 		if (License.ExcludedConnectorPlugins.Length > 0) {
 			codes = License.ExcludedConnectorPlugins.Split(';');
-			foreach (string code in codes) {
-				foreach (PluginThread pluginThread in connectorThreads) {
-					if (pluginThread.Code != code) {
-						selected.Add(pluginThread);
-					}
+			foreach (PluginThread pluginThread in connectorThreads) {
+				if (Array.IndexOf(codes, pluginThread.Code) < 0) {
+					selected.Add(pluginThread);
 				}
 			}
 			connectorThreads = (ArrayList)selected.Clone();
@@ -3630,11 +3633,9 @@ public class CD {
 		selected.Clear();
 		if (License.ExcludedGatewayPlugins.Length > 0) {
 			codes = License.ExcludedGatewayPlugins.Split(';');
-			foreach (string code in codes) {
-				foreach (PluginUserInterface plugin in gatewayInterfaces) {
-					if (plugin.Code != code) {
-						selected.Add(plugin);
-					}
+			foreach (PluginUserInterface plugin in gatewayInterfaces) {
+				if (Array.IndexOf(codes, plugin.Code) < 0) {
+					selected.Add(plugin);
 				}
 			}
 			gatewayInterfaces = (ArrayList)selected.Clone();
@@ -3659,11 +3660,9 @@ public class CD {
 		selected.Clear();
 		if (License.ExcludedConnectorPlugins.Length > 0) {
 			codes = License.ExcludedConnectorPlugins.Split(';');
-			foreach (string code in codes) {
-				foreach (PluginUserInterface plugin in connectorInterfaces) {
-					if (plugin.Code != code) {
-						selected.Add(plugin);
-					}
+			foreach (PluginUserInterface plugin in connectorInterfaces) {
+				if (Array.IndexOf(codes, plugin.Code) < 0) {
+					selected.Add(plugin);
 				}
 			}
 			connectorInterfaces = (ArrayList)selected.Clone();

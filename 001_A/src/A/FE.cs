@@ -67,7 +67,7 @@ namespace A
 				// A null result from the factory is not an error; a placeholder panel with a
 				// caption label is cached in its place so the same name never hits the factory
 				// twice.
-				entry.te = panelFactory.ckl(name, caption);
+				entry.te = panelFactory.GetGatewayUserInterface(name, caption);
 
 				if (entry.te != null)
 				{
@@ -112,7 +112,7 @@ namespace A
 					entry.te.Tag = name;
 					entry.te.Visible = true;
 					label = new Label();
-					label.Text = UB.cjn(IG.A(67989)) + caption;
+					label.Text = Localizer.GetString(IG.A(67989)) + caption;
 					label.Font = LKB.A();
 					label.Anchor = AnchorStyles.None;
 					label.AutoSize = true;
@@ -418,7 +418,7 @@ namespace A
 			if (!found)
 			{
 				entry.tl = name;
-				entry.tm = panelFactory.B(name, caption);
+				entry.tm = panelFactory.GetConnectorUserInterface(name, caption);
 
 				if (entry.tm != null)
 				{
@@ -458,7 +458,7 @@ namespace A
 					entry.tm.Visible = true;
 					entry.tm.Dock = DockStyle.Fill;
 					label = new Label();
-					label.Text = UB.cjn(IG.A(68054)) + caption;
+					label.Text = Localizer.GetString(IG.A(68054)) + caption;
 					label.Font = LKB.A();
 					label.Anchor = AnchorStyles.None;
 					label.AutoSize = true;
@@ -759,7 +759,7 @@ namespace A
 				view = new OF(log, factory, store, session, primaryName, secondaryName);
 				su.Controls.Add(view);
 				view.Dock = DockStyle.Fill;
-				su.Text = UB.cjn(IG.A(68127));
+				su.Text = Localizer.GetString(IG.A(68127));
 			}
 
 			public void A(long position)
@@ -783,7 +783,7 @@ namespace A
 				view = new MF(server, factory, store, session, primaryName, secondaryName);
 				sw.Controls.Add(view);
 				view.Dock = DockStyle.Fill;
-				sw.Text = UB.cjn(IG.A(68174));
+				sw.Text = Localizer.GetString(IG.A(68174));
 			}
 
 			/// <summary>
@@ -799,12 +799,12 @@ namespace A
 
 			public void A(long position)
 			{
-				view.A(position);
+				view.getMessages(position);
 			}
 
 			public void B()
 			{
-				view.A();
+				view.refreshMessages();
 			}
 		}
 
@@ -818,7 +818,7 @@ namespace A
 				view = new HF(server, factory, session, primaryName, secondaryName);
 				sy.Controls.Add(view);
 				view.Dock = DockStyle.Fill;
-				sy.Text = UB.cjn(IG.A(68217));
+				sy.Text = Localizer.GetString(IG.A(68217));
 			}
 
 			public void A(long position)
@@ -842,7 +842,7 @@ namespace A
 				view = new VD(server, factory, session, primaryName, secondaryName);
 				ta.Controls.Add(view);
 				view.Dock = DockStyle.Fill;
-				ta.Text = UB.cjn(IG.A(68266));
+				ta.Text = Localizer.GetString(IG.A(68266));
 			}
 
 			public void A(long position)
@@ -866,7 +866,7 @@ namespace A
 				view = new JF(server, factory, session, primaryName, secondaryName);
 				this.A.Controls.Add(view);
 				view.Dock = DockStyle.Fill;
-				this.A.Text = UB.cjn(IG.A(68311));
+				this.A.Text = Localizer.GetString(IG.A(68311));
 			}
 		}
 

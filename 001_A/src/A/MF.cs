@@ -70,7 +70,7 @@ namespace A
 		private global::System.Windows.Forms.ColumnHeader mColumnHeaderType;
 		private global::System.Windows.Forms.ColumnHeader mColumnHeaderSender;
 		private global::System.Windows.Forms.ColumnHeader mColumnHeaderMessage;
-		private LB mListView;
+		private DoubleBufferedListView mListView;
 		private global::System.Windows.Forms.Panel mPanelNavigation;
 		private global::System.Windows.Forms.Panel mPanelDetails;
 		private global::System.Windows.Forms.ToolStripSeparator toolStripMenuItem4;
@@ -234,34 +234,34 @@ namespace A
 					this.mListView.Items.Clear();
 					foreach (JB.EB message in messages)
 					{
-						ListViewItem item = new ListViewItem(message.ep.ToString(this.mSettings.ih.H));
+						ListViewItem item = new ListViewItem(message.ep.ToString(this.mSettings.Settings.DateTimeFormat));
 						item.ImageIndex = 0;
 						string text = message.er.ToString();
 						if (message.er == JB.dt)
 						{
-							text = UB.cjn(IG.A(96154));
+							text = Localizer.GetString(IG.A(96154));
 							item.ImageIndex = 1;
 						}
 						if (message.er == JB.dw)
 						{
-							text = UB.cjn(IG.A(96181));
+							text = Localizer.GetString(IG.A(96181));
 							item.ImageIndex = 3;
 						}
 						if (message.er == JB.du)
 						{
-							text = UB.cjn(IG.A(95938));
+							text = Localizer.GetString(IG.A(95938));
 							item.ImageIndex = 2;
 						}
 						if (message.er == JB.dv)
 						{
-							text = UB.cjn(IG.A(95975));
+							text = Localizer.GetString(IG.A(95975));
 							item.ImageIndex = 3;
 						}
 						item.SubItems.Add(text);
 						item.SubItems.Add(message.B);
 						// The group column is filled under the same condition that keeps it in
 						// fillHeader, so the subitems stay lined up with the columns.
-						if (this.mGroup == "" && this.mSettings.iw.ml != 1)
+						if (this.mGroup == "" && this.mSettings.License.MaxGateways != 1)
 						{
 							item.SubItems.Add(message.K);
 						}
@@ -326,14 +326,14 @@ namespace A
 			DateTime sampleTime = new DateTime(2009, 12, 31, 12, 30, 30);
 			string[] items = new string[]
 			{
-				UB.cjn(IG.A(96154)),
-				UB.cjn(IG.A(96858)),
-				UB.cjn(IG.A(95938)),
-				UB.cjn(IG.A(96181))
+				Localizer.GetString(IG.A(96154)),
+				Localizer.GetString(IG.A(96858)),
+				Localizer.GetString(IG.A(95938)),
+				Localizer.GetString(IG.A(96181))
 			};
 			foreach (string text in items)
 			{
-				ListViewItem listViewItem = new ListViewItem(sampleTime.ToString(this.mSettings.ih.H));
+				ListViewItem listViewItem = new ListViewItem(sampleTime.ToString(this.mSettings.Settings.DateTimeFormat));
 				listViewItem.SubItems.Add(text);
 				listViewItem.SubItems.Add(IG.A(92794));
 				listViewItem.SubItems.Add("");
@@ -341,14 +341,14 @@ namespace A
 			}
 			if (this.mGroup == "")
 			{
-				if (this.mSettings.ie.Count > 0)
+				if (this.mSettings.Gateways.Count > 0)
 				{
-					foreach (CD.FC customHeader in this.mSettings.ie)
+					foreach (CD.Gateway customHeader in this.mSettings.Gateways)
 					{
 						ListViewItem listViewItem = new ListViewItem("");
 						listViewItem.SubItems.Add("");
 						listViewItem.SubItems.Add("");
-						listViewItem.SubItems.Add(customHeader.B);
+						listViewItem.SubItems.Add(customHeader.Name);
 						this.mListView.Items.Add(listViewItem);
 					}
 				}
@@ -366,7 +366,7 @@ namespace A
 			this.mListView.Columns[2].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
 			this.mListView.Columns[3].AutoResize(ColumnHeaderAutoResizeStyle.ColumnContent);
 			this.mListView.Columns[4].AutoResize(ColumnHeaderAutoResizeStyle.HeaderSize);
-			if (this.mGroup != "" || this.mSettings.iw.ml == 1)
+			if (this.mGroup != "" || this.mSettings.License.MaxGateways == 1)
 			{
 				this.mListView.Columns.RemoveAt(3);
 			}
@@ -631,19 +631,19 @@ namespace A
 			if (this.mListView.SelectedItems.Count == 1)
 			{
 				JB.EB message = (JB.EB)this.mListView.SelectedItems[0].Tag;
-				this.mTextBoxTimestamp.Text = message.ep.ToString(this.mSettings.ih.H);
+				this.mTextBoxTimestamp.Text = message.ep.ToString(this.mSettings.Settings.DateTimeFormat);
 				// DateTime.MaxValue marks that there is no second timestamp.
 				if (message.eq != DateTime.MaxValue)
 				{
 					TextBox textBox = this.mTextBoxTimestamp;
-					textBox.Text = textBox.Text + IG.A(93226) + message.eq.ToString(this.mSettings.ih.H) + IG.A(8923);
+					textBox.Text = textBox.Text + IG.A(93226) + message.eq.ToString(this.mSettings.Settings.DateTimeFormat) + IG.A(8923);
 				}
 				this.mTextBoxTimezone.Text = "";
-				foreach (CD.GC timezone in this.mSettings.id)
+				foreach (CD.Connector timezone in this.mSettings.Connectors)
 				{
-					if (timezone.A == message.M)
+					if (timezone.Id == message.M)
 					{
-						this.mTextBoxTimezone.Text = timezone.B;
+						this.mTextBoxTimezone.Text = timezone.Name;
 						break;
 					}
 				}
@@ -685,9 +685,9 @@ namespace A
 		private void mToolStripMenuItemExport_Click(object sender, EventArgs e)
 		{
 			H dialog = new H();
-			dialog.A(UB.cjn(IG.A(64667)));
-			dialog.B(UB.cjn(IG.A(95748)));
-			dialog.C(UB.cjn(IG.A(95835)));
+			dialog.A(Localizer.GetString(IG.A(64667)));
+			dialog.B(Localizer.GetString(IG.A(95748)));
+			dialog.C(Localizer.GetString(IG.A(95835)));
 			if (dialog.A(this.FindForm()) == DialogResult.OK)
 			{
 				try
@@ -696,7 +696,7 @@ namespace A
 				}
 				catch
 				{
-					MessageBox.Show(string.Format(IG.A(2804), dialog.C()), this.mSettings.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(string.Format(IG.A(2804), dialog.C()), this.mSettings.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 			}
 		}
@@ -777,18 +777,18 @@ namespace A
 		}
 
 		/// <summary>
-		/// The custom header submenu is rebuilt only when the settings text from mSettings.A() has
+		/// The custom header submenu is rebuilt only when the settings text from mSettings.GetConfigurationXml() has
 		/// changed since the last time the menu opened.
 		/// </summary>
 		private void mContextMenuStripMain_Opening(object sender, CancelEventArgs e)
 		{
-			if (this.mCustomHeadersBefore != this.mSettings.A())
+			if (this.mCustomHeadersBefore != this.mSettings.GetConfigurationXml())
 			{
-				this.mCustomHeadersBefore = this.mSettings.A();
+				this.mCustomHeadersBefore = this.mSettings.GetConfigurationXml();
 				this.toolStripMenuItem2.DropDownItems.Clear();
-				foreach (CD.FC customHeader in this.mSettings.ie)
+				foreach (CD.Gateway customHeader in this.mSettings.Gateways)
 				{
-					ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(customHeader.B);
+					ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(customHeader.Name);
 					toolStripMenuItem.Click += new EventHandler(this.customHeaderMenuItem_Click);
 					toolStripMenuItem.Tag = customHeader;
 					this.toolStripMenuItem2.DropDownItems.Add(toolStripMenuItem);
@@ -798,13 +798,13 @@ namespace A
 
 		private void customHeaderMenuItem_Click(object sender, EventArgs e)
 		{
-			CD.FC customHeader = (CD.FC)((ToolStripMenuItem)sender).Tag;
+			CD.Gateway customHeader = (CD.Gateway)((ToolStripMenuItem)sender).Tag;
 			this.exportToQuery(customHeader);
 		}
 
 		private void exportAll()
 		{
-			this.exportToQuery((CD.FC)null);
+			this.exportToQuery((CD.Gateway)null);
 		}
 
 		/// <summary>
@@ -812,7 +812,7 @@ namespace A
 		/// the query dialog. A null customHeader leaves out the custom header element. The result
 		/// is shown as an error when its status value is 1.
 		/// </summary>
-		private void exportToQuery(CD.FC customHeader)
+		private void exportToQuery(CD.Gateway customHeader)
 		{
 			Hashtable parameters = new Hashtable();
 			if (this.mListView.SelectedItems.Count >= 1)
@@ -821,14 +821,14 @@ namespace A
 				if (customHeader == null)
 				{
 					int count = this.mListView.SelectedItems.Count;
-					question = string.Format(UB.cjn(IG.A(96612)), count.ToString());
+					question = string.Format(Localizer.GetString(IG.A(96612)), count.ToString());
 				}
 				else
 				{
 					int count = this.mListView.SelectedItems.Count;
-					question = string.Format(UB.cjn(IG.A(96683)), count.ToString(), customHeader.B);
+					question = string.Format(Localizer.GetString(IG.A(96683)), count.ToString(), customHeader.Name);
 				}
-				if (MessageBox.Show(this, question, this.mSettings.iw.B, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+				if (MessageBox.Show(this, question, this.mSettings.License.ShortName, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 				{
 					StringWriter writer = new StringWriter();
 					XmlTextWriter xmlWriter = new XmlTextWriter(writer);
@@ -847,13 +847,13 @@ namespace A
 						xmlWriter.WriteElementString(IG.A(49123), message.ew.ToString());
 						if (customHeader != null)
 						{
-							xmlWriter.WriteElementString(IG.A(12510), customHeader.A);
+							xmlWriter.WriteElementString(IG.A(12510), customHeader.Id);
 						}
 						xmlWriter.WriteEndElement();
 					}
 					xmlWriter.WriteEndElement();
 					int messageCount = this.mListView.SelectedItems.Count;
-					QF queryDialog = new QF(string.Format(UB.cjn(IG.A(96557)), messageCount.ToString()), this.mSettingsFile);
+					QF queryDialog = new QF(string.Format(Localizer.GetString(IG.A(96557)), messageCount.ToString()), this.mSettingsFile);
 					parameters.Add(IG.A(68400), IG.A(98083));
 					parameters.Add(IG.A(98060), writer.ToString());
 					queryDialog.A(parameters);
@@ -861,7 +861,7 @@ namespace A
 					Hashtable result = D.cia(queryDialog.A());
 					if (D.o(result, IG.A(79642), -1L) == 1L)
 					{
-						MessageBox.Show(this, D.C(result, IG.A(79669), ""), this.mSettings.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+						MessageBox.Show(this, D.C(result, IG.A(79669), ""), this.mSettings.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					}
 				}
 			}
@@ -937,7 +937,7 @@ namespace A
 			this.mToolStripMenuItemImportToAdditionalDb = new ToolStripMenuItem();
 			this.toolStripMenuItem2 = new ToolStripMenuItem();
 			this.mListViewImageList = new ImageList(this.components);
-			this.mListView = new LB();
+			this.mListView = new DoubleBufferedListView();
 			this.mColumnHeaderTimestamp = new ColumnHeader();
 			this.mColumnHeaderType = new ColumnHeader();
 			this.mColumnHeaderSender = new ColumnHeader();

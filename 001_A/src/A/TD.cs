@@ -1,5 +1,5 @@
 using System;
-using System.Diagnostics;
+using Weldador;
 using System.Windows.Forms;
 
 namespace A
@@ -9,9 +9,10 @@ namespace A
 	/// </summary>
 	public class TD
 	{
-		public static readonly EventLogEntryType C = EventLogEntryType.Error;
-		public static readonly EventLogEntryType D = EventLogEntryType.Warning;
-		public static readonly EventLogEntryType pp = EventLogEntryType.Information;
+		// The event types, as the plug-ins name them.
+		public static readonly string C = ThreadBase.EventError;
+		public static readonly string D = ThreadBase.EventWarning;
+		public static readonly string pp = ThreadBase.EventInformation;
 
 		/// <summary>
 		/// What a store hands back instead of a page when it cannot be read.
@@ -46,13 +47,13 @@ namespace A
 			A(DateTime.Now, C, exit.A, "");
 		}
 
-		public void A(DateTime time, EventLogEntryType type, string message, string details)
+		public void A(DateTime time, string type, string message, string details)
 		{
 			lastEvent = time.ToString() + " " + message;
 			Show(lastEvent);
 		}
 
-		public void B(DateTime time, EventLogEntryType type, string message, string details, string connectorId, string gatewayId, string client)
+		public void B(DateTime time, string type, string message, string details, string connectorId, string gatewayId, string client)
 		{
 			A(time, type, message, details);
 		}

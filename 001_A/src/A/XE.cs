@@ -123,7 +123,7 @@ namespace A
 		{
 			try
 			{
-				UB.A(IG.A(78788));
+				Localizer.SetResource(IG.A(78788));
 				InitializeComponent();
 				baseIconCount = imageList.Images.Count;
 				statusHandler = new TD(toolStrip, imageList);
@@ -159,23 +159,23 @@ namespace A
 				server = new CD(null, Application.ExecutablePath, FileVersionInfo.GetVersionInfo(Application.ExecutablePath), pluginFolder, commonFolder, null, null);
 
 				ApplyLicense(settings.A(IG.A(57453), ""));
-				server.ckz();
-				server.L();
-				server.A((WeldadorMessageServer.IPluginHost)this);
+				server.LoadGatewayUserInterfaces();
+				server.LoadConnectorUserInterfaces();
+				server.SetPluginHost((WeldadorMessageServer.IPluginHost)this);
 
 				string configuration = settings.A(IG.A(56037), "");
-				server.A(configuration);
+				server.SetConfigurationXml(configuration);
 				configuration = settings.A(IG.A(55102), "");
 				string extraConfiguration = settings.A(IG.A(73466), "");
-				server.A(configuration, extraConfiguration);
+				server.SetSettingsXml(configuration, extraConfiguration);
 				string status = settings.A(IG.A(71388), "");
-				server.ckj(status);
+				server.SetStatisticsXml(status);
 
 				pluginControls = new FE(server, messageStore, logStore, settings, statusHandler);
 
 				CultureInfo culture = (CultureInfo)CultureInfo.CurrentCulture.Clone();
-				culture.DateTimeFormat.ShortDatePattern = server.ih.F;
-				culture.DateTimeFormat.LongTimePattern = server.ih.G;
+				culture.DateTimeFormat.ShortDatePattern = server.Settings.DateFormat;
+				culture.DateTimeFormat.LongTimePattern = server.Settings.TimeFormat;
 				Thread.CurrentThread.CurrentCulture = culture;
 
 				serverView = new PF(server, service, settings, imageListSmall);
@@ -205,7 +205,7 @@ namespace A
 				monitorView.Dock = DockStyle.Fill;
 
 				panelBottom.Top = panelTop.Height;
-				bottomBar.Text = UB.cjn(IG.A(73096));
+				bottomBar.Text = Localizer.GetString(IG.A(73096));
 
 				BuildToolBar();
 				BuildBottomBar();
@@ -299,20 +299,20 @@ namespace A
 			try
 			{
 				setupDialog = new FF(server, applicationFile, imageListSmall);
-				setupDialog.Text = UB.cjn(IG.A(71047));
+				setupDialog.Text = Localizer.GetString(IG.A(71047));
 				setupDialog.A(FF.CF.C);
-				setupDialog.C(server.ih.kj);
-				setupDialog.D(server.ih.kk);
-				setupDialog.A(server.ih);
+				setupDialog.C(server.Settings.GatewayTypes);
+				setupDialog.D(server.Settings.ConnectorTypes);
+				setupDialog.A(server.Settings);
 
 				if (setupDialog.ShowDialog() == DialogResult.OK)
 				{
-					server.ih = setupDialog.A();
+					server.Settings = setupDialog.A();
 
-					string m = server.F();
+					string m = server.GetSettingsXml();
 					settings.chy(IG.A(55102), m);
-					AddClientNode(IG.A(71108) + server.cjt(setupDialog.A()) + IG.A(71135), setupDialog.A());
-					AddGatewayNode(IG.A(71140) + server.cki(setupDialog.B()) + IG.A(71135), setupDialog.B());
+					AddClientNode(IG.A(71108) + server.GetGatewayName(setupDialog.A()) + IG.A(71135), setupDialog.A());
+					AddGatewayNode(IG.A(71140) + server.GetConnectorName(setupDialog.B()) + IG.A(71135), setupDialog.B());
 
 					try
 					{
@@ -338,15 +338,15 @@ namespace A
 			{
 				pluginControls.A();
 
-				for (int i = 0; i < server.ie.Count; i++)
+				for (int i = 0; i < server.Gateways.Count; i++)
 				{
-					CD.FC conn = (CD.FC) server.ie[i];
+					CD.Gateway conn = (CD.Gateway) server.Gateways[i];
 					System.Windows.Forms.UserControl v = pluginControls.A(conn.A, conn.C);
 					panelBottom.Controls.Add(v);
 					clientControls.Add(v);
 
 					int iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59373));
-					foreach (CD.KC aa in server.il.lj)
+					foreach (CD.ConnectionStatus aa in server.Status.GatewayStatus)
 					{
 						if (aa.A == conn.A)
 						{
@@ -368,13 +368,13 @@ namespace A
 
 					if (i == 0)
 					{
-						if (server.ie.Count == 1)
+						if (server.Gateways.Count == 1)
 						{
 							treeView.Nodes[0].Nodes.Add(n2);
 						}
 						else
 						{
-							n1 = new System.Windows.Forms.TreeNode(UB.cjn(IG.A(71171)), 7, 7);
+							n1 = new System.Windows.Forms.TreeNode(Localizer.GetString(IG.A(71171)), 7, 7);
 							n1.Name = IG.A(51650);
 							n1.ContextMenuStrip = clientContextMenuStrip;
 
@@ -450,7 +450,7 @@ namespace A
 				sharedData.Add(IG.A(71388), clientStatus);
 				sharedData.Add(IG.A(56037), configurationXmlString);
 				
-				server.A(clientAddress, sharedData);
+				server.SetGatewayUserInterfaceValues(clientAddress, sharedData);
 				pluginControls.clh(clientAddress);
 			}
 			catch (Exception ex)
@@ -463,21 +463,21 @@ namespace A
 		{
 			try
 			{
-				if (server.cjw(address) != null)
+				if (server.GetGatewayUserInterfaceControl(address) != null)
 				{
 					propertiesDialog = new IE(server, applicationFile, propertiesFolder, address, currentLicense, imageListSmall);
-					propertiesDialog.Text = UB.cjn(IG.A(71421));
+					propertiesDialog.Text = Localizer.GetString(IG.A(71421));
 					propertiesDialog.A(IE.GE.A);
 
 					if (propertiesDialog.ShowDialog() == DialogResult.OK)
 					{
 						if (propertiesDialog.A())
 						{
-							this.UpdateClientNode(UB.cjn(IG.A(71484)) + server.cjt(address), address);
+							this.UpdateClientNode(Localizer.GetString(IG.A(71484)) + server.GetGatewayName(address), address);
 						}
 						else
 						{
-							this.UpdateClientNode(UB.cjn(IG.A(71531)) + server.cjt(address), address);
+							this.UpdateClientNode(Localizer.GetString(IG.A(71531)) + server.GetGatewayName(address), address);
 						}
 					}
 
@@ -495,16 +495,16 @@ namespace A
 			try
 			{
 				setupDialog = new FF(server, applicationFile, imageListSmall);
-				setupDialog.Text = UB.cjn(IG.A(71047));
+				setupDialog.Text = Localizer.GetString(IG.A(71047));
 				setupDialog.A(FF.CF.A);
-				setupDialog.C(server.ih.kj);
+				setupDialog.C(server.Settings.GatewayTypes);
 
 				if (setupDialog.ShowDialog() == DialogResult.OK)
 				{
-					this.AddClientNode(IG.A(71108) + server.cjt(setupDialog.A()) + IG.A(71135), setupDialog.A());
-					server.ih.kj = setupDialog.A();
+					this.AddClientNode(IG.A(71108) + server.GetGatewayName(setupDialog.A()) + IG.A(71135), setupDialog.A());
+					server.Settings.GatewayTypes = setupDialog.A();
 
-					string m = server.F();
+					string m = server.GetSettingsXml();
 					settings.chy(IG.A(55102), m);
 				}
 
@@ -520,18 +520,18 @@ namespace A
 		{
 			try
 			{
-				CD.FC conn;
+				CD.Gateway conn;
 
 				int i = 0;
-				while (i < server.ie.Count) 
+				while (i < server.Gateways.Count) 
 				{
-					conn = (CD.FC) server.ie[i];
+					conn = (CD.Gateway) server.Gateways[i];
 					if (conn.A == address) 
 					{
-						string s = UB.cjn(IG.A(71572))+conn.B;
-						if (MessageBox.Show(s, UB.cjn(IG.A(71633)), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+						string s = Localizer.GetString(IG.A(71572))+conn.B;
+						if (MessageBox.Show(s, Localizer.GetString(IG.A(71633)), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 						{
-							server.B(address);
+							server.DeleteGateway(address);
 							this.RemoveClientNode(IG.A(71700) + conn.B + IG.A(71135), address, true);
 						}
 					}
@@ -547,7 +547,7 @@ namespace A
 
 		private void AddClientNode(string addingCaption, string address)
 		{
-			CD.FC conn;
+			CD.Gateway conn;
 			System.Windows.Forms.UserControl v;
 			int iconIndex;
 			System.Windows.Forms.TreeNode n3, n2, n1;
@@ -559,13 +559,13 @@ namespace A
 				this.BuildToolBar();
 				BuildBottomBar();
 				int k = 0;
-				conn = server.cjs(address);
+				conn = server.GetGatewayById(address);
 				v = pluginControls.A(conn.A, conn.C);
 				panelBottom.Controls.Add(v);
 				clientControls.Add(v);
 
 				iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59373));
-				foreach (CD.KC aa in server.il.lj)
+				foreach (CD.ConnectionStatus aa in server.Status.GatewayStatus)
 				{
 					if (aa.A == conn.A)
 					{
@@ -585,16 +585,16 @@ namespace A
 				n3.Tag = conn;
 				n3.ContextMenuStrip = clientContextMenuStrip;
 
-				if (server.ie.Count == 1)
+				if (server.Gateways.Count == 1)
 				{
 					treeView.Nodes[0].Nodes.Insert(0, n3);
 				}
-				else if (server.ie.Count == 2)
+				else if (server.Gateways.Count == 2)
 				{
 					n2 = treeView.Nodes[0].Nodes[k];
 					treeView.Nodes.Remove(n2);
 
-					n1 = new System.Windows.Forms.TreeNode(UB.cjn(IG.A(71171)), 7, 7);
+					n1 = new System.Windows.Forms.TreeNode(Localizer.GetString(IG.A(71171)), 7, 7);
 					n1.Name = IG.A(51650);
 					n1.ContextMenuStrip = clientContextMenuStrip;
 
@@ -611,7 +611,7 @@ namespace A
 
 					treeView.Nodes[0].Nodes.Insert(0, n1);
 				}
-				else if (server.ie.Count > 2)
+				else if (server.Gateways.Count > 2)
 				{
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
@@ -626,7 +626,7 @@ namespace A
 					treeView.Nodes[0].Nodes[k].Nodes.Insert(j, n3);
 				}
 
-				this.SelectClientNode(server.cjt(address));
+				this.SelectClientNode(server.GetGatewayName(address));
 				clientsView.A(address);
 			}
 			catch (Exception ex)
@@ -647,16 +647,16 @@ namespace A
 				BuildBottomBar();
 				int k = 0;
 
-				if (server.ie.Count == 0)
+				if (server.Gateways.Count == 0)
 				{
 					treeView.Nodes.Remove(treeView.Nodes[0].Nodes.Find(IG.A(51667), false)[0]);
 				}
-				else if (server.ie.Count == 1)
+				else if (server.Gateways.Count == 1)
 				{
 					n2 = treeView.Nodes[0].Nodes.Find(IG.A(51650), false)[0];
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.FC) n.Tag).A != address)
+						if (((CD.Gateway) n.Tag).A != address)
 						{
 							n1 = n;
 						}
@@ -667,11 +667,11 @@ namespace A
 
 					this.SelectClientNode(n1.Text);
 				}
-				else if (server.ie.Count > 1)
+				else if (server.Gateways.Count > 1)
 				{
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.FC) n.Tag).A == address)
+						if (((CD.Gateway) n.Tag).A == address)
 						{
 							treeView.Nodes.Remove(n);
 
@@ -698,15 +698,15 @@ namespace A
 			try
 			{
 				this.ApplyConfigurationChange(editingCaption, address, "", false);
-				CD.FC conn;
+				CD.Gateway conn;
 				int j = 0;
-				conn = server.cjs(address);
+				conn = server.GetGatewayById(address);
 
-				if (server.ie.Count == 1)
+				if (server.Gateways.Count == 1)
 				{
 					n3 = treeView.Nodes[0].Nodes[j];
 				}
-				else if (server.ie.Count > 1)
+				else if (server.Gateways.Count > 1)
 				{
 					i = 0;
 					k = 0;
@@ -717,7 +717,7 @@ namespace A
 							i++;
 						}
 
-						if (((CD.FC) n.Tag).A == address)
+						if (((CD.Gateway) n.Tag).A == address)
 						{
 							n3 = n;
 							k = n.Index;
@@ -753,7 +753,7 @@ namespace A
 						}
 					}
 
-					this.SelectClientNode(server.cjt(address));
+					this.SelectClientNode(server.GetGatewayName(address));
 					clientsView.A(address);
 				}
 			}
@@ -772,15 +772,15 @@ namespace A
 			{
 				pluginControls.B();
 
-				for (int i = 0; i < server.id.Count; i++)
+				for (int i = 0; i < server.Connectors.Count; i++)
 				{
-					CD.GC gate = (CD.GC) server.id[i];
+					CD.Connector gate = (CD.Connector) server.Connectors[i];
 					System.Windows.Forms.UserControl v = pluginControls.B(gate.A, gate.C);
 					panelBottom.Controls.Add(v);
 					gatewayControls.Add(v);
 
 					int iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59373));
-					foreach (CD.KC aa in server.il.lk)
+					foreach (CD.ConnectionStatus aa in server.Status.ConnectorStatus)
 					{
 						if (aa.A == gate.A)
 						{
@@ -802,13 +802,13 @@ namespace A
 
 					if (i == 0)
 					{
-						if (server.id.Count == 1)
+						if (server.Connectors.Count == 1)
 						{
 							treeView.Nodes[0].Nodes.Add(n2);
 						}
 						else
 						{
-							n1 = new System.Windows.Forms.TreeNode(UB.cjn(IG.A(71737)), 3, 3);
+							n1 = new System.Windows.Forms.TreeNode(Localizer.GetString(IG.A(71737)), 3, 3);
 							n1.Name = IG.A(51793);
 							n1.ContextMenuStrip = gatewayContextMenuStrip;
 
@@ -876,11 +876,11 @@ namespace A
 				sharedData.Add(IG.A(71879), connectorStatistics);
 				sharedData.Add(IG.A(71388), gatewayStatus);
 				sharedData.Add(IG.A(56037), configurationXmlString);
-				sharedData.Add(IG.A(53672), server.ih.H);
-				sharedData.Add(IG.A(53630), server.ih.F);
-				sharedData.Add(IG.A(53651), server.ih.G);
+				sharedData.Add(IG.A(53672), server.Settings.DateTimeFormat);
+				sharedData.Add(IG.A(53630), server.Settings.DateFormat);
+				sharedData.Add(IG.A(53651), server.Settings.TimeFormat);
 
-				server.C(gatewayAddress, sharedData);
+				server.SetConnectorUserInterfaceValues(gatewayAddress, sharedData);
 				pluginControls.C(gatewayAddress);
 			}
 			catch (Exception ex)
@@ -893,21 +893,21 @@ namespace A
 		{
 			try
 			{
-				if (server.ckb(address) != null)
+				if (server.GetConnectorUserInterfaceControl(address) != null)
 				{
 					propertiesDialog = new IE(server, applicationFile, propertiesFolder, address, currentLicense, imageListSmall);
-					propertiesDialog.Text = UB.cjn(IG.A(71918));
+					propertiesDialog.Text = Localizer.GetString(IG.A(71918));
 					propertiesDialog.A(IE.GE.B);
 
 					if (propertiesDialog.ShowDialog() == DialogResult.OK)
 					{
 						if (propertiesDialog.A())
 						{
-							UpdateGatewayNode(UB.cjn(IG.A(71985)) + server.cki(address), address);
+							UpdateGatewayNode(Localizer.GetString(IG.A(71985)) + server.GetConnectorName(address), address);
 						}
 						else
 						{
-							UpdateGatewayNode(UB.cjn(IG.A(72036)) + server.cki(address), address);
+							UpdateGatewayNode(Localizer.GetString(IG.A(72036)) + server.GetConnectorName(address), address);
 						}
 					}
 
@@ -925,16 +925,16 @@ namespace A
 			try
 			{
 				setupDialog = new FF(server, applicationFile, imageListSmall);
-				setupDialog.Text = UB.cjn(IG.A(72081));
+				setupDialog.Text = Localizer.GetString(IG.A(72081));
 				setupDialog.A(FF.CF.B);
-				setupDialog.D(server.ih.kk);
+				setupDialog.D(server.Settings.ConnectorTypes);
 
 				if (setupDialog.ShowDialog() == DialogResult.OK)
 				{
-					AddGatewayNode(IG.A(71140) + server.cki(setupDialog.B()) + IG.A(71135), setupDialog.B());
-					server.ih.kk = setupDialog.B();
+					AddGatewayNode(IG.A(71140) + server.GetConnectorName(setupDialog.B()) + IG.A(71135), setupDialog.B());
+					server.Settings.ConnectorTypes = setupDialog.B();
 
-					string m = server.F();
+					string m = server.GetSettingsXml();
 					settings.chy(IG.A(55102), m);
 				}
 
@@ -950,19 +950,19 @@ namespace A
 		{
 			try
 			{
-				CD.GC gate;
+				CD.Connector gate;
 
 				int i = 0;
-				while (i < server.id.Count) 
+				while (i < server.Connectors.Count) 
 				{
-					gate = (CD.GC) server.id[i];
+					gate = (CD.Connector) server.Connectors[i];
 					if (gate.A == address) 
 					{
-						string s = UB.cjn(IG.A(72146))+gate.B;
-						if (MessageBox.Show(s, UB.cjn(IG.A(72211)), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+						string s = Localizer.GetString(IG.A(72146))+gate.B;
+						if (MessageBox.Show(s, Localizer.GetString(IG.A(72211)), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 						{
-							server.K(address);
-							server.id.RemoveAt(i);
+							server.DeleteConnectorUserInterface(address);
+							server.Connectors.RemoveAt(i);
 							this.RemoveGatewayNode(IG.A(72282) + gate.B + IG.A(71135), address, true);
 						}
 					}
@@ -978,7 +978,7 @@ namespace A
 
 		private void AddGatewayNode(string addingCaption, string address)
 		{
-			CD.GC gate;
+			CD.Connector gate;
 			System.Windows.Forms.UserControl v;
 			int iconIndex;
 			System.Windows.Forms.TreeNode n3, n2, n1;
@@ -991,7 +991,7 @@ namespace A
 				BuildBottomBar();
 
 				int k;
-				if (server.id.Count == 1)
+				if (server.Connectors.Count == 1)
 				{
 					k = treeView.Nodes[0].Nodes.Count - 1;
 				}
@@ -1000,13 +1000,13 @@ namespace A
 					k = treeView.Nodes[0].Nodes.Count - 2;
 				}
 
-				gate = server.cju(address);
+				gate = server.GetConnectorById(address);
 				v = pluginControls.B(gate.A, gate.C);
 				panelBottom.Controls.Add(v);
 				gatewayControls.Add(v);
 
 				iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59373));
-				foreach (CD.KC aa in server.il.lk)
+				foreach (CD.ConnectionStatus aa in server.Status.ConnectorStatus)
 				{
 					if (aa.A == gate.A)
 					{
@@ -1026,16 +1026,16 @@ namespace A
 				n3.Tag = gate;
 				n3.ContextMenuStrip = gatewayContextMenuStrip;
 
-				if (server.id.Count == 1)
+				if (server.Connectors.Count == 1)
 				{
 					treeView.Nodes[0].Nodes.Insert(k, n3);
 				}
-				else if (server.id.Count == 2)
+				else if (server.Connectors.Count == 2)
 				{
 					n2 = treeView.Nodes[0].Nodes[k];
 					treeView.Nodes.Remove(n2);
 
-					n1 = new System.Windows.Forms.TreeNode(UB.cjn(IG.A(71737)), 3, 3);
+					n1 = new System.Windows.Forms.TreeNode(Localizer.GetString(IG.A(71737)), 3, 3);
 					n1.Name = IG.A(51793);
 					n1.ContextMenuStrip = gatewayContextMenuStrip;
 
@@ -1052,7 +1052,7 @@ namespace A
 
 					treeView.Nodes[0].Nodes.Insert(k, n1);
 				}
-				else if (server.id.Count > 2)
+				else if (server.Connectors.Count > 2)
 				{
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
@@ -1067,7 +1067,7 @@ namespace A
 					treeView.Nodes[0].Nodes[k].Nodes.Insert(j, n3);
 				}
 
-				this.SelectGatewayNode(server.cki(address));
+				this.SelectGatewayNode(server.GetConnectorName(address));
 				gatewaysView.A(address);
 			}
 			catch (Exception ex)
@@ -1088,16 +1088,16 @@ namespace A
 				BuildBottomBar();
 				int k = treeView.Nodes[0].Nodes.Count - 2;
 
-				if (server.id.Count == 0)
+				if (server.Connectors.Count == 0)
 				{
 					treeView.Nodes.Remove(treeView.Nodes[0].Nodes[k]);
 				}
-				else if (server.id.Count == 1)
+				else if (server.Connectors.Count == 1)
 				{
 					n2 = treeView.Nodes[0].Nodes[k];
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.GC) n.Tag).A != address)
+						if (((CD.Connector) n.Tag).A != address)
 						{
 							n1 = n;
 						}
@@ -1108,11 +1108,11 @@ namespace A
 
 					this.SelectGatewayNode(n1.Text);
 				}
-				else if (server.id.Count > 1)
+				else if (server.Connectors.Count > 1)
 				{
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.GC) n.Tag).A == address)
+						if (((CD.Connector) n.Tag).A == address)
 						{
 							treeView.Nodes.Remove(n);
 
@@ -1139,15 +1139,15 @@ namespace A
 			try
 			{
 				this.ApplyConfigurationChange(editingCaption, "", address, false);
-				CD.GC gate;
+				CD.Connector gate;
 				int j = treeView.Nodes[0].Nodes.Count - 2;
-				gate = server.cju(address);
+				gate = server.GetConnectorById(address);
 
-				if (server.id.Count == 1)
+				if (server.Connectors.Count == 1)
 				{
 					n3 = treeView.Nodes[0].Nodes[j];
 				}
-				else if (server.id.Count > 1)
+				else if (server.Connectors.Count > 1)
 				{
 					i = 0;
 					k = 0;
@@ -1158,7 +1158,7 @@ namespace A
 							i++;
 						}
 
-						if (((CD.GC) n.Tag).A == address)
+						if (((CD.Connector) n.Tag).A == address)
 						{
 							n3 = n;
 							k = n.Index;
@@ -1194,7 +1194,7 @@ namespace A
 						}
 					}
 
-					this.SelectGatewayNode(server.cki(address));
+					this.SelectGatewayNode(server.GetConnectorName(address));
 					gatewaysView.A(address);
 				}
 			}
@@ -1211,7 +1211,7 @@ namespace A
 				treeView.ImageList.Images.RemoveAt(treeView.ImageList.Images.Count - 1);
 			}
 
-			Dictionary<string, System.Drawing.Image> icons = server.cjr();
+			Dictionary<string, System.Drawing.Image> icons = server.GetPluginImages();
 			foreach (string key in icons.Keys)
 			{
 				treeView.ImageList.Images.Add(key, icons[key]);
@@ -1294,10 +1294,10 @@ namespace A
 					catch {}
 				}
 
-				clientContextMenuStrip.Items[0].Visible = server.ie.Count < maxClients;
-				gatewayContextMenuStrip.Items[0].Visible = server.id.Count < maxGateways;
+				clientContextMenuStrip.Items[0].Visible = server.Gateways.Count < maxClients;
+				gatewayContextMenuStrip.Items[0].Visible = server.Connectors.Count < maxGateways;
 
-				rootText = server.iw.A;
+				rootText = server.License.ProductName;
 				if (rootText.Contains(IG.A(9052)))
 				{
 					rootText = rootText.Substring(0, rootText.IndexOf(IG.A(9052)));
@@ -1307,12 +1307,12 @@ namespace A
 				this.BuildClientNodes();
 				this.BuildGatewayNodes();
 
-				manageNode = new System.Windows.Forms.TreeNode(UB.cjn(IG.A(72559)), 12, 12);
+				manageNode = new System.Windows.Forms.TreeNode(Localizer.GetString(IG.A(72559)), 12, 12);
 				manageNode.Name = IG.A(72323);
-				manageNode.Nodes.Add(IG.A(72618), UB.cjn(IG.A(72637)), 19, 19);
-				manageNode.Nodes.Add(IG.A(20970), UB.cjn(IG.A(72706)), 14, 14);
-				manageNode.Nodes.Add(IG.A(21319), UB.cjn(IG.A(72771)), 13, 13);
-				manageNode.Nodes.Add(IG.A(72842), UB.cjn(IG.A(72859)), 11, 11);
+				manageNode.Nodes.Add(IG.A(72618), Localizer.GetString(IG.A(72637)), 19, 19);
+				manageNode.Nodes.Add(IG.A(20970), Localizer.GetString(IG.A(72706)), 14, 14);
+				manageNode.Nodes.Add(IG.A(21319), Localizer.GetString(IG.A(72771)), 13, 13);
+				manageNode.Nodes.Add(IG.A(72842), Localizer.GetString(IG.A(72859)), 11, 11);
 				treeView.Nodes[0].Nodes.Add(manageNode);
 				treeView.Nodes[0].Expand();
 
@@ -1402,7 +1402,7 @@ namespace A
 				else if (e.Node.Name == IG.A(20970))
 				{
 					log = true;
-					logView.A(-6L);
+					logView.getMessages(-6L);
 				}
 				else if (e.Node.Name == IG.A(21319))
 				{
@@ -1417,12 +1417,12 @@ namespace A
 
 				if (e.Node.Name == IG.A(51814))
 				{
-					string address = ((CD.GC) e.Node.Tag).A;
+					string address = ((CD.Connector) e.Node.Tag).A;
 					OnRefreshTimerTick(this, EventArgs.Empty);
 
 					if (!pluginControls.cli(address))
 					{
-						messageLabel.Text = UB.cjn(IG.A(68054)) + ((CD.GC) e.Node.Tag).C;
+						messageLabel.Text = Localizer.GetString(IG.A(68054)) + ((CD.Connector) e.Node.Tag).C;
 					}
 
 					gatewaySelected = true;
@@ -1430,12 +1430,12 @@ namespace A
 
 				if (e.Node.Name == IG.A(51667))
 				{
-					string address = ((CD.FC) e.Node.Tag).A;
+					string address = ((CD.Gateway) e.Node.Tag).A;
 					OnRefreshTimerTick(this, EventArgs.Empty);
 
 					if (!pluginControls.A(address))
 					{
-						messageLabel.Text = UB.cjn(IG.A(67989)) + ((CD.FC) e.Node.Tag).C;
+						messageLabel.Text = Localizer.GetString(IG.A(67989)) + ((CD.Gateway) e.Node.Tag).C;
 					}
 
 					clientSelected = true;
@@ -1557,9 +1557,9 @@ namespace A
 
 			try
 			{
-				s = server.A();
+				s = server.GetConfigurationXml();
 				settings.chy(IG.A(56037), s);
-				server.A(s);
+				server.SetConfigurationXml(s);
 
 				try
 				{
@@ -1700,28 +1700,28 @@ namespace A
 				toolsToolStripMenuItem.DropDownItems.Clear();
 				toolStripButtons.Items.Clear();
 
-				System.Windows.Forms.ToolStripMenuItem i = new System.Windows.Forms.ToolStripMenuItem(UB.cjn(IG.A(71047)), imageList.Images[8], new EventHandler(this.OnAddClientClick), IG.A(70131));
+				System.Windows.Forms.ToolStripMenuItem i = new System.Windows.Forms.ToolStripMenuItem(Localizer.GetString(IG.A(71047)), imageList.Images[8], new EventHandler(this.OnAddClientClick), IG.A(70131));
 				serverToolStripMenuItem.DropDownItems.Add(i);
 
-				System.Windows.Forms.ToolStripButton j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(71047)), imageList.Images[8], new EventHandler(this.OnAddClientClick), IG.A(70131));
+				System.Windows.Forms.ToolStripButton j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(71047)), imageList.Images[8], new EventHandler(this.OnAddClientClick), IG.A(70131));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				j.Margin = new System.Windows.Forms.Padding(5, 0, 3, 0);
 				toolStripButtons.Items.Add(j);
 
-				if (maxClients <= server.ie.Count)
+				if (maxClients <= server.Gateways.Count)
 				{
 					i.Enabled = false;
 					j.Enabled = false;
 				}
 
-				i = new System.Windows.Forms.ToolStripMenuItem(UB.cjn(IG.A(72081)), imageList.Images[4], new EventHandler(this.OnAddGatewayClick), IG.A(70131));
+				i = new System.Windows.Forms.ToolStripMenuItem(Localizer.GetString(IG.A(72081)), imageList.Images[4], new EventHandler(this.OnAddGatewayClick), IG.A(70131));
 				serverToolStripMenuItem.DropDownItems.Add(i);
 
-				j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(72081)), imageList.Images[4], new EventHandler(this.OnAddGatewayClick), IG.A(70131));
+				j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(72081)), imageList.Images[4], new EventHandler(this.OnAddGatewayClick), IG.A(70131));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				toolStripButtons.Items.Add(j);
 
-				if (maxGateways <= server.id.Count)
+				if (maxGateways <= server.Connectors.Count)
 				{
 					i.Enabled = false;
 					j.Enabled = false;
@@ -1739,29 +1739,29 @@ namespace A
 				s.Margin = new System.Windows.Forms.Padding(10, 0, 10, 0);
 				toolStripButtons.Items.Add(s);
 
-				serverToolStripMenuItem.DropDownItems.Add(UB.cjn(IG.A(72986)), imageList.Images[15], new EventHandler(this.OnOptionsClick));
+				serverToolStripMenuItem.DropDownItems.Add(Localizer.GetString(IG.A(72986)), imageList.Images[15], new EventHandler(this.OnOptionsClick));
 
-				clientToolStripMenuItem.DropDownItems.Add(UB.cjn(IG.A(71421)), imageList.Images[10], new EventHandler(OnEditClientClick));
+				clientToolStripMenuItem.DropDownItems.Add(Localizer.GetString(IG.A(71421)), imageList.Images[10], new EventHandler(OnEditClientClick));
 
-				j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(71421)), imageList.Images[10], new EventHandler(OnEditClientClick), IG.A(51667));
+				j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(71421)), imageList.Images[10], new EventHandler(OnEditClientClick), IG.A(51667));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				toolStripButtons.Items.Add(j);
 
-				clientToolStripMenuItem.DropDownItems.Add(UB.cjn(IG.A(71633)), imageList.Images[9], new EventHandler(OnDeleteClientClick));
+				clientToolStripMenuItem.DropDownItems.Add(Localizer.GetString(IG.A(71633)), imageList.Images[9], new EventHandler(OnDeleteClientClick));
 
-				j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(71633)), imageList.Images[9], new EventHandler(OnDeleteClientClick), IG.A(51667));
+				j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(71633)), imageList.Images[9], new EventHandler(OnDeleteClientClick), IG.A(51667));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				toolStripButtons.Items.Add(j);
 
-				j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(71918)), imageList.Images[6], new EventHandler(OnEditGatewayClick), IG.A(51814));
+				j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(71918)), imageList.Images[6], new EventHandler(OnEditGatewayClick), IG.A(51814));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				toolStripButtons.Items.Add(j);
 
-				gatewayToolStripMenuItem.DropDownItems.Add(UB.cjn(IG.A(71918)), imageList.Images[6], new EventHandler(OnEditGatewayClick));
+				gatewayToolStripMenuItem.DropDownItems.Add(Localizer.GetString(IG.A(71918)), imageList.Images[6], new EventHandler(OnEditGatewayClick));
 
-				gatewayToolStripMenuItem.DropDownItems.Add(UB.cjn(IG.A(72211)), imageList.Images[5], new EventHandler(OnDeleteGatewayClick));
+				gatewayToolStripMenuItem.DropDownItems.Add(Localizer.GetString(IG.A(72211)), imageList.Images[5], new EventHandler(OnDeleteGatewayClick));
 
-				j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(72211)), imageList.Images[5], new EventHandler(OnDeleteGatewayClick), IG.A(51814));
+				j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(72211)), imageList.Images[5], new EventHandler(OnDeleteGatewayClick), IG.A(51814));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				toolStripButtons.Items.Add(j);
 
@@ -1770,7 +1770,7 @@ namespace A
 				s.Margin = new System.Windows.Forms.Padding(10, 0, 10, 0);
 				toolStripButtons.Items.Add(s);
 
-				j = new System.Windows.Forms.ToolStripButton(UB.cjn(IG.A(73049)), imageList.Images[1], new EventHandler(OnHelpContentsClick), IG.A(70131));
+				j = new System.Windows.Forms.ToolStripButton(Localizer.GetString(IG.A(73049)), imageList.Images[1], new EventHandler(OnHelpContentsClick), IG.A(70131));
 				j.DisplayStyle = ToolStripItemDisplayStyle.Image;
 				toolStripButtons.Items.Add(j);
 			}
@@ -1785,33 +1785,33 @@ namespace A
 			try 
 			{
 				bottomBar.C();
-				bottomBar.A(UB.cjn(IG.A(73096)));
+				bottomBar.A(Localizer.GetString(IG.A(73096)));
 
-				if (maxClients > server.ie.Count)
+				if (maxClients > server.Gateways.Count)
 				{
-					bottomBar.A(UB.cjn(IG.A(71047)), (string) null, imageList.Images[8], new EventHandler(this.OnAddClientClick));
+					bottomBar.A(Localizer.GetString(IG.A(71047)), (string) null, imageList.Images[8], new EventHandler(this.OnAddClientClick));
 				}
 
-				if (maxGateways > server.id.Count)
+				if (maxGateways > server.Connectors.Count)
 				{
-					bottomBar.A(UB.cjn(IG.A(72081)), (string) null, imageList.Images[4], new EventHandler(this.OnAddGatewayClick));
+					bottomBar.A(Localizer.GetString(IG.A(72081)), (string) null, imageList.Images[4], new EventHandler(this.OnAddGatewayClick));
 				}
 
-				bottomBar.A(UB.cjn(IG.A(72986)), (string) null, imageList.Images[15], new EventHandler(this.OnOptionsClick));
+				bottomBar.A(Localizer.GetString(IG.A(72986)), (string) null, imageList.Images[15], new EventHandler(this.OnOptionsClick));
 
-				if (server.iw.mj != CD.YC.C)
+				if (server.License.Type != CD.LicenseType.C)
 				{
-					bottomBar.A(UB.cjn(IG.A(73149)), (string) null, imageList.Images[16], new EventHandler(OnBuyLicenseClick));
-					bottomBar.A(UB.cjn(IG.A(73202)), (string) null, (System.Drawing.Image) null, new EventHandler(this.OnInstallLicenseClick));
+					bottomBar.A(Localizer.GetString(IG.A(73149)), (string) null, imageList.Images[16], new EventHandler(OnBuyLicenseClick));
+					bottomBar.A(Localizer.GetString(IG.A(73202)), (string) null, (System.Drawing.Image) null, new EventHandler(this.OnInstallLicenseClick));
 				}	
 
-				bottomBar.B(UB.cjn(IG.A(73273)), IG.A(51667));
-				bottomBar.A(UB.cjn(IG.A(71421)), IG.A(51667), imageList.Images[10], new EventHandler(OnEditClientClick));
-				bottomBar.A(UB.cjn(IG.A(71633)), IG.A(51667), imageList.Images[9], new EventHandler(OnDeleteClientClick));
+				bottomBar.B(Localizer.GetString(IG.A(73273)), IG.A(51667));
+				bottomBar.A(Localizer.GetString(IG.A(71421)), IG.A(51667), imageList.Images[10], new EventHandler(OnEditClientClick));
+				bottomBar.A(Localizer.GetString(IG.A(71633)), IG.A(51667), imageList.Images[9], new EventHandler(OnDeleteClientClick));
 
-				bottomBar.B(UB.cjn(IG.A(73340)), IG.A(51814));
-				bottomBar.A(UB.cjn(IG.A(71918)), IG.A(51814), imageList.Images[6], new EventHandler(OnEditGatewayClick));
-				bottomBar.A(UB.cjn(IG.A(72211)), IG.A(51814), imageList.Images[5], new EventHandler(OnDeleteGatewayClick));
+				bottomBar.B(Localizer.GetString(IG.A(73340)), IG.A(51814));
+				bottomBar.A(Localizer.GetString(IG.A(71918)), IG.A(51814), imageList.Images[6], new EventHandler(OnEditGatewayClick));
+				bottomBar.A(Localizer.GetString(IG.A(72211)), IG.A(51814), imageList.Images[5], new EventHandler(OnDeleteGatewayClick));
 			}
 			catch (System.Exception ex)
 			{
@@ -1827,36 +1827,36 @@ namespace A
 			{
 				if (license != currentLicense)
 				{
-					server.M(license);
-					buyLicenseToolStripMenuItem.Visible = !(server.iw.mj == CD.YC.C);
+					server.SetLicenseXml(license);
+					buyLicenseToolStripMenuItem.Visible = !(server.License.Type == CD.LicenseType.C);
 
-					maxGateways = server.iw.mm;
+					maxGateways = server.License.MaxConnectors;
 					if (maxGateways < 0)
 					{
 						maxGateways = int.MaxValue;
 					}
 
-					maxClients = server.iw.ml;
+					maxClients = server.License.MaxGateways;
 					if (maxClients < 0)
 					{
 						maxClients = int.MaxValue;
 					}
 
 					string title;
-					if (server.iw.mj == CD.YC.C)
+					if (server.License.Type == CD.LicenseType.C)
 					{
-						if (server.iw.F != "")
+						if (server.License.Organization != "")
 						{
-							title = server.iw.A + IG.A(59904) + UB.cjn(IG.A(73411)) + server.iw.F;
+							title = server.License.ProductName + IG.A(59904) + Localizer.GetString(IG.A(73411)) + server.License.Organization;
 						}
 						else
 						{
-							title = server.iw.A + IG.A(59904) + UB.cjn(IG.A(73411)) + server.iw.G;
+							title = server.License.ProductName + IG.A(59904) + Localizer.GetString(IG.A(73411)) + server.License.Name;
 						}
 					}
 					else
 					{
-						title = server.iw.A + IG.A(59904) + server.iw.I;
+						title = server.License.ProductName + IG.A(59904) + server.License.Edition;
 					}
 
 					if (Text != title)
@@ -1877,7 +1877,7 @@ namespace A
 
 					string configuration = settings.A(IG.A(55102), "");
 					string extraConfiguration = settings.A(IG.A(73466), "");
-					server.A(configuration, extraConfiguration);
+					server.SetSettingsXml(configuration, extraConfiguration);
 
 					currentLicense = license;
 					res = true;
@@ -2076,8 +2076,8 @@ namespace A
 			try
 			{
 				H dialog = new H();
-				dialog.A(UB.cjn(IG.A(73599)));
-				dialog.B(UB.cjn(IG.A(73688)));
+				dialog.A(Localizer.GetString(IG.A(73599)));
+				dialog.B(Localizer.GetString(IG.A(73688)));
 				dialog.C(IG.A(73763));
 
 				if (dialog.A(FindForm()) == DialogResult.OK)
@@ -2088,7 +2088,7 @@ namespace A
 					}
 					catch
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2103,8 +2103,8 @@ namespace A
 			try
 			{
 				H dialog = new H();
-				dialog.A(UB.cjn(IG.A(73599)));
-				dialog.B(UB.cjn(IG.A(73786)));
+				dialog.A(Localizer.GetString(IG.A(73599)));
+				dialog.B(Localizer.GetString(IG.A(73786)));
 				dialog.C(IG.A(73867));
 
 				if (dialog.A(FindForm()) == DialogResult.OK)
@@ -2115,7 +2115,7 @@ namespace A
 					}
 					catch
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2130,8 +2130,8 @@ namespace A
 			try
 			{
 				H dialog = new H();
-				dialog.A(UB.cjn(IG.A(73599)));
-				dialog.B(UB.cjn(IG.A(73896)));
+				dialog.A(Localizer.GetString(IG.A(73599)));
+				dialog.B(Localizer.GetString(IG.A(73896)));
 				dialog.C(IG.A(73975));
 
 				if (dialog.A(FindForm()) == DialogResult.OK)
@@ -2142,7 +2142,7 @@ namespace A
 					}
 					catch
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2205,16 +2205,16 @@ namespace A
 			{
 				dialog = new ZE(server, optionsFolder, settings, securityProtocolsSet, tls13Enabled, information);
 				dialog.A(clientDataFolder);
-				dialog.A(server.ih);
+				dialog.A(server.Settings);
 
 				if (dialog.ShowDialog() == DialogResult.OK)
 				{
-					server.ih = dialog.A();
-					configuration = server.F();
+					server.Settings = dialog.A();
+					configuration = server.GetSettingsXml();
 
 					culture = (CultureInfo) Thread.CurrentThread.CurrentCulture.Clone();
-					culture.DateTimeFormat.ShortDatePattern = server.ih.F;
-					culture.DateTimeFormat.LongTimePattern = server.ih.G;
+					culture.DateTimeFormat.ShortDatePattern = server.Settings.DateFormat;
+					culture.DateTimeFormat.LongTimePattern = server.Settings.TimeFormat;
 					Thread.CurrentThread.CurrentCulture = culture;
 
 					settings.chy(IG.A(55102), configuration);
@@ -2238,9 +2238,9 @@ namespace A
 			{
 				if (treeView.SelectedNode != null)
 				{
-					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.FC))
+					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Gateway))
 					{
-						this.EditClient(((CD.FC) treeView.SelectedNode.Tag).A);
+						this.EditClient(((CD.Gateway) treeView.SelectedNode.Tag).A);
 						OnRefreshTimerTick(this, EventArgs.Empty);
 					}
 				}
@@ -2257,9 +2257,9 @@ namespace A
 			{
 				if (treeView.SelectedNode != null)
 				{
-					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.FC))
+					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Gateway))
 					{
-						this.DeleteClient(((CD.FC) treeView.SelectedNode.Tag).A);
+						this.DeleteClient(((CD.Gateway) treeView.SelectedNode.Tag).A);
 					}
 				}
 			}
@@ -2275,9 +2275,9 @@ namespace A
 			{
 				if (treeView.SelectedNode != null)
 				{
-					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.GC))
+					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Connector))
 					{
-						EditGateway(((CD.GC) treeView.SelectedNode.Tag).A);
+						EditGateway(((CD.Connector) treeView.SelectedNode.Tag).A);
 					}
 				}
 			}
@@ -2293,9 +2293,9 @@ namespace A
 			{
 				if (treeView.SelectedNode != null)
 				{
-					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.GC))
+					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Connector))
 					{
-						this.DeleteGateway(((CD.GC) treeView.SelectedNode.Tag).A);
+						this.DeleteGateway(((CD.Connector) treeView.SelectedNode.Tag).A);
 					}
 				}
 			}
@@ -2313,7 +2313,7 @@ namespace A
 			}
 			catch (System.Exception)
 			{
-				MessageBox.Show(IG.A(74055), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(IG.A(74055), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 			}
 		}
 
@@ -2323,13 +2323,13 @@ namespace A
 			{
 				if (service.Status != ServiceControllerStatus.Running)
 				{
-					MessageBox.Show(UB.cjn(IG.A(74112)) + server.iw.B, server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(Localizer.GetString(IG.A(74112)) + server.License.ShortName, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 				else
 				{
 					I dialog = new I();
-					dialog.A(UB.cjn(IG.A(74189)));
-					dialog.B(UB.cjn(IG.A(74272)));
+					dialog.A(Localizer.GetString(IG.A(74189)));
+					dialog.B(Localizer.GetString(IG.A(74272)));
 
 					if (dialog.A(FindForm()) == DialogResult.OK)
 					{
@@ -2352,18 +2352,18 @@ namespace A
 								}
 								catch {}
 
-								m = UB.cjn(IG.A(74398)) + server.iw.B;
-								MessageBox.Show(m, server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+								m = Localizer.GetString(IG.A(74398)) + server.License.ShortName;
+								MessageBox.Show(m, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 							}
 							else
 							{
-								m = UB.cjn(IG.A(74447)) + server.iw.B;
-								MessageBox.Show(m, server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								m = Localizer.GetString(IG.A(74447)) + server.License.ShortName;
+								MessageBox.Show(m, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							}
 						}
 						catch
 						{
-							MessageBox.Show(IG.A(2573) + dialog.C(), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							MessageBox.Show(IG.A(2573) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
 					}
 				}
@@ -2527,12 +2527,12 @@ namespace A
 
 					if (treeView.SelectedNode.Name == IG.A(51667))
 					{
-						string address = ((CD.FC) treeView.SelectedNode.Tag).A;
+						string address = ((CD.Gateway) treeView.SelectedNode.Tag).A;
 						OpenClientControl(address, status);
 					}
 					else if (treeView.SelectedNode.Name == IG.A(51814))
 					{
-						string address = ((CD.GC) treeView.SelectedNode.Tag).A;
+						string address = ((CD.Connector) treeView.SelectedNode.Tag).A;
 						this.OpenGatewayControl(address, status);
 					}
 					else if (treeView.SelectedNode.Name == IG.A(72618))
@@ -2541,7 +2541,7 @@ namespace A
 					}
 					else if (treeView.SelectedNode.Name == IG.A(20970))
 					{
-						logView.A();
+						logView.refreshMessages();
 					}
 					else if (treeView.SelectedNode.Name == IG.A(21319))
 					{
@@ -2555,9 +2555,9 @@ namespace A
 
 				if (ApplyLicense(license))
 				{
-					server.ckz();
-					server.L();
-					server.A((WeldadorMessageServer.IPluginHost)this);
+					server.LoadGatewayUserInterfaces();
+					server.LoadConnectorUserInterfaces();
+					server.SetPluginHost((WeldadorMessageServer.IPluginHost)this);
 					pluginControls = new FE(server, messageStore, logStore, settings, statusHandler);
 
 					this.BuildToolBar();
@@ -2576,8 +2576,8 @@ namespace A
 		{
 			try
 			{
-				CD.FC conn;
-				CD.GC gate;
+				CD.Gateway conn;
+				CD.Connector gate;
 				int iconIndex;
 
 				foreach (System.Windows.Forms.TreeNode n in nodes)
@@ -2588,10 +2588,10 @@ namespace A
 					}
 					else if (n.Name == IG.A(51667))
 					{
-						conn = (CD.FC) n.Tag;
+						conn = (CD.Gateway) n.Tag;
 						iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59373));
 
-						foreach (CD.KC aa in server.il.lj)
+						foreach (CD.ConnectionStatus aa in server.Status.GatewayStatus)
 						{
 							if (aa.A == conn.A)
 							{
@@ -2610,10 +2610,10 @@ namespace A
 					}
 					else if (n.Name == IG.A(51814))
 					{
-						gate = (CD.GC) n.Tag;
+						gate = (CD.Connector) n.Tag;
 						iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59373));
 
-						foreach (CD.KC aa in server.il.lk)
+						foreach (CD.ConnectionStatus aa in server.Status.ConnectorStatus)
 						{
 							if (aa.A == gate.A)
 							{
@@ -2677,31 +2677,31 @@ namespace A
 
 		private void ApplyStatus(string status, string license)
 		{
-			DateTime clientsChanged = server.il.lc;
-			DateTime configurationChanged = server.il.ld;
+			DateTime clientsChanged = server.Status.lc;
+			DateTime configurationChanged = server.Status.ld;
 
 			try
 			{
-				server.ckj(status);
+				server.SetStatisticsXml(status);
 
 				string configuration;
-				if (server.il.lc != clientsChanged)
+				if (server.Status.lc != clientsChanged)
 				{
 					configuration = settings.A(IG.A(56037), "");
-					server.A(configuration);
+					server.SetConfigurationXml(configuration);
 				}
 
-				if (server.il.ld != configurationChanged)
+				if (server.Status.ld != configurationChanged)
 				{
 					configuration = settings.A(IG.A(55102), "");
 					string extraConfiguration = settings.A(IG.A(73466), "");
-					server.A(configuration, extraConfiguration);
+					server.SetSettingsXml(configuration, extraConfiguration);
 				}
 
-				if (lastStatus != server.il.F)
+				if (lastStatus != server.Status.Names)
 				{
 					this.UpdateNodeIcons(treeView.Nodes);
-					lastStatus = server.il.F;
+					lastStatus = server.Status.Names;
 					panelTop.Invalidate();
 				}
 
@@ -2722,11 +2722,11 @@ namespace A
 				{
 					if (e.Node.Tag != null)
 					{
-						if (e.Node.Tag.GetType() == typeof(CD.FC))
+						if (e.Node.Tag.GetType() == typeof(CD.Gateway))
 						{
 							OnEditClientClick(sender, EventArgs.Empty);
 						}
-						else if (e.Node.Tag.GetType() == typeof(CD.GC))
+						else if (e.Node.Tag.GetType() == typeof(CD.Connector))
 						{
 							OnEditGatewayClick(sender, EventArgs.Empty);
 						}
@@ -2808,7 +2808,7 @@ namespace A
 		{
 			try
 			{
-				if (server.iw.mj != CD.YC.C)
+				if (server.License.Type != CD.LicenseType.C)
 				{
 					RD dialog = new RD(server);
 					dialog.ShowDialog();
@@ -2817,11 +2817,11 @@ namespace A
 					{
 						try
 						{
-							Process.Start(server.iw.D);
+							Process.Start(server.License.SupportUrl);
 						}
 						catch (Win32Exception)
 						{
-							MessageBox.Show(IG.A(60238), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							MessageBox.Show(IG.A(60238), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
 					}
 					else if (dialog.A() == RD.QD.C)
@@ -2830,9 +2830,9 @@ namespace A
 					}
 				}
 
-				if (server.ie.Count == 0)
+				if (server.Gateways.Count == 0)
 				{
-					if (server.id.Count == 0 && maxClients > 0 && maxGateways > 0)
+					if (server.Connectors.Count == 0 && maxClients > 0 && maxGateways > 0)
 					{
 						this.EditConfiguration();
 					}
@@ -2849,9 +2849,9 @@ namespace A
 			try
 			{
 				H dialog = new H();
-				dialog.A(UB.cjn(IG.A(74945)));
+				dialog.A(Localizer.GetString(IG.A(74945)));
 				dialog.C(IG.A(75020));
-				dialog.B(UB.cjn(IG.A(75055)));
+				dialog.B(Localizer.GetString(IG.A(75055)));
 
 				if (dialog.A(FindForm()) == DialogResult.OK)
 				{
@@ -2866,7 +2866,7 @@ namespace A
 					}
 					catch (System.Exception)
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.iw.B, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2947,7 +2947,7 @@ namespace A
 
 		private void OnBuyLicenseClick(object sender, System.EventArgs e) 
 		{
-			Process.Start(server.iw.D);
+			Process.Start(server.License.SupportUrl);
 		}
 
 		public void PostMessageToHost(Hashtable message)
@@ -2988,11 +2988,11 @@ namespace A
 					{
 						if (k == IG.A(51667))
 						{
-							server.A(v, dm);
+							server.SetGatewayUserInterfaceValues(v, dm);
 						}
 						else if (k == IG.A(51814))
 						{
-							server.C(v, dm);
+							server.SetConnectorUserInterfaceValues(v, dm);
 						}
 					}
 				}
@@ -3082,12 +3082,12 @@ namespace A
 		{
 			WD loginForm;
 			DialogResult res;
-			FD checker = new FD("", server.ih.D);
+			FD checker = new FD("", server.Settings.InstallationId);
 			string reference = IG.A(59596);
 
 			try
 			{
-				if (server.ih.kp)
+				if (server.Settings.kp)
 				{
 					loginForm = new WD();
 					res = loginForm.ShowDialog();
