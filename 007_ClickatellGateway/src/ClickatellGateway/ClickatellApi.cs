@@ -75,7 +75,8 @@ namespace ClickatellGateway
 
         #region Clickatell Platform REST API methods
 
-        static private string clickatellSendMessageUri = "https://platform.clickatell.com/messages";
+        // The environment variable CLICKATELL_PLATFORM_URI points the send at another server (a stand-in on this machine).
+        static private string clickatellSendMessageUri => Environment.GetEnvironmentVariable("CLICKATELL_PLATFORM_URI") ?? "https://platform.clickatell.com/messages";
 
         public static SendResult
             platformRestApiSendMessage(string restApiKey, string toAddress, string fromAddress, string message,

@@ -7,7 +7,7 @@ using System.IO;
 using System.Web;
 using System.Diagnostics;
 using Weldador;
-using Weldador.Accounting;
+using static Weldador.Accounting;
 
 namespace ClickatellGateway
 {

@@ -324,7 +324,7 @@ namespace ClickatellGateway
 			PluginData.GatewayInfo gatewayInfo = new PluginData.GatewayInfo();
             // The new GatewayInfo is used only for its default host. The credentials come straight
             // from the text boxes.
-            string clickatellAuthenticationString = ClickatellGateway.ClickatellGatewayTest.MakeClickatellAuthenticationString(gatewayInfo.host, apiIdTextBox.Text, userNameTextBox.Text, passwordTextBox.Text);
+            string clickatellAuthenticationString = ClickatellGatewayTest.MakeClickatellAuthenticationString(gatewayInfo.host, apiIdTextBox.Text, userNameTextBox.Text, passwordTextBox.Text);
 
             Hashtable hashtable = new Hashtable();
 
@@ -425,7 +425,7 @@ namespace ClickatellGateway
 		private void InitializeComponent()
 		{
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ClickatellGateway.ClickatellGatewayWizardPages));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ClickatellGatewayWizardPages));
             this.tabControl = new System.Windows.Forms.TabControl();
             this.selectApiTabPage = new System.Windows.Forms.TabPage();
             this.communicatorCentralApiRadioButton = new System.Windows.Forms.RadioButton();
