@@ -734,7 +734,7 @@ public static readonly string GsmEscapeCharSet = "          \u000C         ^    
 			xmlWriter.WriteElementString("Revision", statistics.revision);
 			xmlWriter.WriteElementString("IMEI", statistics.imei);
 			xmlWriter.WriteElementString("NetworkSignalStrength", statistics.lastSignalQuality);
-			xmlWriter.WriteElementString("RSSI", statistics.lastRssi.ToString());
+			xmlWriter.WriteElementString("LastRSSI", statistics.lastRssi.ToString());
 			xmlWriter.WriteElementString("SignalQualityNoSignal", statistics.signalQualityNoSignal.ToString());
 			xmlWriter.WriteElementString("SignalQualityLow", statistics.signalQualityLow.ToString());
 			xmlWriter.WriteElementString("SignalQualityAverage", statistics.signalQualityAverage.ToString());
@@ -985,6 +985,7 @@ public static readonly string GsmEscapeCharSet = "          \u000C         ^    
         public enum CombineReceivedMessagesOptions
         {
             No = 0,
+            None = No,
             Yes = 1,
             Binary = 2
         }
@@ -1008,7 +1009,8 @@ public static readonly string GsmEscapeCharSet = "          \u000C         ^    
             Normal = 0,
             BasicPDUMode = 1,
             BasicTextMode = 2,
-            Enhanced = 3
+            Enhanced = 3,
+            AdvancedPDUMode = 4
         }
 
 		/// <summary>
@@ -1017,6 +1019,7 @@ public static readonly string GsmEscapeCharSet = "          \u000C         ^    
 		public enum RebootOptions
 		{
 			ResetOnly = 0,
+			RebootModem = ResetOnly,
 			FullReboot = 1,
 			IgnoreError = 2
 		}
