@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Weldador.SerialPort;
 using System.Windows.Forms;
 
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector
 {
@@ -52,6 +52,7 @@ namespace ProtocolConnector
     public enum SNPPState
     {
       Idle,
+      Connect = Idle,
       WaitForCommand,
       WaitForData
     }
@@ -70,6 +71,7 @@ namespace ProtocolConnector
     public enum ModemState
     {
       Idle,
+      Initial = Idle,
       WaitForResetResponse,
       WaitForInitResponse,
       /// <summary>

@@ -3,8 +3,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Collections;
 using System.Text;
-using PluginData;
-using PluginInstance;
+using static ProtocolConnector.PluginData;
 using Weldador;
 
 

@@ -171,6 +171,7 @@ namespace ProtocolConnector
 		public enum ESPAStatusResponseMode
 		{
 			NoResponse,
+			NeverRespond = NoResponse,
 			AlwaysPositive,
 			PositiveWhenSent,
 			PositiveWhenReceived,
@@ -186,6 +187,7 @@ namespace ProtocolConnector
 		public enum ModemConnectionBreakType
 		{
 			Automatic,
+			Auto = Automatic,
 			NO_CARRIER,
 			DataCarrierDetect,
 			None,
@@ -194,6 +196,8 @@ namespace ProtocolConnector
 		public enum PasswordListType
 		{
 			Anonymous,
+			NoPasswordCheck = Anonymous,
+			None = Anonymous,
 			HTTPCallback,
 			WebConnector,
 		}
@@ -201,6 +205,7 @@ namespace ProtocolConnector
 		public enum ProtocolType
 		{
 			ESPA444,
+			ESPA = ESPA444,
 			TAP,
 			UCP,
 			SNPP,

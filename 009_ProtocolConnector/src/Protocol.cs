@@ -1,7 +1,7 @@
 using Weldador.SerialPort;
 using System.Windows.Forms;
 
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector
 {		

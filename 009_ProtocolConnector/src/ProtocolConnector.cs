@@ -4,7 +4,7 @@ using System.Text;
 using System.Collections;
 using System.IO;
 using Weldador;
-using Weldador.PluginThread;
+using static Weldador.PluginThread;
 
 namespace ProtocolConnector
 {

@@ -199,7 +199,7 @@ namespace ProtocolConnector
                 // strings must match the Category attributes exactly, including the leading tab.
                 // The tab sorts "General" ahead of the other categories in the grid.
                 this.advancedPropertyGrid.SetBrowsableAttributes(new string[] { "\tGeneral", "ESPA 4.4.4 protocol" });
-                tabControl.TabPages[2].Text = "ESPA protocol";
+                tabControl.TabPages[0].Text = "ESPA protocol";
 
                 this.protocolEspaGroupBox.Show();
                 this.protocolGenericGroupBox.Hide();
@@ -217,7 +217,7 @@ namespace ProtocolConnector
             else if (this.connectorConfiguration.protocolType == PluginData.ProtocolType.SNPP)
             {
                 this.advancedPropertyGrid.SetBrowsableAttributes(new string[] { "\tGeneral", "Connection" });
-                tabControl.TabPages[2].Text = "SNPP protocol";
+                tabControl.TabPages[0].Text = "SNPP protocol";
 
                 this.protocolGenericGroupBox.Text = "SNPP server";
                 this.protocolGenericGroupBox.Show();
@@ -226,7 +226,7 @@ namespace ProtocolConnector
             else if (this.connectorConfiguration.protocolType == PluginData.ProtocolType.TAP)
             {
                 this.advancedPropertyGrid.SetBrowsableAttributes(new string[] { "\tGeneral", "Connection", "Modem" });
-                tabControl.TabPages[2].Text = "TAP protocol";
+                tabControl.TabPages[0].Text = "TAP protocol";
 
                 this.protocolGenericGroupBox.Text = "TAP server";
                 this.protocolGenericGroupBox.Show();
@@ -235,7 +235,7 @@ namespace ProtocolConnector
             else if (this.connectorConfiguration.protocolType == PluginData.ProtocolType.UCP)
             {
                 this.advancedPropertyGrid.SetBrowsableAttributes(new string[] { "\tGeneral", "Connection", "Modem" });
-                tabControl.TabPages[2].Text = "UCP protocol";
+                tabControl.TabPages[0].Text = "UCP protocol";
 
                 this.protocolGenericGroupBox.Text = "UCP server";
                 this.protocolGenericGroupBox.Show();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using PluginInterface;
 using System.Drawing;
 using System.ComponentModel;
 using Weldador;

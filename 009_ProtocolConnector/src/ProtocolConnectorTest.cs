@@ -8,7 +8,6 @@ using System.Threading;
 using System.Data;
 using System.Data.SQLite;
 using System.Windows.Forms;
-using PluginInterface;
 
 namespace ProtocolConnector
 {

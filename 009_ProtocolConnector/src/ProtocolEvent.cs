@@ -2,7 +2,7 @@ using System;
 using Weldador.SerialPort;
 using System.Windows.Forms;
 
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Weldador.SerialPort;
 using System.Windows.Forms;
 
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector
 {
@@ -323,8 +323,8 @@ namespace ProtocolConnector
 			string[] portSettings = connectionString.Split(':', ',');
 			if (portSettings.Length > 2)
 			{
-				// Only "e" and "m" are recognised; any other parity letter, including "o", gives
-				// None.
+				// Only "o", "e" and "m" are recognised; any other parity letter gives None.
+				if (portSettings[2]=="o") returnValue = Parity.Odd;
 				if (portSettings[2]=="e") returnValue = Parity.Even;
 				if (portSettings[2]=="m") returnValue = Parity.Mark;
 			}

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 using Weldador;
 using Weldador.SerialPort;
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector
 {

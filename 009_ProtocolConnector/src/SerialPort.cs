@@ -2,7 +2,7 @@ using System.Net.Sockets;
 using System.IO.Ports;
 
 using Weldador;
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 
 #region Interface
@@ -85,62 +85,6 @@ namespace ProtocolConnector
 		/// Reloads special global options not applied directly.
 		/// </summary>
 		void ReloadGlobalOptions();
-	}
-}
-
-#endregion
-
-#region SerialPort
-
-namespace Weldador.SerialPort
-{
-	// Information about parity bits
-	[System.Reflection.Obfuscation(Exclude=true)]
-	public enum Parity : byte
-	{
-		None = 0,
-		Odd = 1,
-		Even = 2,
-		Mark = 3,
-		Space = 4
-	}
-
-	// Information about stop bits
-	[System.Reflection.Obfuscation(Exclude=true)]
-	public enum StopBits : byte
-	{
-		One = 0,
-		OnePointFive = 1,
-		Two = 2
-	}
-
-	// Information about handshakes
-	[System.Reflection.Obfuscation(Exclude=true)]
-	public enum Handshake
-	{
-		None = 0,
-		XOnXOff = 1,
-		RequestToSend = 2,
-		RequestToSendXOnXOff = 3
-	}
-
-	// Information about rts control
-	[System.Reflection.Obfuscation(Exclude=true)]
-	public enum RtsControl
-	{
-		Disable = 0,
-		Enable = 1,
-		Handshake = 2,
-		Toggle = 3
-	}
-
-	// Information about dtr control
-	[System.Reflection.Obfuscation(Exclude=true)]
-	public enum DtrControl
-	{
-		Disable = 0,
-		Enable = 1,
-		Handshake = 2
 	}
 }
 

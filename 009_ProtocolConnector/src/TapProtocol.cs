@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using Weldador;
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector {
 	public class TapProtocol : IProtocolInterface {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 
 using Weldador;
-using PluginData;
+using static ProtocolConnector.PluginData;
 
 namespace ProtocolConnector
 {
