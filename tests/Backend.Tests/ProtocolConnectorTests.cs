@@ -40,6 +40,13 @@ namespace Backend.Tests
             readonly NetworkStream stream;
             public string Received = "";
 
+            public Peer(TcpClient accepted)
+            {
+                client = accepted;
+                stream = client.GetStream();
+                stream.ReadTimeout = 10000;
+            }
+
             public Peer(int port)
             {
                 DateTime end = DateTime.Now.AddSeconds(10);
@@ -104,6 +111,164 @@ namespace Backend.Tests
                 harness.Post(PluginHarness.Packet("PacketName", "MessageOutResult", "StatusCode", "200", "MessageGuid", (string)messageOut["MessageGuid"]));
                 harness.WaitFor(p => (p["PacketName"] as string) == "Statistics" && ((string)p["Statistics"]).Contains("<SentMessages>1<"));
             }
+        }
+
+        /// <summary>A UCP packet framed with STX/ETX, its length and checksum filled in.</summary>
+        internal static string UcpPacket(string transaction, string operation, params string[] data)
+        {
+            string body = "/O/" + operation + "/" + string.Join("/", data) + "/";
+            string packet = transaction + "/" + (transaction.Length + 6 + body.Length + 2).ToString("D5") + body;
+            int sum = 0;
+            foreach (char c in packet)
+                sum += c;
+            return "\x02" + packet + (sum & 0xFF).ToString("X2") + "\x03";
+        }
+
+        [Fact]
+        public void UcpSubmitBecomesMessageOutAndIsAcknowledged()
+        {
+            int port;
+            using (PluginHarness harness = StartServer(PluginData.ProtocolType.UCP, out port))
+            using (Peer peer = new Peer(port))
+            {
+                string[] fields = new string[33];
+                for (int i = 0; i < fields.Length; i++)
+                    fields[i] = "";
+                fields[0] = "5551234";
+                fields[1] = "100";
+                fields[18] = "3";
+                fields[20] = BitConverter.ToString(Encoding.ASCII.GetBytes("Hello UCP")).Replace("-", "");
+                peer.Send(UcpPacket("01", "51", fields));
+                peer.Expect("/R/51/A//");
+
+                Hashtable messageOut = WaitForMessageOut(harness);
+                Assert.Equal("5551234", messageOut["To"]);
+                Assert.Equal("Hello UCP", messageOut["Message"]);
+            }
+        }
+
+        /// <summary>A TAP block: STX, fields ended by CR, ETX, then the three-character checksum and CR.</summary>
+        internal static string TapBlock(string pagerId, string message, bool goodChecksum = true)
+        {
+            string block = "\x02" + pagerId + "\r" + message + "\r\x03";
+            int sum = 0;
+            foreach (char c in block)
+                sum += c & 0x7F;
+            if (!goodChecksum)
+                sum++;
+            return block + (char)(48 + ((sum >> 8) & 0x0F)) + (char)(48 + ((sum >> 4) & 0x0F)) + (char)(48 + (sum & 0x0F)) + "\r";
+        }
+
+        [Fact]
+        public void TapBlockWithBadChecksumIsRejectedAndGoodOneBecomesMessageOut()
+        {
+            int port;
+            using (PluginHarness harness = StartServer(PluginData.ProtocolType.TAP, out port))
+            using (Peer peer = new Peer(port))
+            {
+                peer.Send("\r");
+                peer.Expect("ID=");
+                peer.Send("\x1bPG1\r");
+                peer.Expect("\x1b[p\r");
+                peer.Send(TapBlock("5551234", "Hello TAP", false));
+                peer.Expect("514 Checksum error");
+                peer.Send(TapBlock("5551234", "Hello TAP"));
+                peer.Expect("213 Message(s) accepted");
+
+                Hashtable messageOut = WaitForMessageOut(harness);
+                Assert.Equal("5551234", messageOut["To"]);
+                Assert.Equal("Hello TAP", messageOut["Message"]);
+                Assert.Single(harness.Seen, p => (p["PacketName"] as string) == "MessageOut");
+            }
+        }
+
+        [Fact]
+        public void SnppLoginWithWrongPasswordIsRefused()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "backend-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string passwordFile = Path.Combine(folder, "passwords.txt");
+            File.WriteAllText(passwordFile, "pager\tsecret\t" + BCrypt.Net.BCrypt.HashPassword("secret<PASSWORD_SALT>") + "\n");
+            Hashtable extra = PluginHarness.Packet("UsernamePasswordFileList",
+                "<UsernamePasswordFileList><UsernamePasswordFile><Name>Web</Name><ConnectorId>web1</ConnectorId><File>" + passwordFile + "</File></UsernamePasswordFile></UsernamePasswordFileList>");
+            int port;
+            using (PluginHarness harness = StartServer(PluginData.ProtocolType.SNPP, out port, info =>
+                {
+                    info.passwordListType = PluginData.PasswordListType.WebConnector;
+                    info.passwordListWebConnectorId = "web1";
+                }, extra))
+            {
+                using (Peer peer = new Peer(port))
+                {
+                    peer.Expect("220 ");
+                    peer.Send("PAGE 5551234\r\n");
+                    peer.Expect("550 Error, login (LOGI) required");
+                    peer.Send("LOGI pager wrong\r\n");
+                    peer.Expect("421 Authentication error");
+                }
+                using (Peer peer = new Peer(port))
+                {
+                    peer.Expect("220 ");
+                    peer.Send("LOGI pager secret\r\n");
+                    peer.Expect("250 Login accepted");
+                }
+            }
+        }
+
+        [Fact]
+        public void EspaCallOnTcpLineBecomesMessageOut()
+        {
+            TcpListener central = new TcpListener(System.Net.IPAddress.Loopback, 0);
+            central.Start();
+            try
+            {
+                int port = ((System.Net.IPEndPoint)central.LocalEndpoint).Port;
+                PluginData.ConnectorInfo info = new PluginData.ConnectorInfo();
+                info.protocolType = PluginData.ProtocolType.ESPA444;
+                info.connectionType = PluginData.ConnectionType.IPClient;
+                info.ipClientConnectionString = "127.0.0.1:" + port;
+                using (PluginHarness harness = new PluginHarness(new ProtocolConnectorPluginThread()))
+                {
+                    harness.Start(Configuration(info), "ConnectorName");
+                    DateTime end = DateTime.Now.AddSeconds(15);
+                    while (!central.Pending() && DateTime.Now < end)
+                        System.Threading.Thread.Sleep(50);
+                    using (Peer device = new Peer(central.AcceptTcpClient()))
+                    {
+                        // The master polls, then selects device 2, which answers ACK.
+                        device.Send("1\x05" + "2\x05");
+                        device.Expect("\x06");
+                        string block = "1\x02" + "1\x1f" + "100\x1e" + "2\x1f" + "Fire alarm\x03";
+                        char checksum = (char)0;
+                        foreach (char c in block)
+                            checksum ^= c;
+                        device.Send("\x01" + block + (char)(checksum & 0x7F));
+                        device.Expect("\x06\x06");
+
+                        Hashtable messageOut = WaitForMessageOut(harness);
+                        Assert.Equal("100", messageOut["To"]);
+                        Assert.Equal("Fire alarm", messageOut["Message"]);
+                        Assert.Equal("1", messageOut["From"]);
+                    }
+                }
+            }
+            finally
+            {
+                central.Stop();
+            }
+        }
+
+        [Fact]
+        public void TestRunChecksTheServerPort()
+        {
+            ProtocolConnectorPluginThread thread = new ProtocolConnectorPluginThread();
+            PluginHarness harness = new PluginHarness(thread);
+            thread.StartTest(PluginHarness.Packet("Command", "ConnectorTestCommand", "ConnectorTestCommand", "TestIPServerPort",
+                "ConnectionString", DmscmndTests.FreePort().ToString(), "CommandSource", "SetupDialog", "PluginName", "ProtocolConnector", "PluginType", "Connector"));
+            Hashtable reply = harness.WaitForTest(p => (p["ConnectorTestCommand"] as string) == "TestIPServerPort");
+            thread.UnloadTest();
+            Assert.Equal("0", reply["CommandResult"]);
+            Assert.Equal("SetupDialog", reply["Destination"]);
         }
     }
 }
