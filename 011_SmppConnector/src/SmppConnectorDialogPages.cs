@@ -262,7 +262,7 @@ namespace SmppConnector
 		public SmppConnectorDialogPages()
 		{
 			InitializeComponent();
-			SetConfiguration("");
+			propertyGrid.SelectedObject = new AdvancedProperties(connectorConfiguration);
 		}
 
 		public WeldadorMessageServer.IPluginHost PluginHost

@@ -395,7 +395,7 @@ namespace SmppGateway
 		public SmppGatewayDialogPages()
 		{
 			InitializeComponent();
-			SetConfiguration("");
+			propertyGrid.SelectedObject = new AdvancedProperties(gatewayConfiguration);
 		}
 
 		public WeldadorMessageServer.IPluginHost PluginHost
