@@ -6,10 +6,16 @@ using Xunit;
 
 namespace Backend.Tests
 {
+    [CollectionDefinition("GlobalOptions", DisableParallelization = true)]
+    public class GlobalOptionsCollection { }
+
     /// <summary>
     /// The SMPP gateway (014, a client) bound to the SMPP connector (011, a server) on 127.0.0.1,
-    /// both started through their IPluginThread classes; the test plays the message server.
+    /// both started through their IPluginThread classes; the test plays the message server. The
+    /// connector reads the admin password hash from the global options, one static that every
+    /// plug-in's start sets, so these tests run alone.
     /// </summary>
+    [Collection("GlobalOptions")]
     public class SmppTests
     {
         const string AdminPassword = "secret";
@@ -99,8 +105,7 @@ namespace Backend.Tests
             using (PluginHarness connector = StartConnector(port))
             using (PluginHarness gateway = StartGateway(port, "wrong"))
             {
-                Hashtable error = gateway.WaitFor(p => Is(p, "EventLog", "EventType", "3"));
-                Assert.StartsWith("Transceiver bind error", (string)error["EventString"]);
+                gateway.WaitFor(p => Is(p, "EventLog", "EventType", "3") && ((string)p["EventString"]).StartsWith("Transceiver bind error"));
                 Assert.DoesNotContain(gateway.Seen, p => Is(p, "EventLog", "EventString", "SMPP.Authenticated.Transceiver"));
             }
         }
