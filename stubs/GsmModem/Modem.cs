@@ -45,6 +45,9 @@ namespace GsmModem
 
         public void Stop() { listener.Stop(); }
 
+        /// <summary>The messages in the SIM store.</summary>
+        public int StoredMessages { get { lock (storeLock) { return store.Count; } } }
+
         public void Deliver(string from, string text)
         {
             if (text.Length <= 160)

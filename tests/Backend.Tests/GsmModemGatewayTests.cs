@@ -41,5 +41,82 @@ namespace Backend.Tests
             Assert.Equal("+31600000001", read.gsmNumber);
             Assert.Equal(20, read.lastRssi);
         }
+    
+        [Fact]
+        public void MessageOutIsSentWithCmgsAndReportedWithTheMessageReference()
+        {
+            StartGateway();
+            WaitForReady();
+            harness.Post(PluginHarness.Packet("PacketName", "MessageOut", "RecordId", "11", "To", "+31612345678", "Message", "Hello", "MessageType", "sms.text"));
+            Hashtable result = harness.WaitFor("MessageOutResult");
+            Assert.Equal("11", result["RecordId"]);
+            Assert.Equal("200", result["StatusCode"]);
+            Assert.Equal("gsm1:+31612345678:1", result["MessageId"]);
+        }
+
+        [Fact]
+        public void StoredSmsIsReadDecodedDeletedAndPosted()
+        {
+            modem.Deliver("+31687654321", "How are you?");
+            StartGateway();
+            Hashtable messageIn = harness.WaitFor("MessageIn");
+            Assert.Equal("+31687654321", messageIn["From"]);
+            Assert.Equal("How are you?", messageIn["Message"]);
+            Assert.Equal("sms.text", messageIn["MessageType"]);
+            Assert.Equal(0, modem.StoredMessages);
+        }
+
+        [Fact]
+        public void MultipartSmsIsPostedOnceAllPartsAreIn()
+        {
+            StartGateway();
+            WaitForReady();
+            modem.DeliverPart("+31687654321", 7, 2, 2, " world");
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (modem.StoredMessages > 0 && DateTime.Now < end)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(0, modem.StoredMessages);
+            modem.DeliverPart("+31687654321", 7, 1, 2, "Hello");
+            Hashtable messageIn = harness.WaitFor("MessageIn");
+            Assert.Equal("Hello world", messageIn["Message"]);
+            Assert.Equal("2", messageIn["TotalMessageParts"]);
+            Assert.Single(harness.Seen.FindAll(p => (p["PacketName"] as string) == "MessageIn"));
+        }
+
+        [Fact]
+        public void UssdReplyComesBackAsMessageIn()
+        {
+            StartGateway();
+            WaitForReady();
+            harness.Post(PluginHarness.Packet("PacketName", "MessageOut", "RecordId", "12", "To", "*101#", "Message", "", "MessageType", "gsm.ussd"));
+            Hashtable messageIn = harness.WaitFor("MessageIn");
+            Assert.Equal("gsm.ussd", messageIn["MessageType"]);
+            Assert.Equal("*101#", messageIn["From"]);
+            Assert.Equal("Reply to *101#", messageIn["Message"]);
+        }
+
+        [Fact]
+        public void TestGsmModemReturnsTheModemInformation()
+        {
+            harness.Thread.StartTest(PluginHarness.Packet("Command", "GatewayTestCommand", "GatewayTestCommand", "TestGsmModem", "CommandSource", "SetupDialog", "ConnectionString", ConnectionString));
+            Hashtable result = harness.WaitForTest(p => p.ContainsKey("CommandResult"), 30000);
+            harness.Thread.UnloadTest();
+            Assert.Equal("0", result["CommandResult"]);
+            PluginData.ModemInfo modemInfo = (PluginData.ModemInfo)PluginData.GetModemInfoList((string)result["ModemInfoList"])[0];
+            Assert.True(modemInfo.gsmModemFound);
+            Assert.Equal("Stand-in", modemInfo.manufacturer);
+            Assert.Equal("20404", modemInfo.operatorCode);
+            Assert.Equal("+31600000001", modemInfo.gsmNumber);
+        }
+
+        [Fact]
+        public void ErrorToThePinQueryGivesAnErrorAndNoReadyStatus()
+        {
+            modem.PinQueryFails = true;
+            StartGateway();
+            Hashtable error = harness.WaitFor(p => (p["PacketName"] as string) == "EventLog" && (p["EventType"] as string) == "3" && ((string)p["EventString"]).Contains("ErrorResponse"));
+            Assert.Null(harness.Seen.Find(p => (p["Status"] as string) == "Status.SendReceiveReady"));
+            Assert.Equal("False", harness.Thread.GetStatus("gsm1")["Active"]);
+        }
     }
 }
