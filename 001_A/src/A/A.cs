@@ -9,6 +9,10 @@ namespace A {
   /// </summary>
   public delegate void MD(string connectorId);
   public delegate void ND(string connectorId);
+  public delegate void LD();
+  public delegate void JE();
+  public delegate void KE(string gatewayId);
+  public delegate void LE(string gatewayId);
   public delegate void NF(ArrayList logItemList, BC.YB dbaseInfo);
   public delegate void UD(ArrayList logItemList, BB.W dbaseInfo);
 }

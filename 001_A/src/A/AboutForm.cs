@@ -78,7 +78,7 @@ namespace A {
                 labelLicenceStatus.Text = labelLicenceStatus.Text + ", " + "Unlimited Virtual Portals";
             }
             // Evaluation licences show a fixed caption instead of the value in server.License.Edition.
-            if (server.License.Type == CD.LicenseType.C) {
+            if (server.License.Type == CD.LicenseType.Evaluation) {
                 labelLicencedTo.Text = "" + "Evaluation Licence";
             } else {
                 labelLicencedTo.Text = server.License.Edition;

@@ -4017,6 +4017,8 @@ public class CD {
 		public bool WebServerEnabled;
 		public bool WebServerSsl;
 		public bool WebServerAuthentication;
+		// The console asks for the password at start.
+		public bool AskPassword;
 		public string Password = IG.A(59596);
 		public string UserName = IG.A(59607);
 		public string LicenseKey = "";
@@ -4100,6 +4102,9 @@ public class CD {
 		public DateTime LastStatusTime = DateTime.Now;
 		public DateTime LastSentTime = DateTime.Now;
 		public DateTime LastReceivedTime = DateTime.Now;
+		// When the configuration and the settings last changed; the console reloads them then.
+		public DateTime ConfigurationTime = DateTime.MinValue;
+		public DateTime SettingsTime = DateTime.MinValue;
 		public string Names = "";
 		public ConnectionStatus[] GatewayStatus = new ConnectionStatus[0];
 		public ConnectionStatus[] ConnectorStatus = new ConnectionStatus[0];

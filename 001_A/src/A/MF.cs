@@ -684,19 +684,19 @@ namespace A
 
 		private void mToolStripMenuItemExport_Click(object sender, EventArgs e)
 		{
-			H dialog = new H();
-			dialog.A(Localizer.GetString(IG.A(64667)));
-			dialog.B(Localizer.GetString(IG.A(95748)));
-			dialog.C(Localizer.GetString(IG.A(95835)));
-			if (dialog.A(this.FindForm()) == DialogResult.OK)
+			Weldador.SaveFileDialogCore dialog = new Weldador.SaveFileDialogCore();
+			dialog.Filter = Localizer.GetString(IG.A(64667));
+			dialog.Title = Localizer.GetString(IG.A(95748));
+			dialog.FileName = Localizer.GetString(IG.A(95835));
+			if (dialog.ShowDialog(this.FindForm().Handle) == DialogResult.OK)
 			{
 				try
 				{
-					this.exportToFile(dialog.C());
+					this.exportToFile(dialog.FileName);
 				}
 				catch
 				{
-					MessageBox.Show(string.Format(IG.A(2804), dialog.C()), this.mSettings.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+					MessageBox.Show(string.Format(IG.A(2804), dialog.FileName), this.mSettings.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				}
 			}
 		}

@@ -46,7 +46,7 @@ namespace A {
                         argSs};
                 // The call goes through the main form's own invoke path, because this handler may
                 // run on a thread other than the one that owns the window.
-                object invokeResult = UIB.B(this.MainForm, new XE.WE(((XE)(this.MainForm)).A), argArgs1);
+                object invokeResult = UIB.B(this.MainForm, new XE.ArgumentsCallback(((XE)(this.MainForm)).ProcessArguments), argArgs1);
             }
             catch (System.Exception ex) {
                 System.Windows.Forms.DialogResult result = Q.A(default(System.Windows.Forms.IWin32Window), AI.A(ex), IG.A(89114), OG.A(ex));

@@ -80,26 +80,26 @@ namespace A
 		{
 			try
 			{
-				H sF = new H();
-				sF.B(IG.A(2671));
+				Weldador.SaveFileDialogCore sF = new Weldador.SaveFileDialogCore();
+				sF.Title = IG.A(2671);
 				// The suggested file name is built from the caption.
-				sF.C(UG.A(this.B(), IG.A(2728)));
-				sF.A(IG.A(2757));
-				System.Windows.Forms.DialogResult dialogResult = sF.A(WM.A(this));
+				sF.FileName = UG.A(this.B(), IG.A(2728));
+				sF.Filter = IG.A(2757);
+				System.Windows.Forms.DialogResult dialogResult = sF.ShowDialog(WM.A(this).Handle);
 				if (dialogResult == System.Windows.Forms.DialogResult.OK)
 				{
 					try
 					{
 						// append is false, so an existing file is overwritten with the details
 						// text.
-						using (System.IO.StreamWriter streamWriter = UM.A(sF.C(), false, VM.A(true)))
+						using (System.IO.StreamWriter streamWriter = UM.A(sF.FileName, false, VM.A(true)))
 						{
 							TM.A(streamWriter, this.A());
 						}
 					}
 					catch (System.Exception)
 					{
-						System.Windows.Forms.DialogResult dialogResult2 = MK.A(YH.A(IG.A(2804), sF.C()), sF.B(), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
+						System.Windows.Forms.DialogResult dialogResult2 = MK.A(YH.A(IG.A(2804), sF.FileName), sF.Title, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
 					}
 				}
 			}

@@ -24,7 +24,7 @@ namespace A
 		private ColumnHeader columnMessage;
 		private ListView listViewErrors;
 		private SplitContainer splitContainer;
-		private U editor;
+		private Weldador.LineNumberControl editor;
 		private MenuStrip menuStrip;
 		private ToolStripMenuItem fileMenu;
 		private ToolStripMenuItem saveMenuItem;
@@ -281,7 +281,7 @@ namespace A
 				if (listViewErrors.SelectedItems[0].Tag != null)
 				{
 					CompilerError sel = (CompilerError)listViewErrors.SelectedItems[0].Tag;
-					editor.A(sel.Line, sel.Column);
+					editor.SelectLine(sel.Line, sel.Column);
 				}
 			}
 		}
@@ -391,21 +391,21 @@ namespace A
 		private void insertExampleMenuItem_Click(object sender, EventArgs e)
 		{
 			// Replace the script with the example
-			editor.A().SelectAll();
-			editor.A().SelectedText = exampleScript;
-			editor.A().Select(0, 0);
+			editor.TextBox.SelectAll();
+			editor.TextBox.SelectedText = exampleScript;
+			editor.TextBox.Select(0, 0);
 		}
 
 		private void copyMenuItem_Click(object sender, EventArgs e)
 		{
 			// Copy
-			editor.A().Copy();
+			editor.TextBox.Copy();
 		}
 
 		private void cutMenuItem_Click(object sender, EventArgs e)
 		{
 			// Cut
-			editor.A().Cut();
+			editor.TextBox.Cut();
 		}
 
 		private void pasteMenuItem_Click(object sender, EventArgs e)
@@ -413,20 +413,20 @@ namespace A
 			// Paste
 			if (Clipboard.GetDataObject().GetDataPresent(DataFormats.Text, true))
 			{
-				editor.A().SelectedText = Clipboard.GetText();
+				editor.TextBox.SelectedText = Clipboard.GetText();
 			}
 		}
 
 		private void deleteMenuItem_Click(object sender, EventArgs e)
 		{
 			// Delete
-			editor.A().SelectedText = "";
+			editor.TextBox.SelectedText = "";
 		}
 
 		private void selectAllMenuItem_Click(object sender, EventArgs e)
 		{
 			// Select all.
-			editor.A().SelectAll();
+			editor.TextBox.SelectAll();
 		}
 
 		/// <summary>
@@ -436,11 +436,11 @@ namespace A
 		private void editMenu_DropDownOpening(object sender, EventArgs e)
 		{
 			// Enable the edit commands that apply
-			undoMenuItem.Enabled = editor.A().CanUndo;
-			redoMenuItem.Enabled = editor.A().CanRedo;
-			copyMenuItem.Enabled = editor.A().SelectedText != "";
-			cutMenuItem.Enabled = editor.A().SelectedText != "";
-			deleteMenuItem.Enabled = editor.A().SelectedText != "";
+			undoMenuItem.Enabled = editor.TextBox.CanUndo;
+			redoMenuItem.Enabled = editor.TextBox.CanRedo;
+			copyMenuItem.Enabled = editor.TextBox.SelectedText != "";
+			cutMenuItem.Enabled = editor.TextBox.SelectedText != "";
+			deleteMenuItem.Enabled = editor.TextBox.SelectedText != "";
 			pasteMenuItem.Enabled = Clipboard.GetDataObject().GetDataPresent(DataFormats.Text, true);
 		}
 
@@ -452,47 +452,47 @@ namespace A
 		private void saveMenuItem_Click(object sender, EventArgs e)
 		{
 			// Save the script to a file
-			H frm = new H();
-			frm.B(IG.A(45755));
-			frm.A(IG.A(45798));
-			frm.C(this.directory);
+			Weldador.SaveFileDialogCore frm = new Weldador.SaveFileDialogCore();
+			frm.Title = IG.A(45755);
+			frm.Filter = IG.A(45798);
+			frm.InitialDirectory = this.directory;
 
 			// The folder of the chosen file is remembered as the starting folder for the next open
 			// or save dialog.
-			if (frm.A(this.Owner) == DialogResult.OK)
+			if (frm.ShowDialog(this.Handle) == DialogResult.OK)
 			{
-				this.directory = Path.GetDirectoryName(frm.C());
-				File.WriteAllText(frm.C(), this.editor.Text);
+				this.directory = Path.GetDirectoryName(frm.FileName);
+				File.WriteAllText(frm.FileName, this.editor.Text);
 			}
 		}
 
 		private void openMenuItem_Click(object sender, EventArgs e)
 		{
 			// Load the script from a file
-			I frm = new I();
-			frm.B(IG.A(45845));
-			frm.A(IG.A(45892));
-			frm.C(this.directory);
+			Weldador.OpenFileDialogCore frm = new Weldador.OpenFileDialogCore();
+			frm.Title = IG.A(45845);
+			frm.Filter = IG.A(45892);
+			frm.InitialDirectory = this.directory;
 
-			if (frm.A(this.Owner) == DialogResult.OK)
+			if (frm.ShowDialog(this.Handle) == DialogResult.OK)
 			{
 				// The whole text is replaced through the selection, and the caret is then put back
 				// at the start.
-				this.directory = Path.GetDirectoryName(frm.C());
-				editor.A().SelectAll();
-				editor.A().SelectedText = File.ReadAllText(frm.C());
-				editor.A().Select(0, 0);
+				this.directory = Path.GetDirectoryName(frm.FileName);
+				editor.TextBox.SelectAll();
+				editor.TextBox.SelectedText = File.ReadAllText(frm.FileName);
+				editor.TextBox.Select(0, 0);
 			}
 		}
 
 		private void undoMenuItem_Click(object sender, EventArgs e)
 		{
-			editor.A().Undo();
+			editor.TextBox.Undo();
 		}
 
 		private void redoMenuItem_Click(object sender, EventArgs e)
 		{
-			editor.A().Redo();
+			editor.TextBox.Redo();
 		}
 
 		protected override void Dispose(bool disposing)
@@ -518,7 +518,7 @@ namespace A
 			this.components = new Container();
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(WB));
 			this.splitContainer = new SplitContainer();
-			this.editor = new U();
+			this.editor = new Weldador.LineNumberControl();
 			this.listViewErrors = new ListView();
 			this.columnIcon = new ColumnHeader();
 			this.columnLine = new ColumnHeader();

@@ -113,7 +113,7 @@ namespace A
 		private System.Windows.Forms.SplitContainer splitContainer1;
 		private System.Windows.Forms.ToolStripMenuItem exitToolStripMenuItem;
 		private System.Windows.Forms.ToolStripMenuItem fileToolStripMenuItem;
-		private KB panelTop;
+		private DoubleBufferedPanel panelTop;
 		private System.Windows.Forms.Panel panelBottom;
 		private System.Windows.Forms.TreeView treeView;
 		private System.Windows.Forms.ToolStripMenuItem aboutToolStripMenuItem;
@@ -307,7 +307,7 @@ namespace A
 
 				if (setupDialog.ShowDialog() == DialogResult.OK)
 				{
-					server.Settings = setupDialog.A();
+					server.Settings = setupDialog.E();
 
 					string m = server.GetSettingsXml();
 					settings.chy(IG.A(55102), m);
@@ -341,28 +341,28 @@ namespace A
 				for (int i = 0; i < server.Gateways.Count; i++)
 				{
 					CD.Gateway conn = (CD.Gateway) server.Gateways[i];
-					System.Windows.Forms.UserControl v = pluginControls.A(conn.A, conn.C);
+					System.Windows.Forms.UserControl v = pluginControls.A(conn.Id, conn.Type);
 					panelBottom.Controls.Add(v);
 					clientControls.Add(v);
 
-					int iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59373));
+					int iconIndex = treeView.ImageList.Images.IndexOfKey(conn.Type + IG.A(59373));
 					foreach (CD.ConnectionStatus aa in server.Status.GatewayStatus)
 					{
-						if (aa.A == conn.A)
+						if (aa.Id == conn.Id)
 						{
-							if (!aa.ku)
+							if (!aa.Connected)
 							{
 								break;
 							}
 
-							iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59356));
+							iconIndex = treeView.ImageList.Images.IndexOfKey(conn.Type + IG.A(59356));
 							break;
 						}
 					}
 
-					n2 = new System.Windows.Forms.TreeNode(conn.B, iconIndex, iconIndex);
+					n2 = new System.Windows.Forms.TreeNode(conn.Name, iconIndex, iconIndex);
 					n2.Name = IG.A(51667);
-					n2.ToolTipText = conn.D;
+					n2.ToolTipText = conn.Description;
 					n2.Tag = conn;
 					n2.ContextMenuStrip = clientContextMenuStrip;
 
@@ -502,7 +502,7 @@ namespace A
 				if (setupDialog.ShowDialog() == DialogResult.OK)
 				{
 					this.AddClientNode(IG.A(71108) + server.GetGatewayName(setupDialog.A()) + IG.A(71135), setupDialog.A());
-					server.Settings.GatewayTypes = setupDialog.A();
+					server.Settings.GatewayTypes = setupDialog.F();
 
 					string m = server.GetSettingsXml();
 					settings.chy(IG.A(55102), m);
@@ -526,13 +526,13 @@ namespace A
 				while (i < server.Gateways.Count) 
 				{
 					conn = (CD.Gateway) server.Gateways[i];
-					if (conn.A == address) 
+					if (conn.Id == address) 
 					{
-						string s = Localizer.GetString(IG.A(71572))+conn.B;
+						string s = Localizer.GetString(IG.A(71572))+conn.Name;
 						if (MessageBox.Show(s, Localizer.GetString(IG.A(71633)), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 						{
 							server.DeleteGateway(address);
-							this.RemoveClientNode(IG.A(71700) + conn.B + IG.A(71135), address, true);
+							this.RemoveClientNode(IG.A(71700) + conn.Name + IG.A(71135), address, true);
 						}
 					}
 
@@ -560,28 +560,28 @@ namespace A
 				BuildBottomBar();
 				int k = 0;
 				conn = server.GetGatewayById(address);
-				v = pluginControls.A(conn.A, conn.C);
+				v = pluginControls.A(conn.Id, conn.Type);
 				panelBottom.Controls.Add(v);
 				clientControls.Add(v);
 
-				iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59373));
+				iconIndex = treeView.ImageList.Images.IndexOfKey(conn.Type + IG.A(59373));
 				foreach (CD.ConnectionStatus aa in server.Status.GatewayStatus)
 				{
-					if (aa.A == conn.A)
+					if (aa.Id == conn.Id)
 					{
-						if (!aa.ku)
+						if (!aa.Connected)
 						{
 							break;
 						}
 
-						iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59356));
+						iconIndex = treeView.ImageList.Images.IndexOfKey(conn.Type + IG.A(59356));
 						break;
 					}
 				}
 
-				n3 = new System.Windows.Forms.TreeNode(conn.B, iconIndex, iconIndex);
+				n3 = new System.Windows.Forms.TreeNode(conn.Name, iconIndex, iconIndex);
 				n3.Name = IG.A(51667);
-				n3.ToolTipText = conn.D;
+				n3.ToolTipText = conn.Description;
 				n3.Tag = conn;
 				n3.ContextMenuStrip = clientContextMenuStrip;
 
@@ -656,7 +656,7 @@ namespace A
 					n2 = treeView.Nodes[0].Nodes.Find(IG.A(51650), false)[0];
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.Gateway) n.Tag).A != address)
+						if (((CD.Gateway) n.Tag).Id != address)
 						{
 							n1 = n;
 						}
@@ -671,7 +671,7 @@ namespace A
 				{
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.Gateway) n.Tag).A == address)
+						if (((CD.Gateway) n.Tag).Id == address)
 						{
 							treeView.Nodes.Remove(n);
 
@@ -712,12 +712,12 @@ namespace A
 					k = 0;
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[j].Nodes)
 					{
-						if (string.Compare(conn.B, n.Text) > 0)
+						if (string.Compare(conn.Name, n.Text) > 0)
 						{
 							i++;
 						}
 
-						if (((CD.Gateway) n.Tag).A == address)
+						if (((CD.Gateway) n.Tag).Id == address)
 						{
 							n3 = n;
 							k = n.Index;
@@ -732,8 +732,8 @@ namespace A
 
 				if (n3 != null)
 				{
-					n3.Text = conn.B;
-					n3.ToolTipText = conn.D;
+					n3.Text = conn.Name;
+					n3.ToolTipText = conn.Description;
 
 					if (i != k)
 					{
@@ -775,28 +775,28 @@ namespace A
 				for (int i = 0; i < server.Connectors.Count; i++)
 				{
 					CD.Connector gate = (CD.Connector) server.Connectors[i];
-					System.Windows.Forms.UserControl v = pluginControls.B(gate.A, gate.C);
+					System.Windows.Forms.UserControl v = pluginControls.B(gate.Id, gate.Type);
 					panelBottom.Controls.Add(v);
 					gatewayControls.Add(v);
 
-					int iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59373));
+					int iconIndex = treeView.ImageList.Images.IndexOfKey(gate.Type + IG.A(59373));
 					foreach (CD.ConnectionStatus aa in server.Status.ConnectorStatus)
 					{
-						if (aa.A == gate.A)
+						if (aa.Id == gate.Id)
 						{
-							if (!aa.ku)
+							if (!aa.Connected)
 							{
 								break;
 							}
 
-							iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59356));
+							iconIndex = treeView.ImageList.Images.IndexOfKey(gate.Type + IG.A(59356));
 							break;
 						}
 					}
 
-					n2 = new System.Windows.Forms.TreeNode(gate.B, iconIndex, iconIndex);
+					n2 = new System.Windows.Forms.TreeNode(gate.Name, iconIndex, iconIndex);
 					n2.Name = IG.A(51814);
-					n2.ToolTipText = gate.D;
+					n2.ToolTipText = gate.Description;
 					n2.Tag = gate;
 					n2.ContextMenuStrip = gatewayContextMenuStrip;
 
@@ -932,7 +932,7 @@ namespace A
 				if (setupDialog.ShowDialog() == DialogResult.OK)
 				{
 					AddGatewayNode(IG.A(71140) + server.GetConnectorName(setupDialog.B()) + IG.A(71135), setupDialog.B());
-					server.Settings.ConnectorTypes = setupDialog.B();
+					server.Settings.ConnectorTypes = setupDialog.G();
 
 					string m = server.GetSettingsXml();
 					settings.chy(IG.A(55102), m);
@@ -956,14 +956,14 @@ namespace A
 				while (i < server.Connectors.Count) 
 				{
 					gate = (CD.Connector) server.Connectors[i];
-					if (gate.A == address) 
+					if (gate.Id == address) 
 					{
-						string s = Localizer.GetString(IG.A(72146))+gate.B;
+						string s = Localizer.GetString(IG.A(72146))+gate.Name;
 						if (MessageBox.Show(s, Localizer.GetString(IG.A(72211)), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 						{
 							server.DeleteConnectorUserInterface(address);
 							server.Connectors.RemoveAt(i);
-							this.RemoveGatewayNode(IG.A(72282) + gate.B + IG.A(71135), address, true);
+							this.RemoveGatewayNode(IG.A(72282) + gate.Name + IG.A(71135), address, true);
 						}
 					}
 
@@ -1001,28 +1001,28 @@ namespace A
 				}
 
 				gate = server.GetConnectorById(address);
-				v = pluginControls.B(gate.A, gate.C);
+				v = pluginControls.B(gate.Id, gate.Type);
 				panelBottom.Controls.Add(v);
 				gatewayControls.Add(v);
 
-				iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59373));
+				iconIndex = treeView.ImageList.Images.IndexOfKey(gate.Type + IG.A(59373));
 				foreach (CD.ConnectionStatus aa in server.Status.ConnectorStatus)
 				{
-					if (aa.A == gate.A)
+					if (aa.Id == gate.Id)
 					{
-						if (!aa.ku)
+						if (!aa.Connected)
 						{
 							break;
 						}
 
-						iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59356));
+						iconIndex = treeView.ImageList.Images.IndexOfKey(gate.Type + IG.A(59356));
 						break;
 					}
 				}
 
-				n3 = new System.Windows.Forms.TreeNode(gate.B, iconIndex, iconIndex);
+				n3 = new System.Windows.Forms.TreeNode(gate.Name, iconIndex, iconIndex);
 				n3.Name = IG.A(51814);
-				n3.ToolTipText = gate.D;
+				n3.ToolTipText = gate.Description;
 				n3.Tag = gate;
 				n3.ContextMenuStrip = gatewayContextMenuStrip;
 
@@ -1097,7 +1097,7 @@ namespace A
 					n2 = treeView.Nodes[0].Nodes[k];
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.Connector) n.Tag).A != address)
+						if (((CD.Connector) n.Tag).Id != address)
 						{
 							n1 = n;
 						}
@@ -1112,7 +1112,7 @@ namespace A
 				{
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[k].Nodes)
 					{
-						if (((CD.Connector) n.Tag).A == address)
+						if (((CD.Connector) n.Tag).Id == address)
 						{
 							treeView.Nodes.Remove(n);
 
@@ -1153,12 +1153,12 @@ namespace A
 					k = 0;
 					foreach (System.Windows.Forms.TreeNode n in treeView.Nodes[0].Nodes[j].Nodes)
 					{
-						if (string.Compare(gate.B, n.Text) > 0)
+						if (string.Compare(gate.Name, n.Text) > 0)
 						{
 							i++;
 						}
 
-						if (((CD.Connector) n.Tag).A == address)
+						if (((CD.Connector) n.Tag).Id == address)
 						{
 							n3 = n;
 							k = n.Index;
@@ -1173,8 +1173,8 @@ namespace A
 
 				if (n3 != null)
 				{
-					n3.Text = gate.B;
-					n3.ToolTipText = gate.D;
+					n3.Text = gate.Name;
+					n3.ToolTipText = gate.Description;
 
 					if (i != k)
 					{
@@ -1417,12 +1417,12 @@ namespace A
 
 				if (e.Node.Name == IG.A(51814))
 				{
-					string address = ((CD.Connector) e.Node.Tag).A;
+					string address = ((CD.Connector) e.Node.Tag).Id;
 					OnRefreshTimerTick(this, EventArgs.Empty);
 
 					if (!pluginControls.cli(address))
 					{
-						messageLabel.Text = Localizer.GetString(IG.A(68054)) + ((CD.Connector) e.Node.Tag).C;
+						messageLabel.Text = Localizer.GetString(IG.A(68054)) + ((CD.Connector) e.Node.Tag).Type;
 					}
 
 					gatewaySelected = true;
@@ -1430,12 +1430,12 @@ namespace A
 
 				if (e.Node.Name == IG.A(51667))
 				{
-					string address = ((CD.Gateway) e.Node.Tag).A;
+					string address = ((CD.Gateway) e.Node.Tag).Id;
 					OnRefreshTimerTick(this, EventArgs.Empty);
 
 					if (!pluginControls.A(address))
 					{
-						messageLabel.Text = Localizer.GetString(IG.A(67989)) + ((CD.Gateway) e.Node.Tag).C;
+						messageLabel.Text = Localizer.GetString(IG.A(67989)) + ((CD.Gateway) e.Node.Tag).Type;
 					}
 
 					clientSelected = true;
@@ -1799,7 +1799,7 @@ namespace A
 
 				bottomBar.A(Localizer.GetString(IG.A(72986)), (string) null, imageList.Images[15], new EventHandler(this.OnOptionsClick));
 
-				if (server.License.Type != CD.LicenseType.C)
+				if (server.License.Type != CD.LicenseType.Licensed)
 				{
 					bottomBar.A(Localizer.GetString(IG.A(73149)), (string) null, imageList.Images[16], new EventHandler(OnBuyLicenseClick));
 					bottomBar.A(Localizer.GetString(IG.A(73202)), (string) null, (System.Drawing.Image) null, new EventHandler(this.OnInstallLicenseClick));
@@ -1828,7 +1828,7 @@ namespace A
 				if (license != currentLicense)
 				{
 					server.SetLicenseXml(license);
-					buyLicenseToolStripMenuItem.Visible = !(server.License.Type == CD.LicenseType.C);
+					buyLicenseToolStripMenuItem.Visible = !(server.License.Type == CD.LicenseType.Licensed);
 
 					maxGateways = server.License.MaxConnectors;
 					if (maxGateways < 0)
@@ -1843,7 +1843,7 @@ namespace A
 					}
 
 					string title;
-					if (server.License.Type == CD.LicenseType.C)
+					if (server.License.Type == CD.LicenseType.Licensed)
 					{
 						if (server.License.Organization != "")
 						{
@@ -2075,20 +2075,20 @@ namespace A
 		{
 			try
 			{
-				H dialog = new H();
-				dialog.A(Localizer.GetString(IG.A(73599)));
-				dialog.B(Localizer.GetString(IG.A(73688)));
-				dialog.C(IG.A(73763));
+				Weldador.SaveFileDialogCore dialog = new Weldador.SaveFileDialogCore();
+				dialog.Filter = Localizer.GetString(IG.A(73599));
+				dialog.Title = Localizer.GetString(IG.A(73688));
+				dialog.FileName = IG.A(73763);
 
-				if (dialog.A(FindForm()) == DialogResult.OK)
+				if (dialog.ShowDialog(FindForm().Handle) == DialogResult.OK)
 				{
 					try
 					{
-						messageStore.A(dialog.C());
+						messageStore.A(dialog.FileName);
 					}
 					catch
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.FileName, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2102,20 +2102,20 @@ namespace A
 		{
 			try
 			{
-				H dialog = new H();
-				dialog.A(Localizer.GetString(IG.A(73599)));
-				dialog.B(Localizer.GetString(IG.A(73786)));
-				dialog.C(IG.A(73867));
+				Weldador.SaveFileDialogCore dialog = new Weldador.SaveFileDialogCore();
+				dialog.Filter = Localizer.GetString(IG.A(73599));
+				dialog.Title = Localizer.GetString(IG.A(73786));
+				dialog.FileName = IG.A(73867);
 
-				if (dialog.A(FindForm()) == DialogResult.OK)
+				if (dialog.ShowDialog(FindForm().Handle) == DialogResult.OK)
 				{
 					try
 					{
-						messageStore.B(dialog.C());
+						messageStore.B(dialog.FileName);
 					}
 					catch
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.FileName, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2129,20 +2129,20 @@ namespace A
 		{
 			try
 			{
-				H dialog = new H();
-				dialog.A(Localizer.GetString(IG.A(73599)));
-				dialog.B(Localizer.GetString(IG.A(73896)));
-				dialog.C(IG.A(73975));
+				Weldador.SaveFileDialogCore dialog = new Weldador.SaveFileDialogCore();
+				dialog.Filter = Localizer.GetString(IG.A(73599));
+				dialog.Title = Localizer.GetString(IG.A(73896));
+				dialog.FileName = IG.A(73975);
 
-				if (dialog.A(FindForm()) == DialogResult.OK)
+				if (dialog.ShowDialog(FindForm().Handle) == DialogResult.OK)
 				{
 					try
 					{
-						messageStore.D(dialog.C());
+						messageStore.D(dialog.FileName);
 					}
 					catch
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.FileName, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -2240,7 +2240,7 @@ namespace A
 				{
 					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Gateway))
 					{
-						this.EditClient(((CD.Gateway) treeView.SelectedNode.Tag).A);
+						this.EditClient(((CD.Gateway) treeView.SelectedNode.Tag).Id);
 						OnRefreshTimerTick(this, EventArgs.Empty);
 					}
 				}
@@ -2259,7 +2259,7 @@ namespace A
 				{
 					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Gateway))
 					{
-						this.DeleteClient(((CD.Gateway) treeView.SelectedNode.Tag).A);
+						this.DeleteClient(((CD.Gateway) treeView.SelectedNode.Tag).Id);
 					}
 				}
 			}
@@ -2277,7 +2277,7 @@ namespace A
 				{
 					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Connector))
 					{
-						EditGateway(((CD.Connector) treeView.SelectedNode.Tag).A);
+						EditGateway(((CD.Connector) treeView.SelectedNode.Tag).Id);
 					}
 				}
 			}
@@ -2295,7 +2295,7 @@ namespace A
 				{
 					if (treeView.SelectedNode.Tag.GetType() == typeof(CD.Connector))
 					{
-						this.DeleteGateway(((CD.Connector) treeView.SelectedNode.Tag).A);
+						this.DeleteGateway(((CD.Connector) treeView.SelectedNode.Tag).Id);
 					}
 				}
 			}
@@ -2327,17 +2327,17 @@ namespace A
 				}
 				else
 				{
-					I dialog = new I();
-					dialog.A(Localizer.GetString(IG.A(74189)));
-					dialog.B(Localizer.GetString(IG.A(74272)));
+					Weldador.OpenFileDialogCore dialog = new Weldador.OpenFileDialogCore();
+					dialog.Filter = Localizer.GetString(IG.A(74189));
+					dialog.Title = Localizer.GetString(IG.A(74272));
 
-					if (dialog.A(FindForm()) == DialogResult.OK)
+					if (dialog.ShowDialog(FindForm().Handle) == DialogResult.OK)
 					{
 						try
 						{
 							string license, m;
 
-							using (StreamReader r = new StreamReader(dialog.C()))
+							using (StreamReader r = new StreamReader(dialog.FileName))
 							{
 								license = ExtractLicense(r.ReadToEnd());
 							}
@@ -2363,7 +2363,7 @@ namespace A
 						}
 						catch
 						{
-							MessageBox.Show(IG.A(2573) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							MessageBox.Show(IG.A(2573) + dialog.FileName, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
 					}
 				}
@@ -2423,7 +2423,7 @@ namespace A
 		{
 			try
 			{
-				new GD(server).ShowDialog();
+				new AboutForm(server).ShowDialog();
 			}
 			catch (System.Exception ex)
 			{
@@ -2527,12 +2527,12 @@ namespace A
 
 					if (treeView.SelectedNode.Name == IG.A(51667))
 					{
-						string address = ((CD.Gateway) treeView.SelectedNode.Tag).A;
+						string address = ((CD.Gateway) treeView.SelectedNode.Tag).Id;
 						OpenClientControl(address, status);
 					}
 					else if (treeView.SelectedNode.Name == IG.A(51814))
 					{
-						string address = ((CD.Connector) treeView.SelectedNode.Tag).A;
+						string address = ((CD.Connector) treeView.SelectedNode.Tag).Id;
 						this.OpenGatewayControl(address, status);
 					}
 					else if (treeView.SelectedNode.Name == IG.A(72618))
@@ -2589,18 +2589,18 @@ namespace A
 					else if (n.Name == IG.A(51667))
 					{
 						conn = (CD.Gateway) n.Tag;
-						iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59373));
+						iconIndex = treeView.ImageList.Images.IndexOfKey(conn.Type + IG.A(59373));
 
 						foreach (CD.ConnectionStatus aa in server.Status.GatewayStatus)
 						{
-							if (aa.A == conn.A)
+							if (aa.Id == conn.Id)
 							{
-								if (!aa.ku)
+								if (!aa.Connected)
 								{
 									break;
 								}
 
-								iconIndex = treeView.ImageList.Images.IndexOfKey(conn.C + IG.A(59356));
+								iconIndex = treeView.ImageList.Images.IndexOfKey(conn.Type + IG.A(59356));
 								break;
 							}
 						}
@@ -2611,18 +2611,18 @@ namespace A
 					else if (n.Name == IG.A(51814))
 					{
 						gate = (CD.Connector) n.Tag;
-						iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59373));
+						iconIndex = treeView.ImageList.Images.IndexOfKey(gate.Type + IG.A(59373));
 
 						foreach (CD.ConnectionStatus aa in server.Status.ConnectorStatus)
 						{
-							if (aa.A == gate.A)
+							if (aa.Id == gate.Id)
 							{
-								if (!aa.ku)
+								if (!aa.Connected)
 								{
 									break;
 								}
 
-								iconIndex = treeView.ImageList.Images.IndexOfKey(gate.C + IG.A(59356));
+								iconIndex = treeView.ImageList.Images.IndexOfKey(gate.Type + IG.A(59356));
 								break;
 							}
 						}
@@ -2677,21 +2677,21 @@ namespace A
 
 		private void ApplyStatus(string status, string license)
 		{
-			DateTime clientsChanged = server.Status.lc;
-			DateTime configurationChanged = server.Status.ld;
+			DateTime clientsChanged = server.Status.ConfigurationTime;
+			DateTime configurationChanged = server.Status.SettingsTime;
 
 			try
 			{
 				server.SetStatisticsXml(status);
 
 				string configuration;
-				if (server.Status.lc != clientsChanged)
+				if (server.Status.ConfigurationTime != clientsChanged)
 				{
 					configuration = settings.A(IG.A(56037), "");
 					server.SetConfigurationXml(configuration);
 				}
 
-				if (server.Status.ld != configurationChanged)
+				if (server.Status.SettingsTime != configurationChanged)
 				{
 					configuration = settings.A(IG.A(55102), "");
 					string extraConfiguration = settings.A(IG.A(73466), "");
@@ -2808,7 +2808,7 @@ namespace A
 		{
 			try
 			{
-				if (server.License.Type != CD.LicenseType.C)
+				if (server.License.Type != CD.LicenseType.Licensed)
 				{
 					RD dialog = new RD(server);
 					dialog.ShowDialog();
@@ -2848,16 +2848,16 @@ namespace A
 		{
 			try
 			{
-				H dialog = new H();
-				dialog.A(Localizer.GetString(IG.A(74945)));
-				dialog.C(IG.A(75020));
-				dialog.B(Localizer.GetString(IG.A(75055)));
+				Weldador.SaveFileDialogCore dialog = new Weldador.SaveFileDialogCore();
+				dialog.Filter = Localizer.GetString(IG.A(74945));
+				dialog.FileName = IG.A(75020);
+				dialog.Title = Localizer.GetString(IG.A(75055));
 
-				if (dialog.A(FindForm()) == DialogResult.OK)
+				if (dialog.ShowDialog(FindForm().Handle) == DialogResult.OK)
 				{
 					try
 					{
-						using (StreamWriter w = new StreamWriter(dialog.C()))
+						using (StreamWriter w = new StreamWriter(dialog.FileName))
 						{
 							string content = FormatXml(settings.A(IG.A(55102), ""));
 							content = content + Environment.NewLine + Environment.NewLine + FormatXml(settings.A(IG.A(56037), ""));
@@ -2866,7 +2866,7 @@ namespace A
 					}
 					catch (System.Exception)
 					{
-						MessageBox.Show(IG.A(2804) + dialog.C(), server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						MessageBox.Show(IG.A(2804) + dialog.FileName, server.License.ShortName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					}
 				}
 			}
@@ -3087,7 +3087,7 @@ namespace A
 
 			try
 			{
-				if (server.Settings.kp)
+				if (server.Settings.AskPassword)
 				{
 					loginForm = new WD();
 					res = loginForm.ShowDialog();
@@ -3138,7 +3138,7 @@ namespace A
 			this.treeView = new System.Windows.Forms.TreeView();
 			this.imageList = new System.Windows.Forms.ImageList(this.components);
 			this.splitContainer1 = new System.Windows.Forms.SplitContainer();
-			this.panelTop = new KB();
+			this.panelTop = new DoubleBufferedPanel();
 			this.panelBottom = new System.Windows.Forms.Panel();
 			this.bottomBar = new JD();
 			this.toolStripButtons = new System.Windows.Forms.ToolStrip();
