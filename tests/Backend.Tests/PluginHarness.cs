@@ -59,13 +59,19 @@ namespace Backend.Tests
             {
                 ArrayList list = Thread.PeekMessageList(Id, 100);
                 if (list != null)
+                {
+                    // Every packet of the list is kept, also those after the match.
+                    Hashtable found = null;
                     foreach (Hashtable packet in list)
                     {
                         Hashtable copy = (Hashtable)packet.Clone();
                         Seen.Add(copy);
-                        if (match(copy))
-                            return copy;
+                        if (found == null && match(copy))
+                            found = copy;
                     }
+                    if (found != null)
+                        return found;
+                }
                 else
                     System.Threading.Thread.Sleep(50);
             }
