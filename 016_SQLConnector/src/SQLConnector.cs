@@ -9,8 +9,7 @@ using System.Data.OleDb;
 using System.Data.Odbc;
 
 using Weldador;
-using static PluginData;
-using PluginInterface;
+using static SQLConnector.PluginData;
 
 namespace SQLConnector
 {
@@ -974,7 +973,7 @@ public class SQLConnector : ConnectorPluginThread
                             if (removeDbRecordList.Count > 0) {
                                 SaveTraceLogLine(ThreadBase.TraceLogType.Send, smsOutDeleteSQLCommandString + "...)");
 
-                                for (i = 0; i < removeDbRecordList.Count; i ++) {
+                                for (int i = 0; i < removeDbRecordList.Count; i ++) {
                                     sindex = (ArrayList)removeDbRecordList[i];
 
                                     // The command text is rebuilt for each chunk. The remove
@@ -1322,7 +1321,7 @@ public class SQLConnector : ConnectorPluginThread
                             if (removeDbRecordList.Count > 0) {
                                 SaveTraceLogLine(ThreadBase.TraceLogType.Send, smsOutDeleteSQLCommandString + "...)");
 
-                                for (i = 0; i < removeDbRecordList.Count; i ++) {
+                                for (int i = 0; i < removeDbRecordList.Count; i ++) {
                                     sindex = (ArrayList)removeDbRecordList[i];
 
                                     oleDbCommand.CommandText = smsOutDeleteSQLCommandString;
@@ -1621,6 +1620,12 @@ public class SQLConnector : ConnectorPluginThread
                                         messageOut.priority = connectorConfiguration.connectorInfo.defaultPriority;
                                     }
 
+                                    // Translate message type to Weldador naming convention, as the SqlClient reader does
+                                    if (messageOut.messageType == "Automatic") messageOut.messageType = "sms.automatic";
+                                    if (messageOut.messageType == "StandardText") messageOut.messageType = "sms.text";
+                                    if (messageOut.messageType == "Unicode") messageOut.messageType = "sms.unicode";
+                                    if (messageOut.messageType == "Data") messageOut.messageType = "sms.binary";
+
                                     if (messageOut.validityPeriod < 0) {
                                         messageOut.validityPeriod = 0;
                                     }
@@ -1644,7 +1649,7 @@ public class SQLConnector : ConnectorPluginThread
                             if (removeDbRecordList.Count > 0) {
                                 SaveTraceLogLine(ThreadBase.TraceLogType.Send, smsOutDeleteSQLCommandString + "...)");
 
-                                for (i = 0; i < removeDbRecordList.Count; i ++) {
+                                for (int i = 0; i < removeDbRecordList.Count; i ++) {
                                     sindex = (ArrayList)removeDbRecordList[i];
 
                                     odbcCommand.CommandText = smsOutDeleteSQLCommandString;
@@ -1727,6 +1732,14 @@ public class SQLConnector : ConnectorPluginThread
                                         if (TraceLogEnabled) {
                                             SaveTraceLogLine(ThreadBase.TraceLogType.General, "    exception: " + shortDescription + " " + messageOut.httpCallbackException.Message);
                                         }
+                                    }
+                                }
+
+                                // An empty whitelist means every number passes, as in the SqlClient reader.
+                                if (sendMessage && (connectorConfiguration.connectorInfo.numberWhitelist.Length > 0)) {
+                                    sendMessage = BlackWhiteList.CheckWhiteList(messageOut.to, connectorConfiguration.connectorInfo.numberWhitelist);
+                                    if (!sendMessage) {
+                                        PostEventLog(DateTime.Now, ThreadBase.EventWarning, String.Format(Resources.GetString("InvalidDestinationNumber"), messageOut.to), "");
                                     }
                                 }
 
@@ -3387,7 +3400,7 @@ public class SQLConnector : ConnectorPluginThread
         // In mark mode, rows whose change column already holds the marker value are excluded. The
         // remove statement sets that marker, so a row is picked up only once.
         if (!connectorConfiguration.connectorInfo.smsOutRemoveAfterSend) {
-            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
                 sqlString += @" WHERE (" + connectorConfiguration.connectorInfo.smsOutChange + " IS NULL OR " + connectorConfiguration.connectorInfo.smsOutChange + @"<>?)";
             }
             else {
@@ -3397,7 +3410,7 @@ public class SQLConnector : ConnectorPluginThread
             if (connectorConfiguration.connectorInfo.handleSchedulingInDatabase && 
                 validDatabaseField(connectorConfiguration.connectorInfo.smsOutScheduled)) 
             {
-                if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+                if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
                     sqlString += @" AND (" + connectorConfiguration.connectorInfo.smsOutScheduled + " IS NULL OR " + connectorConfiguration.connectorInfo.smsOutScheduled + @"<?)";
                 }
                 else {
@@ -3415,7 +3428,7 @@ public class SQLConnector : ConnectorPluginThread
             if (connectorConfiguration.connectorInfo.handleSchedulingInDatabase && 
                 validDatabaseField(connectorConfiguration.connectorInfo.smsOutScheduled)) 
             {
-                if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+                if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
                     sqlString += @" WHERE (" + connectorConfiguration.connectorInfo.smsOutScheduled + " IS NULL OR " + connectorConfiguration.connectorInfo.smsOutScheduled + @"<?)";
                 }
                 else {
@@ -3472,7 +3485,7 @@ public class SQLConnector : ConnectorPluginThread
             sqlString = @"UPDATE " + connectorConfiguration.connectorInfo.smsOutTableName;
             sqlString = sqlString + @" SET " + connectorConfiguration.connectorInfo.smsOutChange + "=";
 
-            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
                 sqlString = sqlString + "?";
             }
             else {
@@ -3543,7 +3556,7 @@ public class SQLConnector : ConnectorPluginThread
 
         // Non-SQL Server providers get one '?' per configured column, in column order, so the
         // number and order of the parameters added at write time must match.
-        if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+        if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
             if (connectorConfiguration.connectorInfo.smsInSendTime != "") {
                 sqlString += @"?,";
             }
@@ -3723,7 +3736,7 @@ public class SQLConnector : ConnectorPluginThread
 
         sqlString += @") VALUES (";
 
-        if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+        if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
             if (connectorConfiguration.connectorInfo.logSendTime != "") {
                 sqlString += @"?,";
             }
@@ -3897,7 +3910,7 @@ public class SQLConnector : ConnectorPluginThread
 
             sqlString = sqlString + @" FROM " + connectorConfiguration.connectorInfo.logTableName;
 
-            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
                 sqlString = sqlString + @" WHERE " + connectorConfiguration.connectorInfo.logMessageId + "=?";
 
                 if (connectorConfiguration.connectorInfo.sqlFlavor == PluginData.SqlFlavor.Oracle) {
@@ -3929,7 +3942,7 @@ public class SQLConnector : ConnectorPluginThread
         if (connectorConfiguration.connectorInfo.logMessageId != "") {
             sqlString = @"UPDATE " + connectorConfiguration.connectorInfo.logTableName + @" SET ";
 
-            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.SqlServer) {
+            if (connectorConfiguration.connectorInfo.databaseType != DatabaseType.MicrosoftSQLServer) {
                 if (connectorConfiguration.connectorInfo.logStatusCode != "") {
                     sqlString = sqlString + connectorConfiguration.connectorInfo.logStatusCode + "=?,";
                 }

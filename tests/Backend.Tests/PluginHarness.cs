@@ -58,16 +58,18 @@ namespace Backend.Tests
             while (DateTime.Now < end)
             {
                 ArrayList list = Thread.PeekMessageList(Id, 100);
-                if (list != null)
-                    foreach (Hashtable packet in list)
-                    {
-                        Hashtable copy = (Hashtable)packet.Clone();
-                        Seen.Add(copy);
-                        if (match(copy))
-                            return copy;
-                    }
-                else
+                if (list == null)
+                {
                     System.Threading.Thread.Sleep(50);
+                    continue;
+                }
+                int first = Seen.Count;
+                foreach (Hashtable packet in list)
+                    lock (packet.SyncRoot)
+                        Seen.Add((Hashtable)packet.Clone());
+                for (int i = first; i < Seen.Count; i++)
+                    if (match(Seen[i]))
+                        return Seen[i];
             }
             throw new TimeoutException("no matching packet; seen: " + Describe());
         }
@@ -84,15 +86,17 @@ namespace Backend.Tests
             while (DateTime.Now < end)
             {
                 ArrayList list = Thread.PeekTestMessageList(100);
-                if (list != null)
-                    foreach (Hashtable packet in list)
-                    {
-                        Seen.Add(packet);
-                        if (match(packet))
-                            return packet;
-                    }
-                else
+                if (list == null)
+                {
                     System.Threading.Thread.Sleep(50);
+                    continue;
+                }
+                int first = Seen.Count;
+                foreach (Hashtable packet in list)
+                    Seen.Add(packet);
+                for (int i = first; i < Seen.Count; i++)
+                    if (match(Seen[i]))
+                        return Seen[i];
             }
             throw new TimeoutException("no matching test packet; seen: " + Describe());
         }
