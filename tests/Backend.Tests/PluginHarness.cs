@@ -58,18 +58,22 @@ namespace Backend.Tests
             while (DateTime.Now < end)
             {
                 ArrayList list = Thread.PeekMessageList(Id, 100);
-                if (list == null)
+                if (list != null)
                 {
-                    System.Threading.Thread.Sleep(50);
-                    continue;
+                    // Every packet of the list is kept, also those after the match.
+                    Hashtable found = null;
+                    foreach (Hashtable packet in list)
+                    {
+                        Hashtable copy = (Hashtable)packet.Clone();
+                        Seen.Add(copy);
+                        if (found == null && match(copy))
+                            found = copy;
+                    }
+                    if (found != null)
+                        return found;
                 }
-                int first = Seen.Count;
-                foreach (Hashtable packet in list)
-                    lock (packet.SyncRoot)
-                        Seen.Add((Hashtable)packet.Clone());
-                for (int i = first; i < Seen.Count; i++)
-                    if (match(Seen[i]))
-                        return Seen[i];
+                else
+                    System.Threading.Thread.Sleep(50);
             }
             throw new TimeoutException("no matching packet; seen: " + Describe());
         }
