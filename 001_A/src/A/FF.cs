@@ -56,7 +56,13 @@ namespace A
 			AddButton(backButton, "Back", delegate { Post("PreviousButtonClicked"); });
 			Controls.Add(pages);
 			Controls.Add(title);
-			pluginBox.SelectedIndexChanged += delegate { nameBox.Text = Plugin().Name; };
+			pluginBox.SelectedIndexChanged += delegate
+			{
+				if (pluginBox.SelectedIndex >= 0)
+				{
+					nameBox.Text = Plugin().Name;
+				}
+			};
 			FormClosed += delegate { pages.Controls.Clear(); };
 		}
 

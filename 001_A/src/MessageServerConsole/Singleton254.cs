@@ -4,6 +4,7 @@ namespace MessageServerConsole
     using System.Runtime.CompilerServices;
     using System.Windows.Forms;
     using System.Xml.Serialization;
+    using Weldador.SerialPort;
     using Microsoft.VisualBasic.CompilerServices;
 
     /// <summary>
