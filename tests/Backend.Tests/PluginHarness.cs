@@ -59,13 +59,19 @@ namespace Backend.Tests
             {
                 ArrayList list = Thread.PeekMessageList(Id, 100);
                 if (list != null)
+                {
+                    // Every packet of the list is kept, also those after the match.
+                    Hashtable found = null;
                     foreach (Hashtable packet in list)
                     {
                         Hashtable copy = (Hashtable)packet.Clone();
                         Seen.Add(copy);
-                        if (match(copy))
-                            return copy;
+                        if (found == null && match(copy))
+                            found = copy;
                     }
+                    if (found != null)
+                        return found;
+                }
                 else
                     System.Threading.Thread.Sleep(50);
             }
@@ -84,15 +90,17 @@ namespace Backend.Tests
             while (DateTime.Now < end)
             {
                 ArrayList list = Thread.PeekTestMessageList(100);
-                if (list != null)
-                    foreach (Hashtable packet in list)
-                    {
-                        Seen.Add(packet);
-                        if (match(packet))
-                            return packet;
-                    }
-                else
+                if (list == null)
+                {
                     System.Threading.Thread.Sleep(50);
+                    continue;
+                }
+                int first = Seen.Count;
+                foreach (Hashtable packet in list)
+                    Seen.Add(packet);
+                for (int i = first; i < Seen.Count; i++)
+                    if (match(Seen[i]))
+                        return Seen[i];
             }
             throw new TimeoutException("no matching test packet; seen: " + Describe());
         }
