@@ -95,6 +95,8 @@ namespace Backend.Tests
         /// <summary>Runs every job of the connector against one database.</summary>
         private static void RunJobs(string connectionString, string flavor, string prefix, bool removeAfterSend, string autoIncrement, string timestamp)
         {
+            // Tables of their own, so that test runs side by side on one machine don't meet.
+            prefix += "_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             CreateTables(connectionString, prefix, autoIncrement, timestamp);
             Execute(connectionString, "INSERT INTO " + prefix + "_out (ToAddress, FromAddress, Body, MessageType, Priority) VALUES (?, ?, ?, ?, ?)",
                 "+15550001;+15550002", "+15559999", "Hello", "StandardText", 1);
@@ -131,6 +133,8 @@ namespace Backend.Tests
                 WaitUntil(() => Scalar(connectionString, "SELECT Body FROM " + prefix + "_in WHERE FromAddress = ?", "+15550004") != null, "incoming row");
                 Assert.Equal("Reply", Scalar(connectionString, "SELECT Body FROM " + prefix + "_in WHERE FromAddress = ?", "+15550004"));
             }
+            foreach (string table in new[] { "_out", "_in", "_log" })
+                Execute(connectionString, "DROP TABLE " + prefix + table);
         }
 
         [Fact]
