@@ -36,6 +36,8 @@ namespace PluginHost
         private static readonly Dictionary<string, Record> records = new Dictionary<string, Record>();
         private static readonly Dictionary<string, Record> recordsByMessageId = new Dictionary<string, Record>();
         private static readonly Queue<string> input = new Queue<string>();
+        /// <summary>The server's global options ("--option Key=Value"), handed to every plug-in started after them.</summary>
+        private static readonly Hashtable globalOptions = new Hashtable();
         private static int lastRecordId;
         private static IPluginThread testPlugin;
         private static Action<Hashtable> testReply;
@@ -47,7 +49,7 @@ namespace PluginHost
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: PluginHost.exe <Assembly>.dll=<id>[:<configuration.xml>] ... [--ui <Assembly>.dll]");
+                Console.WriteLine("usage: PluginHost.exe [--option <Key>=<Value>] ... <Assembly>.dll=<id>[:<configuration.xml>] ... [--ui <Assembly>.dll]");
                 Console.WriteLine(Help);
                 return 1;
             }
@@ -56,6 +58,11 @@ namespace PluginHost
             {
                 if (args[i] == "--ui" && i + 1 < args.Length)
                     userInterfaceAssembly = args[++i];
+                else if (args[i] == "--option" && i + 1 < args.Length && args[i + 1].IndexOf('=') > 0)
+                {
+                    string option = args[++i];
+                    globalOptions[option.Substring(0, option.IndexOf('='))] = option.Substring(option.IndexOf('=') + 1);
+                }
                 else
                     StartInstance(args[i]);
             }
@@ -138,7 +145,7 @@ namespace PluginHost
             instance.Folder = Path.Combine(Path.GetTempPath(), "PluginHost", instance.Id);
             Directory.CreateDirectory(Path.Combine(instance.Folder, "Logs"));
 
-            Hashtable configuration = new Hashtable();
+            Hashtable configuration = (Hashtable)globalOptions.Clone();
             configuration["Configuration"] = instance.Configuration;
             configuration[instance.Kind + "Name"] = instance.Id;
             configuration["LogFolderPath"] = Path.Combine(instance.Folder, "Logs");
