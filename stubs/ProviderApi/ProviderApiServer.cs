@@ -132,7 +132,7 @@ namespace ProviderApi
 			if (request.Headers["Authorization"] != restKey)
 			{
 				statusCode = 401;
-				return new JObject { ["error"] = "Authentication failed" }.ToString();
+				return new JObject { ["error"] = "Authentication failed" }.ToString(Newtonsoft.Json.Formatting.None);
 			}
 			JObject post = JObject.Parse(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd());
 			string content = (string)post["content"] ?? "";
