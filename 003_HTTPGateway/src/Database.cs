@@ -30,11 +30,18 @@ namespace HTTPGateway
                 if (fileCreated)
                 {
                     // Add the built-in users group as users that are able to access and modify the database file.
+                    // Mono has no Windows access control lists: there the file keeps its mode bits.
+                    try
+                    {
                     FileSecurity fileSecurity = File.GetAccessControl(databaseName);
                     // Only a newly created file gets Modify rights for the built-in Users group;
                     // an existing file keeps its permissions.
                     fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
                     File.SetAccessControl(databaseName, fileSecurity);
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                    }
                 }
             }
             else

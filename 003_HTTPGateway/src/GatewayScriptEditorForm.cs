@@ -5,7 +5,6 @@ using System.Collections;
 using System.Reflection;
 using System.IO;
 using Weldador;
-using PluginInterface;
 using Microsoft.CSharp;
 using Microsoft.VisualBasic;
 
@@ -160,7 +159,7 @@ namespace HTTPGateway
 		}
 		
 		// Retrieves references in a script.
-        public String[] GetReferenceListFromScript(String scriptSource, PluginData.ScriptLanguage scriptLanguage, String[] defaultReferenceList)
+        public static String[] GetReferenceListFromScript(String scriptSource, PluginData.ScriptLanguage scriptLanguage, String[] defaultReferenceList)
 		{
 			String[] referenceList;
 			

@@ -179,6 +179,18 @@ namespace HTTPGateway
 
 					// Launch timer and timeout events
 					StateMachine();
+
+					// As the other gateways do: timed-out messages every two minutes, and the
+					// events and trace lines of the partial message database and the script.
+					if (IsTimeout(ref lastCleanupTime, new TimeSpan(0, 2, 0)))
+					{
+						CleanupTimedOutMessage();
+						CleanupTimedOutMessageInParts();
+						lastCleanupTime = DateTime.Now;
+					}
+					CheckDatabaseEventLog();
+					HandleScriptingEvents();
+					HandleScriptingTraceLogs();
 				}
 				catch (Exception e)
 				{

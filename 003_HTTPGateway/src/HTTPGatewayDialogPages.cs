@@ -7,6 +7,7 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
+using Weldador;
 using WeldadorMessageServer;
 
 namespace HTTPGateway

@@ -114,10 +114,10 @@ namespace HTTPGateway
                     status = ((HTTPGateway)foundGatewayThread.gateway).GetStatus();
                 }
             }
-            // A new Hashtable is never null here, so this branch only runs if GetStatus on the
-            // gateway returned null.
+            // This branch only runs if GetStatus on the gateway returned null.
             if (status == null)
             {
+                status = new Hashtable();
                 status.Add("Status", "Stopped");
             }
             return status;

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 using Weldador;
 using WeldadorMessageServer;
-using PluginData;
+using static HTTPGateway.PluginData;
 
 
 namespace HTTPGateway

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace ClickatellGateway
+namespace Weldador
 {
 	/// <summary>
 	/// Asks for the number and the text of a test message. OK closes it with DialogResult.OK;
