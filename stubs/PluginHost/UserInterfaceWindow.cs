@@ -63,6 +63,10 @@ namespace PluginHost
                 setup["pluginDataPath"] = instance == null ? Path.GetTempPath() : instance.Folder;
                 setup[kind + "Id"] = id;
                 setup[kind + "Name"] = id;
+                setup["InfoDatabaseName"] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InfoDatabase.sqlite");
+                userInterface.PostMessageToUserInterface(setup);
+                // The wizard gets the same Setup, as from the server.
+                setup["Destination"] = "SetupWizard";
                 userInterface.PostMessageToUserInterface(setup);
             };
             timer.Interval = 100;
