@@ -7,6 +7,7 @@ using Xunit;
 namespace Backend.Tests
 {
     /// <summary>Runs ClickatellGatewayPluginThread against the provider API stand-in on 127.0.0.1.</summary>
+    [Collection("Console")] // its Windows Forms test runs apart from HTTPGatewayTests' (Mono's Forms share one driver)
     public class ClickatellGatewayTests : IDisposable
     {
         private readonly int port = DmscmndTests.FreePort();
