@@ -30,6 +30,8 @@ namespace Backend.Tests
                 setup(info);
             PluginHarness harness = new PluginHarness(new ProtocolConnectorPluginThread());
             harness.Start(Configuration(info), "ConnectorName", extra);
+            // The line reports itself active once the server listens.
+            harness.WaitFor(p => (p["PacketName"] as string) == "Status" && (p["Active"] as string) == "True");
             return harness;
         }
 
@@ -49,12 +51,7 @@ namespace Backend.Tests
 
             public Peer(int port)
             {
-                DateTime end = DateTime.Now.AddSeconds(10);
-                while (true)
-                {
-                    try { client.Connect("127.0.0.1", port); break; }
-                    catch (SocketException) { if (DateTime.Now > end) throw; System.Threading.Thread.Sleep(100); }
-                }
+                client.Connect("127.0.0.1", port);
                 stream = client.GetStream();
                 stream.ReadTimeout = 10000;
             }

@@ -1,4 +1,4 @@
-using Weldador.PluginThread;
+using static Weldador.PluginThread;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,7 +77,7 @@ namespace PagingGateway
         /// Called repeatedly by the caller; returns Busy until the message is finished, then Done
         /// (or GetNextBatchCall when the protocol asks for it).
         /// </summary>
-        public PagingGateway.Protocol.Response StateMachine()
+        public Protocol.Response StateMachine()
         {
             Protocol.Response protocolResponse = Protocol.Response.Busy;
 

@@ -1,4 +1,4 @@
-using Weldador.PluginThread;
+using static Weldador.PluginThread;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -51,7 +51,7 @@ namespace PagingGateway
             set { this.messageOut = value; }
         }
 
-        public PagingGateway.Protocol.Response StateMachine()
+        public Protocol.Response StateMachine()
         {
             Protocol.Response protocolResponse = Protocol.Response.Busy;
             // Exactly one line is read per call before the state is handled; a line read while

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using PluginData;
+using static PagingGateway.PluginData;
 using Weldador;
 using System.Collections;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Threading;
-using PluginData;
+using static PagingGateway.PluginData;
 using Weldador;
 
 namespace PagingGateway

@@ -11,6 +11,7 @@ namespace PagingGateway
         public enum PagingProtocol
         {
             UCPOverModem = 0,
+            PageNet = UCPOverModem,
             TAPOverModem = 1,
             UCPOverInternet = 2,
             SMTPOverInternet = 3,
@@ -24,6 +25,8 @@ namespace PagingGateway
         public enum PagingCharset
         {
             PagingNumeric = 0,
+            Numeric = PagingNumeric,
+            StandardGSM = PagingNumeric,
             PagingAlphanumeric = 1,
             SmsDefault = 2,
             TAPWithControlCodes = 3,

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using LumiSoft.Net.SIP.Stack;
-using LumiSoft.Net.Media;
 
 namespace PagingGateway
 {

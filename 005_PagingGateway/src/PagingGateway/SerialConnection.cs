@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Threading;
 using System.Windows.Forms;
-using Weldador.PluginThread;
+using static Weldador.PluginThread;
 using System.Net.Sockets;
 using System.Text;
-using PluginData;
+using static PagingGateway.PluginData;
 
 namespace PagingGateway
 {

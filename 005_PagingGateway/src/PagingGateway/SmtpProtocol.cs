@@ -11,23 +11,14 @@ using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
-using PluginData;
-using PluginUtilities;
-using Weldador.PluginThread;
+using static PagingGateway.PluginData;
+using static Weldador.PluginThread;
 using LumiSoft.Net;
 using LumiSoft.Net.AUTH;
-using LumiSoft.Net.IMAP;
-using LumiSoft.Net.IMAP.Client;
-using LumiSoft.Net.IO;
 using LumiSoft.Net.Log;
 using LumiSoft.Net.MIME;
 using LumiSoft.Net.Mail;
 using LumiSoft.Net.SMTP.Client;
-using LumiSoft.Net.TCP;
-using LumiSoft.Net.POP3;
-using LumiSoft.Net.POP3.Client;
-using LumiSoft.Net.DNS;
-using LumiSoft.Net.DNS.Client;
 
 //********** Class definition **********
 namespace PagingGateway

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using Weldador;
-using PluginData;
+using static PagingGateway.PluginData;
 
 namespace PagingGateway
 {
