@@ -505,9 +505,7 @@ namespace SmsProGateway
 					break;
 			}
 			textWriter.WriteElementString("DefaultAddressType", ((int)configuration.defaultAddressType).ToString());
-			// The element name has a lower-case "l", while the reader looks for
-			// "MaxShortCodeLength".
-			textWriter.WriteElementString("MaxShortCodelength", configuration.maxShortCodeLength.ToString());
+			textWriter.WriteElementString("MaxShortCodeLength", configuration.maxShortCodeLength.ToString());
 			textWriter.WriteElementString("ValidityPeriod", configuration.validityPeriod);
 			textWriter.WriteEndElement();
 			//End configuration element.
