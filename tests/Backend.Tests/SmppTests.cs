@@ -83,14 +83,15 @@ namespace Backend.Tests
                 Hashtable receipt = gateway.WaitFor(p => Is(p, "MessageOutResultUpdate", "MessageId", (string)result["MessageId"]));
                 Assert.Equal("201", receipt["StatusCode"]);
 
-                // A message from the server to the connector's client arrives at the gateway.
-                connector.Post(PluginHarness.Packet("PacketName", "MessageIn", "From", "+15550003", "To", "+15550004", "Message", "Hello gateway", "UserId", "admin"));
-                Hashtable messageIn = gateway.WaitFor(p => Is(p, "MessageIn", "Message", "Hello gateway"));
+                // A long message from the server to the connector's client arrives at the gateway
+                // in parts, which the gateway combines.
+                string longText = new string('x', 150) + new string('y', 150);
+                connector.Post(PluginHarness.Packet("PacketName", "MessageIn", "From", "+15550003", "To", "+15550004", "Message", longText, "UserId", "admin"));
+                Hashtable messageIn = gateway.WaitFor(p => Is(p, "MessageIn", "Message", longText));
                 Assert.Equal("+15550003", messageIn["From"]);
 
                 // Idle for longer than the connector's 3 s timeout: enquire_link keeps the bind.
                 System.Threading.Thread.Sleep(4500);
-                string longText = new string('x', 150) + new string('y', 150);
                 gateway.Post(PluginHarness.Packet("PacketName", "MessageOut", "RecordId", "2", "To", "+15550001", "From", "+15550002", "Message", longText));
                 Hashtable longMessage = connector.WaitFor(p => Is(p, "MessageOut", "Message", longText));
                 Assert.Contains(",", (string)longMessage["UserInfo"]);
