@@ -167,7 +167,7 @@ namespace SmppConnector
 				set { connectorInfo.defaultFrom = value; }
 			}
 
-			[Category("Messages"), Description("Always send with the default from address.")]
+			[Category("Messages"), Description("Pass on the client's own from address; otherwise the default from address is used.")]
 			public bool OverrideDefaultFrom
 			{
 				get { return connectorInfo.overrideDefaultFrom; }
@@ -181,7 +181,7 @@ namespace SmppConnector
 				set { connectorInfo.combineMultipartMessages = value; }
 			}
 
-			[Category("Messages"), Description("Validity of messages to deliver.")]
+			[Category("Messages"), Description("Days that messages to deliver are kept for clients that are not bound.")]
 			public int MessageValidity
 			{
 				get { return connectorInfo.messageValidity; }

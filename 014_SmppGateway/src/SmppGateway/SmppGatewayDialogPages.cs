@@ -195,7 +195,7 @@ namespace SmppGateway
 				set { gatewayInfo.defaultFrom = value; }
 			}
 
-			[Category("Addressing"), Description("Always send with the default from address.")]
+			[Category("Addressing"), Description("Send with the message's own from address; otherwise the default from address is used.")]
 			public bool OverrideDefaultFrom
 			{
 				get { return gatewayInfo.overrideDefaultFrom; }
@@ -209,7 +209,7 @@ namespace SmppGateway
 				set { gatewayInfo.approvedFromList = value; }
 			}
 
-			[Category("Addressing"), Description("Address type of numbers without a leading '+'.")]
+			[Category("Addressing"), Description("Address type of the numbers in sent messages.")]
 			public Weldador.SMPP.AddressType DefaultAddressType
 			{
 				get { return gatewayInfo.defaultAddressType; }
