@@ -24,6 +24,15 @@ namespace Backend.Tests
             return harness.WaitFor(p => (p["PacketName"] as string) == "Status" && (p["Status"] as string) == "Status.SendReceiveReady", 30000);
         }
 
+        // The gateway deletes each message with AT+CMGD after it has handled the list.
+        void WaitForEmptyStore()
+        {
+            DateTime end = DateTime.Now.AddSeconds(15);
+            while (modem.StoredMessages > 0 && DateTime.Now < end)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(0, modem.StoredMessages);
+        }
+
         public void Dispose()
         {
             harness.Dispose();
@@ -63,7 +72,7 @@ namespace Backend.Tests
             Assert.Equal("+31687654321", messageIn["From"]);
             Assert.Equal("How are you?", messageIn["Message"]);
             Assert.Equal("sms.text", messageIn["MessageType"]);
-            Assert.Equal(0, modem.StoredMessages);
+            WaitForEmptyStore();
         }
 
         [Fact]
@@ -72,10 +81,7 @@ namespace Backend.Tests
             StartGateway();
             WaitForReady();
             modem.DeliverPart("+31687654321", 7, 2, 2, " world");
-            DateTime end = DateTime.Now.AddSeconds(15);
-            while (modem.StoredMessages > 0 && DateTime.Now < end)
-                System.Threading.Thread.Sleep(100);
-            Assert.Equal(0, modem.StoredMessages);
+            WaitForEmptyStore();
             modem.DeliverPart("+31687654321", 7, 1, 2, "Hello");
             Hashtable messageIn = harness.WaitFor("MessageIn");
             Assert.Equal("Hello world", messageIn["Message"]);
