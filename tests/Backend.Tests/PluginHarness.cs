@@ -90,15 +90,17 @@ namespace Backend.Tests
             while (DateTime.Now < end)
             {
                 ArrayList list = Thread.PeekTestMessageList(100);
-                if (list != null)
-                    foreach (Hashtable packet in list)
-                    {
-                        Seen.Add(packet);
-                        if (match(packet))
-                            return packet;
-                    }
-                else
+                if (list == null)
+                {
                     System.Threading.Thread.Sleep(50);
+                    continue;
+                }
+                int first = Seen.Count;
+                foreach (Hashtable packet in list)
+                    Seen.Add(packet);
+                for (int i = first; i < Seen.Count; i++)
+                    if (match(Seen[i]))
+                        return Seen[i];
             }
             throw new TimeoutException("no matching test packet; seen: " + Describe());
         }
