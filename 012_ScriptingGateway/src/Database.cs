@@ -35,9 +35,16 @@ namespace ScriptingGateway
                 this.CreateDatabase();
                 if (fileCreated)
                 {
-                    FileSecurity fs = File.GetAccessControl(databaseName);
-                    fs.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
-                    File.SetAccessControl(databaseName, fs);
+                    // Mono has no Windows file ACLs; there the file keeps the rights it was created with.
+                    try
+                    {
+                        FileSecurity fs = File.GetAccessControl(databaseName);
+                        fs.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Modify, AccessControlType.Allow));
+                        File.SetAccessControl(databaseName, fs);
+                    }
+                    catch (PlatformNotSupportedException)
+                    {
+                    }
                 }
             }
             else

@@ -78,8 +78,17 @@ namespace ScriptingGateway
 				PostEventLog(System.DateTime.Now, EventError, exception.Message, exception.ToString());
 			}
 
-			// compile script
-			if (LoadScript() == true)
+			// compile script; a language without a compiler here (Visual Basic under Mono) throws
+			bool scriptLoaded = false;
+			try
+			{
+				scriptLoaded = LoadScript();
+			}
+			catch (Exception exception)
+			{
+				PostEventLog(System.DateTime.Now, EventError, exception.Message, exception.ToString());
+			}
+			if (scriptLoaded == true)
 			{
 				AcceptMessageOut = true;
 				AcceptStatusUpdateRequest = true;

@@ -140,13 +140,11 @@ namespace PluginHost
                 return;
             Hashtable update = Message("StatusPanel", "StatusUpdate");
             update["ModuleId"] = id;
+            update["Configuration"] = instance.Configuration;
+            update[kind + "CommunicationLogFolderName"] = Path.Combine(instance.Folder, "Logs");
             string name = packet["PacketName"] as string;
             if (name == "Statistics")
-            {
                 update[kind + "Statistics"] = packet["Statistics"];
-                update["Configuration"] = instance.Configuration;
-                update[kind + "CommunicationLogFolderName"] = Path.Combine(instance.Folder, "Logs");
-            }
             else if (name == "Status")
                 update["ServerStatistics"] = string.Format("<ServerStatistics><StatisticsTime>{0}</StatisticsTime><{1}StatusList><{1} Id=\"{2}\" Active=\"{3}\"><Status>{4}</Status></{1}></{1}StatusList></ServerStatistics>",
                     DateTime.Now.Ticks, kind, id, (packet["Active"] as string) == "True" ? "1" : "0", System.Security.SecurityElement.Escape((packet["Status"] as string) ?? ""));

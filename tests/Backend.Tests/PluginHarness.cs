@@ -23,6 +23,17 @@ namespace Backend.Tests
             Directory.CreateDirectory(Folder);
         }
 
+        /// <summary>
+        /// Scripting plug-ins look for PluginInterface.dll beside the entry assembly, which a test
+        /// runner's AppDomain lacks. Running the host stand-in's Main there (it only prints its
+        /// usage) makes PluginHost.exe, beside PluginInterface.dll, the entry assembly.
+        /// </summary>
+        public static void SetEntryAssembly()
+        {
+            if (System.Reflection.Assembly.GetEntryAssembly() == null)
+                AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PluginHost.exe"));
+        }
+
         /// <summary>A packet from key/value pairs: Packet("PacketName", "MessageOut", "To", "+1555" …).</summary>
         public static Hashtable Packet(params string[] pairs)
         {

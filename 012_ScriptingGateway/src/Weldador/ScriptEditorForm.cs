@@ -9,7 +9,6 @@ using System.Xml.XPath;
 using System.IO;
 using Microsoft.Win32;
 
-using PluginInterface;
 
 namespace Weldador
 {
