@@ -1,100 +1,25 @@
-using System;
-using System.Collections;
-
 namespace ProtocolConnector
 {
 	/// <summary>
-	/// TCP server connection controlling the protocol execution: the protocol serves every client
-	/// that connects to the port.
+	/// TCP server connection: the protocol serves every client that connects to the port.
 	/// </summary>
-	public class IpServerConnection : ILineInterface
+	public class IpServerConnection : IpConnection
 	{
-		private IpServerCommunication ipCommunication = new IpServerCommunication();
-		private IProtocolInterface protocol = null;
-		private DateTime nextConnectionTime = DateTime.Now;
-		private string connectionString = "";
+		private IpServerCommunication ipCommunication;
 
 		public IpServerConnection(ConnectionProperties connectionProperties, IProtocolInterface protocol)
+			: this(connectionProperties, protocol, new IpServerCommunication())
 		{
-			connectionString = connectionProperties.connectionString;
-			this.protocol = protocol;
-			protocol.Connection = ipCommunication;
 		}
 
-		public int AdvisedSleepTime
+		private IpServerConnection(ConnectionProperties connectionProperties, IProtocolInterface protocol, IpServerCommunication ipCommunication)
+			: base(connectionProperties, protocol, ipCommunication)
 		{
-			get { return protocol.AdvisedSleepTime; }
+			this.ipCommunication = ipCommunication;
 		}
 
-		public void Close()
-		{
-			ipCommunication.ClosePort();
-		}
-
-		public string StatusText
-		{
-			get { return ""; }
-		}
-
-		public void ReloadGlobalOptions()
-		{
-			protocol.ReloadGlobalOptions();
-		}
-
-		/// <summary>
-		/// Opens the port, retrying every 5 seconds, and runs the protocol while it is open.
-		/// </summary>
-		public Protocol.Response StateMachine()
-		{
-			Protocol.Response response = Protocol.Response.Busy;
-
-			if (!ipCommunication.IsPortOpen)
-			{
-				if (DateTime.Now >= nextConnectionTime && !ipCommunication.OpenPort(connectionString))
-				{
-					nextConnectionTime = DateTime.Now.AddSeconds(5);
-				}
-			}
-			else
-			{
-				switch (protocol.StateMachine())
-				{
-					case Protocol.Response.ConnectionLost:
-						ipCommunication.ClosePort();
-						nextConnectionTime = DateTime.Now.AddSeconds(5);
-						break;
-					case Protocol.Response.Done:
-						ipCommunication.ClosePort();
-						response = Protocol.Response.Done;
-						break;
-				}
-			}
-			return response;
-		}
-
-		public ArrayList GetMessageOutList()
-		{
-			return protocol.GetMessageOutList();
-		}
-
-		public ConnectorStatusInfo GetConnectorStatus()
-		{
-			return protocol.GetConnectorStatus();
-		}
-
-		public ArrayList GetEventList()
-		{
-			return ipCommunication.GetEventList();
-		}
-
-		public void AddTraceLog(CommunicationType communicationType, string ipNumber, string communicationLog)
-		{
-			ipCommunication.AddTraceLog(communicationType, ipNumber, communicationLog);
-		}
-
-		public ArrayList GetTraceLogList()
-		{
-			return ipCommunication.GetTraceLogList();
-		}
+		protected override bool IsPortOpen { get { return ipCommunication.IsPortOpen; } }
+		protected override bool OpenPort(string connectionString) { return ipCommunication.OpenPort(connectionString); }
+		protected override void ClosePort() { ipCommunication.ClosePort(); }
 	}
 }

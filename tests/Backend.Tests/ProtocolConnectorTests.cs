@@ -180,39 +180,6 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void SnppLoginWithWrongPasswordIsRefused()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "backend-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string passwordFile = Path.Combine(folder, "passwords.txt");
-            File.WriteAllText(passwordFile, "pager\tsecret\t" + BCrypt.Net.BCrypt.HashPassword("secret<PASSWORD_SALT>") + "\n");
-            Hashtable extra = PluginHarness.Packet("UsernamePasswordFileList",
-                "<UsernamePasswordFileList><UsernamePasswordFile><Name>Web</Name><ConnectorId>web1</ConnectorId><File>" + passwordFile + "</File></UsernamePasswordFile></UsernamePasswordFileList>");
-            int port;
-            using (PluginHarness harness = StartServer(PluginData.ProtocolType.SNPP, out port, info =>
-                {
-                    info.passwordListType = PluginData.PasswordListType.WebConnector;
-                    info.passwordListWebConnectorId = "web1";
-                }, extra))
-            {
-                using (Peer peer = new Peer(port))
-                {
-                    peer.Expect("220 ");
-                    peer.Send("PAGE 5551234\r\n");
-                    peer.Expect("550 Error, login (LOGI) required");
-                    peer.Send("LOGI pager wrong\r\n");
-                    peer.Expect("421 Authentication error");
-                }
-                using (Peer peer = new Peer(port))
-                {
-                    peer.Expect("220 ");
-                    peer.Send("LOGI pager secret\r\n");
-                    peer.Expect("250 Login accepted");
-                }
-            }
-        }
-
-        [Fact]
         public void EspaCallOnTcpLineBecomesMessageOut()
         {
             TcpListener central = new TcpListener(System.Net.IPAddress.Loopback, 0);
@@ -266,6 +233,44 @@ namespace Backend.Tests
             thread.UnloadTest();
             Assert.Equal("0", reply["CommandResult"]);
             Assert.Equal("SetupDialog", reply["Destination"]);
+        }
+    }
+
+    /// <summary>The password file is named in the global options, one static that every plug-in's start sets, so this runs alone.</summary>
+    [Collection("GlobalOptions")]
+    public class ProtocolConnectorPasswordTests
+    {
+        [Fact]
+        public void SnppLoginWithWrongPasswordIsRefused()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "backend-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string passwordFile = Path.Combine(folder, "passwords.txt");
+            File.WriteAllText(passwordFile, "pager\tsecret\t" + BCrypt.Net.BCrypt.HashPassword("secret<PASSWORD_SALT>") + "\n");
+            Hashtable extra = PluginHarness.Packet("UsernamePasswordFileList",
+                "<UsernamePasswordFileList><UsernamePasswordFile><Name>Web</Name><ConnectorId>web1</ConnectorId><File>" + passwordFile + "</File></UsernamePasswordFile></UsernamePasswordFileList>");
+            int port;
+            using (PluginHarness harness = ProtocolConnectorTests.StartServer(PluginData.ProtocolType.SNPP, out port, info =>
+                {
+                    info.passwordListType = PluginData.PasswordListType.WebConnector;
+                    info.passwordListWebConnectorId = "web1";
+                }, extra))
+            {
+                using (ProtocolConnectorTests.Peer peer = new ProtocolConnectorTests.Peer(port))
+                {
+                    peer.Expect("220 ");
+                    peer.Send("PAGE 5551234\r\n");
+                    peer.Expect("550 Error, login (LOGI) required");
+                    peer.Send("LOGI pager wrong\r\n");
+                    peer.Expect("421 Authentication error");
+                }
+                using (ProtocolConnectorTests.Peer peer = new ProtocolConnectorTests.Peer(port))
+                {
+                    peer.Expect("220 ");
+                    peer.Send("LOGI pager secret\r\n");
+                    peer.Expect("250 Login accepted");
+                }
+            }
         }
     }
 }
