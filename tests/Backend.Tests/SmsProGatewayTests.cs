@@ -90,6 +90,22 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void SetupPagesAndStatusPanelOpenAndKeepTheSettings()
+        {
+            GatewayUserInterface ui = new GatewayUserInterface();
+            Assert.NotNull(ui.SetupWizardPages);
+            Assert.NotNull(ui.SetupDialogPages);
+            PluginData.GatewayInfo settings = new PluginData.GatewayInfo();
+            settings.host = "127.0.0.1";
+            settings.maxShortCodeLength = 7;
+            ui.Configuration = PluginData.SetGatewayInfoToXml(settings);
+            Assert.Contains("<MaxShortCodeLength>7</MaxShortCodeLength>", ui.Configuration);
+            Assert.NotNull(ui.AddStatusPanel("test"));
+            ui.PostMessageToUserInterface(PluginHarness.Packet("Destination", "StatusPanel", "ModuleId", "test",
+                "Command", "StatusUpdate", "Configuration", "<Configuration>" + Configuration(63333, "secret") + "</Configuration>"));
+        }
+
+        [Fact]
         public void SmsPduRoundTripsTheGsmAlphabetWithExtensionCharacters()
         {
             string text = "@£$¥èéùìòÇØøÅåΔ_ΦΓΛΩΠΨΣΘΞÆæßÉ !\"#¤%&'()*+,-./09:;<=>?¡AZÄÖÑÜ§¿azäöñüà €{}[]~|^\\";
