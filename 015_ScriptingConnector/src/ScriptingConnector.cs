@@ -96,8 +96,7 @@ namespace ScriptingConnector
 
             try
             {
-                // A configuration failure is only logged. LoadScript still runs afterwards, and
-                // with a missing database it throws, since it is called outside this try.
+                // A configuration failure is only logged. LoadScript still runs afterwards.
                 LoadConfiguration();
 
                 UpdateStatus("Status", Resources.GetString("Status.Initializing"));
@@ -118,8 +117,19 @@ namespace ScriptingConnector
 
             // Messages and send results are accepted only once a script has compiled and OnLoad
             // has run. Otherwise the connector reports itself as not active but keeps looping so
-            // it can still be stopped.
-            if (LoadScript())
+            // it can still be stopped. A language without a compiler here (Visual Basic under
+            // Mono) throws.
+            bool scriptLoaded = false;
+            try
+            {
+                scriptLoaded = LoadScript();
+            }
+            catch (Exception ex)
+            {
+                PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+            }
+
+            if (scriptLoaded)
             {
                 AcceptMessageIn = true;
                 AcceptMessageOutResult = true;
