@@ -28,6 +28,7 @@ namespace GsmModem
         int nextIndex = 1;
         int messageReference;
         int concatReference;
+        string ownNumber = "+31600000001";  // the own-number phone book entry (AT+CNUM, AT+CPBW)
 
         public string Pin = "";            // a PIN that AT+CPIN="<pin>" must give before the SIM is ready
         public bool PinQueryFails;         // answer ERROR to AT+CPIN?
@@ -160,6 +161,11 @@ namespace GsmModem
                             }
                             reply(list + "OK");
                         }
+                        else if (upper.StartsWith("AT+CPBW=1,"))
+                        {
+                            ownNumber = command.Substring(10).Split(',')[0].Trim('"');
+                            reply("OK");
+                        }
                         else if (upper.StartsWith("AT+CMGD="))
                         {
                             bool deleted;
@@ -176,7 +182,7 @@ namespace GsmModem
             }
         }
 
-        static string Answer(string command, bool numericOperator)
+        string Answer(string command, bool numericOperator)
         {
             switch (command)
             {
@@ -186,7 +192,7 @@ namespace GsmModem
                 case "AT+CGMM": return "GSM modem stand-in\r\n\r\nOK";
                 case "AT+CGMR": return "1.0\r\n\r\nOK";
                 case "AT+CGSN": return "356938035643809\r\n\r\nOK";
-                case "AT+CNUM": return "+CNUM: \"\",\"+31600000001\",145\r\n\r\nOK";
+                case "AT+CNUM": return "+CNUM: \"\",\"" + ownNumber + "\",145\r\n\r\nOK";
                 case "AT+CSCA?": return "+CSCA: \"" + Smsc + "\",145\r\n\r\nOK";
                 case "AT+COPS?": return numericOperator ? "+COPS: 0,2,\"20404\",0\r\n\r\nOK" : "+COPS: 0,0,\"Stand-in Net\",0\r\n\r\nOK";
                 case "AT+CSQ": return "+CSQ: 20,99\r\n\r\nOK";

@@ -104,6 +104,7 @@ namespace GsmModemGateway
 			AddButton("Write number to SIM", delegate { PostTestCommand("WritePhoneNumberToSIM", "Writing phone number to SIM..."); });
 
 			testResultLinkLabel.AutoSize = true;
+			testResultLinkLabel.Text = "Not tested";
 			testResultLinkLabel.LinkArea = new LinkArea(0, 0);
 			testResultLinkLabel.LinkClicked += delegate
 			{

@@ -175,7 +175,7 @@ namespace GsmModemGateway
 			buttonPanel.Controls.Add(testButton);
 			AddRow(table, "", buttonPanel);
 
-			testResultLinkLabel = (LinkLabel)AddRow(table, "", new LinkLabel { AutoSize = true, LinkArea = new LinkArea(0, 0) });
+			testResultLinkLabel = (LinkLabel)AddRow(table, "", new LinkLabel { AutoSize = true, Text = "Not tested", LinkArea = new LinkArea(0, 0) });
 			testResultLinkLabel.LinkClicked += delegate
 			{
 				LogForm logForm = new LogForm();
