@@ -124,5 +124,22 @@ namespace Backend.Tests
             Assert.Null(harness.Seen.Find(p => (p["Status"] as string) == "Status.SendReceiveReady"));
             Assert.Equal("False", harness.Thread.GetStatus("gsm1")["Active"]);
         }
+    
+        [Fact]
+        public void PartsWhoseSiblingsNeverArriveAreHandedOnAfterTheTimeout()
+        {
+            Weldador.PartialMessageDatabase database = new Weldador.PartialMessageDatabase(System.IO.Path.Combine(harness.Folder, "parts.sqlite"));
+            Weldador.PluginThread.MessageInInfo part = new Weldador.PluginThread.MessageInInfo { messageId = "gsm1:+31687654321:9", messagePart = 2, totalMessageParts = 3, message = "lost" };
+            Assert.Empty(database.StoreAndCombineMultipartMessageList(new ArrayList { part }));
+            Assert.Empty(database.GetTimedOutSmsInPartsRecordList(TimeSpan.FromHours(1), 50));
+            ArrayList timedOut = database.GetTimedOutSmsInPartsRecordList(TimeSpan.Zero, 50);
+            Weldador.PluginThread.MessageInInfo stored = (Weldador.PluginThread.MessageInInfo)Assert.Single(timedOut);
+            Assert.Equal("lost", stored.message);
+            Assert.Equal(2, stored.messagePart);
+            database.RemoveSmsInPartsRecordList(new ArrayList { stored.recordId });
+            Assert.Empty(database.GetTimedOutSmsInPartsRecordList(TimeSpan.Zero, 50));
+            Assert.Null(database.GetEventList());
+            database.Close();
+        }
     }
 }
