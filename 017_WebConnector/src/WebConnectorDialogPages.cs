@@ -114,7 +114,9 @@ namespace WebConnector
 		public WebConnectorDialogPages()
 		{
 			InitializeComponent();
-			SetConfiguration("");
+			// The default settings until the host hands the configuration.
+			propertyGrid.SelectedObject = new ConnectorInfoProperties(connectorConfiguration);
+			statusLinkLabel.Visible = false;
 		}
 
 		public WeldadorMessageServer.IPluginHost PluginHost

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -23,13 +24,15 @@ namespace Backend.Tests
         internal readonly PluginHarness Harness = new PluginHarness(new WebConnector.WebConnectorPluginThread(), "3");
         public readonly int Port = DmscmndTests.FreePort();
 
+        /// <summary>The server's global options; every plug-in started hands them on to all.</summary>
+        internal static readonly Hashtable Options = PluginHarness.Packet("AdminPasswordHash", BCrypt.Net.BCrypt.HashPassword("secret<PASSWORD_SALT>"),
+            "DateFormat", "yyyy-MM-dd", "TimeFormat", "HH:mm:ss", "DateTimeFormat", "yyyy-MM-dd HH:mm:ss");
+
         public WebConnectorFixture()
         {
-            Hashtable options = PluginHarness.Packet("AdminPasswordHash", BCrypt.Net.BCrypt.HashPassword("secret<PASSWORD_SALT>"),
-                "DateFormat", "yyyy-MM-dd", "TimeFormat", "HH:mm:ss", "DateTimeFormat", "yyyy-MM-dd HH:mm:ss");
             Harness.Start("<Connector Name=\"Web1\" Type=\"WebConnector\" Id=\"3\"><Enabled>1</Enabled><SendEnabled>1</SendEnabled><ReceiveEnabled>1</ReceiveEnabled>"
                 + "<ConnectorInfo><HTTPServerPort>" + Port + "</HTTPServerPort><HTTPServerIpNumber>127.0.0.1</HTTPServerIpNumber></ConnectorInfo></Connector>",
-                "ConnectorName", options);
+                "ConnectorName", Options);
             DateTime end = DateTime.Now.AddSeconds(15);
             while (true)
             {
@@ -97,12 +100,28 @@ namespace Backend.Tests
             Assert.Equal("admin", messageOut["From"]);
             Assert.Equal("STATUS:100 Message in send queue", web.Post("/http/request-status-update", "username=admin&password=secret&message-id=" + guid));
 
-            // The gateway's result, as the host hands it back to the connector that sent.
-            web.Harness.Post(PluginHarness.Packet("PacketName", "MessageOutResult", "UserInfo", guid, "To", "+15550001", "MessageId", "gw-1",
-                "MessageParts", "1", "StatusCode", "201", "StatusText", "Delivered", "GatewayName", "Emulator"));
-            web.Harness.WaitFor("MessageOutResultHandled");
-            Assert.Equal("STATUS:201 Delivered", web.Post("/http/request-status-update", "username=admin&password=secret&message-id=" + guid));
-            Assert.Equal("GATEWAY:Emulator", web.Post("/http/request-status-update", "username=admin&password=secret&info=gateway&message-id=" + guid));
+            // The emulator gateway sends it; its result and delivery update go back to the
+            // connector with the fields of the connector's message, as the host hands them on.
+            using (PluginHarness gateway = new PluginHarness(new EmulatorGateway.EmulatorGatewayPluginThread(), "emulator"))
+            {
+                gateway.Start("<Gateway Id=\"emulator\" Name=\"Emulator\" Type=\"EmulatorGateway\"><Enabled>1</Enabled><SendEnabled>1</SendEnabled><ReceiveEnabled>1</ReceiveEnabled>"
+                    + "<GatewayInfo><FailedCallsPercentage>0</FailedCallsPercentage><DLRFailedCallsPercentage>0</DLRFailedCallsPercentage><SendDelay>0</SendDelay><MessageCount>0</MessageCount><DeliveryDelayTime>0</DeliveryDelayTime><EnableHTTPCallBacks>0</EnableHTTPCallBacks></GatewayInfo></Gateway>",
+                    "GatewayName", WebConnectorFixture.Options);
+                Hashtable sent = (Hashtable)messageOut.Clone();
+                sent["RecordId"] = "r1";
+                gateway.Post(sent);
+                foreach (string name in new string[] { "MessageOutResult", "MessageOutResultUpdate" })
+                {
+                    Hashtable result = (Hashtable)gateway.WaitFor(name).Clone();
+                    foreach (string key in new string[] { "To", "From", "Message", "UserId", "UserInfo" })
+                        result[key] = messageOut[key];
+                    web.Harness.Seen.RemoveAll(p => (p["PacketName"] as string) == "MessageOutResultHandled");
+                    web.Harness.Post(result);
+                    web.Harness.WaitFor("MessageOutResultHandled");
+                    Assert.StartsWith("STATUS:" + result["StatusCode"] + " ", web.Post("/http/request-status-update", "username=admin&password=secret&message-id=" + guid));
+                }
+            }
+            Assert.Matches("^STATUS:201 .*\r\nERROR-CODE:$", web.Post("/http/request-status-update", "username=admin&password=secret&info=error-code&message-id=" + guid));
         }
 
         [Fact]
@@ -193,6 +212,36 @@ namespace Backend.Tests
             string output = DmscmndTests.Run("host:127.0.0.1:" + web.Port, "command:send-message", "username:admin", "password:secret", "to:+15550006", "message:via dmscmnd");
             Assert.StartsWith("OK: ", output.Trim());
             web.Harness.WaitFor(p => (p["PacketName"] as string) == "MessageOut" && (p["Message"] as string) == "via dmscmnd");
+        }
+
+        private sealed class RecordingHost : WeldadorMessageServer.IPluginHost
+        {
+            public readonly System.Collections.Generic.List<Hashtable> Posted = new System.Collections.Generic.List<Hashtable>();
+            public void PostMessageToHost(Hashtable message) { Posted.Add(message); }
+        }
+
+        [Fact]
+        public void ThePagesOpenAndHandOnTheSettings()
+        {
+            WebConnector.ConnectorUserInterface ui = new WebConnector.ConnectorUserInterface();
+            RecordingHost host = new RecordingHost();
+            ui.PluginHost = host;
+            using (System.Windows.Forms.Form form = new System.Windows.Forms.Form())
+            {
+                System.Windows.Forms.UserControl panel = ui.AddStatusPanel("web1");
+                form.Controls.Add(ui.SetupDialogPages);
+                form.Controls.Add(ui.SetupWizardPages);
+                form.Controls.Add(panel);
+                form.Show();
+                ui.Configuration = "<ConnectorInfo><HTTPServerPort>9711</HTTPServerPort></ConnectorInfo>";
+                Assert.Contains("<HTTPServerPort>9711</HTTPServerPort>", ui.Configuration);
+
+                ui.PostMessageToUserInterface(PluginHarness.Packet("Destination", "StatusPanel", "ModuleId", "web1", "Command", "StatusUpdate",
+                    "ConnectorStatistics", "<WebConnectorStatistics><SentMessages>3</SentMessages><WebsiteURL>http://host:9711</WebsiteURL></WebConnectorStatistics>"));
+                Assert.Contains(panel.Controls.Cast<System.Windows.Forms.Control>(), c => c.Text == "http://host:9711");
+                ui.PostMessageToUserInterface(PluginHarness.Packet("Destination", "SetupWizard", "Command", "NextButtonClicked"));
+                Assert.Contains(host.Posted, m => (m["Command"] as string) == "SetConfiguration" && ((string)m["Configuration"]).Contains("<HTTPServerPort>9710</HTTPServerPort>"));
+            }
         }
     }
 }
