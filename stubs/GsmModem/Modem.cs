@@ -92,7 +92,8 @@ namespace GsmModem
         {
             bool pinGiven = Pin == "";
             bool numericOperator = false;
-            int pduLength = -1;
+            bool sending = false;
+            int pduLength = 0;                 // -1: a text-mode message (AT+CMGS="<to>")
             StringBuilder line = new StringBuilder();
             using (client)
             {
@@ -108,11 +109,11 @@ namespace GsmModem
                     int b;
                     while ((b = stream.ReadByte()) >= 0)
                     {
-                        if (pduLength >= 0)
+                        if (sending)
                         {
                             // Waiting for the PDU after the "> " prompt: Ctrl-Z sends, ESC cancels.
-                            if (b == 0x1A) { reply(Send(line.ToString().Trim(), pduLength)); pduLength = -1; line.Clear(); }
-                            else if (b == 0x1B) { reply("OK"); pduLength = -1; line.Clear(); }
+                            if (b == 0x1A) { reply(Send(line.ToString().Trim(), pduLength)); sending = false; line.Clear(); }
+                            else if (b == 0x1B) { reply("OK"); sending = false; line.Clear(); }
                             else if (b != '\r' && b != '\n') { line.Append((char)b); }
                             continue;
                         }
@@ -125,7 +126,8 @@ namespace GsmModem
                         string upper = command.ToUpperInvariant();
                         if (upper.StartsWith("AT+CMGS="))
                         {
-                            pduLength = int.Parse(command.Substring(8));
+                            sending = true;
+                            if (!int.TryParse(command.Substring(8), out pduLength)) { pduLength = -1; }
                             Log.WriteLine("> prompt");
                             stream.Write(Encoding.ASCII.GetBytes("\r\n> "), 0, 4);
                         }
@@ -168,8 +170,12 @@ namespace GsmModem
                         }
                         else if (upper.StartsWith("AT+CMGD="))
                         {
-                            bool deleted;
-                            lock (storeLock) { deleted = store.Remove(int.Parse(command.Substring(8).Split(',')[0])); }
+                            int index;
+                            bool deleted = false;
+                            if (int.TryParse(command.Substring(8).Split(',')[0], out index))
+                            {
+                                lock (storeLock) { deleted = store.Remove(index); }
+                            }
                             reply(deleted ? "OK" : "+CMS ERROR: 321");
                         }
                         else
@@ -203,13 +209,25 @@ namespace GsmModem
             return command.StartsWith("AT") ? "OK" : "ERROR";
         }
 
-        // A PDU after AT+CMGS=<length>: the SMSC field, then <length> octets of SMS-SUBMIT.
+        // A PDU after AT+CMGS=<length>: the SMSC field, then <length> octets of SMS-SUBMIT; in text mode the text.
         string Send(string pdu, int length)
         {
-            int smscOctets = pdu.Length >= 2 ? Convert.ToInt32(pdu.Substring(0, 2), 16) + 1 : 0;
-            if (pdu.Length % 2 != 0 || pdu.Length / 2 - smscOctets != length || (Convert.ToByte(pdu.Substring(smscOctets * 2, 2), 16) & 0x03) != 0x01)
+            if (length < 0)
             {
-                return "+CMS ERROR: 304";
+                Log.WriteLine("sent text " + pdu);
+                return "+CMGS: " + (messageReference = (messageReference + 1) % 256) + "\r\n\r\nOK";
+            }
+            try
+            {
+                int smscOctets = Convert.ToInt32(pdu.Substring(0, 2), 16) + 1;
+                if (pdu.Length % 2 != 0 || pdu.Length / 2 - smscOctets != length || (Convert.ToByte(pdu.Substring(smscOctets * 2, 2), 16) & 0x03) != 0x01)
+                {
+                    return "+CMS ERROR: 304";
+                }
+            }
+            catch (Exception)
+            {
+                return "+CMS ERROR: 304";   // not hexadecimal, or too short
             }
             Log.WriteLine("sent " + pdu);
             return "+CMGS: " + (messageReference = (messageReference + 1) % 256) + "\r\n\r\nOK";
