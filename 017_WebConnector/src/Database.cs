@@ -3,6 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace WebConnector
@@ -624,20 +625,15 @@ namespace WebConnector
 					{
 						continue;
 					}
-					if (!contact.isGroup && !added.ContainsKey(contact.recordId))
+					foreach (ContactRecord sendContact in contactList)
 					{
-						added[contact.recordId] = contact;
-						sendList.Add(contact);
-					}
-					foreach (ContactGroupRecord member in contact.isGroup ? contact.contactGroupList : new ArrayList())
-					{
-						foreach (ContactRecord memberContact in contactList)
+						bool member = contact.isGroup
+							? contact.contactGroupList.Cast<ContactGroupRecord>().Any(m => m.contactId == sendContact.recordId)
+							: sendContact == contact;
+						if (member && !sendContact.isGroup && !sendContact.isDeleted && !added.ContainsKey(sendContact.recordId))
 						{
-							if (memberContact.recordId == member.contactId && !memberContact.isDeleted && !added.ContainsKey(memberContact.recordId))
-							{
-								added[memberContact.recordId] = memberContact;
-								sendList.Add(memberContact);
-							}
+							added[sendContact.recordId] = sendContact;
+							sendList.Add(sendContact);
 						}
 					}
 				}

@@ -160,7 +160,8 @@ namespace Backend.Tests
             web.Harness.Post(PluginHarness.Packet("PacketName", "ChangeProperty", "Property", "ServerStatus", "Value", "<ServerStatus><Status>Running</Status></ServerStatus>"));
             DateTime end = DateTime.Now.AddSeconds(10);
             string status;
-            while ((status = web.Post("/http/request-server-status", "username=admin&password=secret")).StartsWith("ERROR") && DateTime.Now < end)
+            // Empty until the worker has taken the host's packet.
+            while ((status = web.Post("/http/request-server-status", "username=admin&password=secret")) == "" && DateTime.Now < end)
             {
                 System.Threading.Thread.Sleep(100);
             }
