@@ -215,6 +215,19 @@ namespace Backend.Tests
             web.Harness.WaitFor(p => (p["PacketName"] as string) == "MessageOut" && (p["Message"] as string) == "via dmscmnd");
         }
 
+        [Fact]
+        public void ThePortTestFindsTheConnectorsPortTakenAndAFreeOneAvailable()
+        {
+            foreach (int port in new int[] { web.Port, DmscmndTests.FreePort() })
+            {
+                web.Harness.Thread.StartTest(PluginHarness.Packet("Command", "ConnectorTestCommand", "ConnectorTestCommand", "HTTPServerPortTest",
+                    "HTTPServerPort", port.ToString(), "CommandSource", "SetupDialog", "PluginName", "WebConnector", "PluginType", "Connector"));
+                Hashtable result = web.Harness.WaitForTest(p => p.ContainsKey("CommandResult"));
+                web.Harness.Thread.UnloadTest();
+                Assert.Equal(port == web.Port ? "1" : "0", result["CommandResult"]);
+            }
+        }
+
         private sealed class RecordingHost : WeldadorMessageServer.IPluginHost
         {
             public readonly System.Collections.Generic.List<Hashtable> Posted = new System.Collections.Generic.List<Hashtable>();
