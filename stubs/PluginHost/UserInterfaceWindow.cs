@@ -44,7 +44,7 @@ namespace PluginHost
             Control dialog = userInterface.SetupDialogPages;
             dialog.Dock = DockStyle.Fill;
             if (instance != null && instance.Configuration != "")
-                userInterface.Configuration = instance.Configuration;
+                userInterface.Configuration = SettingsOf(instance.Configuration);
             dialogPage.Controls.Add(dialog);
             dialogPage.Controls.Add(Buttons(Button("Apply", delegate { Apply(); })));
 
@@ -112,6 +112,20 @@ namespace PluginHost
                 Program.StartTest(plugin, message, userInterface.PostMessageToUserInterface);
             else if (command == "SendMessage")
                 Program.SendToGateway(Program.instances.Find(i => i.Id == (message["GatewayId"] as string)), message, (message["ConnectorId"] as string) ?? "");
+        }
+
+        /// <summary>
+        /// The settings block of a gateway's or connector's configuration (its GatewayInfo or
+        /// ConnectorInfo element), which the server hands to the setup dialog.
+        /// </summary>
+        private static string SettingsOf(string configuration)
+        {
+            XmlDocument whole = new XmlDocument();
+            whole.LoadXml(configuration);
+            foreach (XmlNode node in whole.DocumentElement.ChildNodes)
+                if (node is XmlElement && node.Name.EndsWith("Info"))
+                    return node.OuterXml;
+            return configuration;
         }
 
         /// <summary>Puts the dialog's configuration into the instance's and hands it on as the server does.</summary>
