@@ -5,7 +5,7 @@ using System.Data;
 using System.IO;
 using System.Data.SQLite;
 
-namespace ScriptingGateway
+namespace Weldador
 {
     /// <summary>
     /// A class that's responsible for creating the database file (SQLite).

@@ -10,6 +10,7 @@ using Microsoft.CSharp;
 using Microsoft.VisualBasic;
 
 using WeldadorMessageServer;
+using Weldador;
 
 namespace ScriptingConnector
 {

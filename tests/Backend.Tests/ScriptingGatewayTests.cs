@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.IO;
 using ScriptingGateway;
+using Weldador;
 using Xunit;
 
 namespace Backend.Tests
