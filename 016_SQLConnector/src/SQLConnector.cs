@@ -1620,12 +1620,6 @@ public class SQLConnector : ConnectorPluginThread
                                         messageOut.priority = connectorConfiguration.connectorInfo.defaultPriority;
                                     }
 
-                                    // Translate message type to Weldador naming convention, as the SqlClient reader does
-                                    if (messageOut.messageType == "Automatic") messageOut.messageType = "sms.automatic";
-                                    if (messageOut.messageType == "StandardText") messageOut.messageType = "sms.text";
-                                    if (messageOut.messageType == "Unicode") messageOut.messageType = "sms.unicode";
-                                    if (messageOut.messageType == "Data") messageOut.messageType = "sms.binary";
-
                                     if (messageOut.validityPeriod < 0) {
                                         messageOut.validityPeriod = 0;
                                     }
@@ -1732,14 +1726,6 @@ public class SQLConnector : ConnectorPluginThread
                                         if (TraceLogEnabled) {
                                             SaveTraceLogLine(ThreadBase.TraceLogType.General, "    exception: " + shortDescription + " " + messageOut.httpCallbackException.Message);
                                         }
-                                    }
-                                }
-
-                                // An empty whitelist means every number passes, as in the SqlClient reader.
-                                if (sendMessage && (connectorConfiguration.connectorInfo.numberWhitelist.Length > 0)) {
-                                    sendMessage = BlackWhiteList.CheckWhiteList(messageOut.to, connectorConfiguration.connectorInfo.numberWhitelist);
-                                    if (!sendMessage) {
-                                        PostEventLog(DateTime.Now, ThreadBase.EventWarning, String.Format(Resources.GetString("InvalidDestinationNumber"), messageOut.to), "");
                                     }
                                 }
 

@@ -99,9 +99,9 @@ namespace Backend.Tests
             prefix += "_" + Guid.NewGuid().ToString("N").Substring(0, 8);
             CreateTables(connectionString, prefix, autoIncrement, timestamp);
             Execute(connectionString, "INSERT INTO " + prefix + "_out (ToAddress, FromAddress, Body, MessageType, Priority) VALUES (?, ?, ?, ?, ?)",
-                "+15550001;+15550002", "+15559999", "Hello", "StandardText", 1);
+                "+15550001;+15550002", "+15559999", "Hello", "sms.text", 1);
             Execute(connectionString, "INSERT INTO " + prefix + "_out (ToAddress, FromAddress, Body, MessageType, Priority, Scheduled) VALUES (?, ?, ?, ?, ?, ?)",
-                "+15550003", "+15559999", "Later", "StandardText", 1, DateTime.Now.AddDays(1));
+                "+15550003", "+15559999", "Later", "sms.text", 1, DateTime.Now.AddDays(1));
 
             using (PluginHarness host = new PluginHarness(new SQLConnector.SQLConnectorPluginThread(), prefix))
             {
