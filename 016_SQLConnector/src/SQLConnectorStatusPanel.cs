@@ -31,10 +31,10 @@ namespace SQLConnector
 			{
 				return;
 			}
-			string status = ThreadBase.GetHashtableValue(message, "Status", "");
-			if (status != "")
+			string serverStatisticsXml = ThreadBase.GetHashtableValue(message, "ServerStatistics", "");
+			if (serverStatisticsXml != "")
 			{
-				statusLabel.Text = Resources.GetString(status);
+				statusLabel.Text = PluginData.GetServerStatisticsFromXml(connectorId, serverStatisticsXml).connectorStatus;
 			}
 			string statisticsXml = ThreadBase.GetHashtableValue(message, "ConnectorStatistics", "");
 			if (statisticsXml != "")
