@@ -89,6 +89,7 @@ namespace PagingGateway
 		{
 			serviceModemDialog = new ServiceModemDialog();
 			serviceModemDialog.PluginHost = pluginHost;
+			serviceModemDialog.commandSource = "SetupWizard";
 			if (serviceInfo != null)
 			{
 				serviceModemDialog.serviceInfo = serviceInfo;

@@ -18,6 +18,11 @@ namespace PagingGateway
 		/// </summary>
 		public PluginData.PagingServiceInfo serviceInfo = new PluginData.PagingServiceInfo();
 
+		/// <summary>
+		/// The page that opened the dialog (SetupDialog or SetupWizard); the test result goes back to it.
+		/// </summary>
+		public string commandSource = "SetupDialog";
+
 		private IPluginHost pluginHost;
 		private string comPort = "";
 		private string modemReset = "";
@@ -189,7 +194,7 @@ namespace PagingGateway
 			message.Add("Destination", "MessageServer");
 			message.Add("Command", "GatewayTestCommand");
 			message.Add("CommandTitle", "Testing paging service...");
-			message.Add("CommandSource", "SetupDialog");
+			message.Add("CommandSource", commandSource);
 			message.Add("PluginName", "PagingGateway");
 			message.Add("PluginType", "Gateway");
 			message.Add("GatewayTestCommand", lineProtocol ? "TestModemConnection" : "TestInternetConnection");
