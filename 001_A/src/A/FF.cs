@@ -28,6 +28,8 @@ namespace A
 		private string[] connectorTypes = new string[0];
 		private string gatewayId = "";
 		private string connectorId = "";
+		private CD.Gateway newGateway;
+		private CD.Connector newConnector;
 		private Queue steps = new Queue();
 		private bool gatewayStep;
 		private ArrayList plugins = new ArrayList();
@@ -111,10 +113,12 @@ namespace A
 		}
 
 		/// <summary>
-		/// The general settings, as the wizard leaves them.
+		/// The general settings, as the wizard leaves them, with the plug-in types added.
 		/// </summary>
 		public CD.GeneralSettings E()
 		{
+			settings.GatewayTypes = gatewayTypes;
+			settings.ConnectorTypes = connectorTypes;
 			return settings;
 		}
 
@@ -167,9 +171,16 @@ namespace A
 			gatewayStep = (bool)steps.Dequeue();
 			plugins = gatewayStep ? server.GetGatewayPluginInfo() : server.GetConnectorPluginInfo();
 			pluginBox.Items.Clear();
-			foreach (object info in plugins)
+			foreach (object info in plugins.ToArray())
 			{
-				pluginBox.Items.Add(Source(info).Name);
+				if (CanAdd(info))
+				{
+					pluginBox.Items.Add(Source(info).Name);
+				}
+				else
+				{
+					plugins.Remove(info);
+				}
 			}
 			if (pluginBox.Items.Count > 0)
 			{
@@ -211,45 +222,41 @@ namespace A
 		}
 
 		/// <summary>
-		/// Adds the item with the configuration its plug-in sent, then goes on to the next one.
+		/// Makes the item with the configuration its plug-in sent and its defaults, then goes on to
+		/// the next one; the items go into the server's lists once the last one is made.
 		/// </summary>
 		private void Finish()
 		{
 			CD.PluginUserInterface plugin = Plugin();
 			if (gatewayStep)
 			{
+				CD.GatewayUserInterfaceInfo info = (CD.GatewayUserInterfaceInfo)plugins[pluginBox.SelectedIndex];
 				CD.Gateway gateway = new CD.Gateway();
 				gateway.Id = server.GenerateGatewayId();
 				gateway.Name = server.CreateUniqueGatewayName(gateway.Id, nameBox.Text);
 				gateway.Type = plugin.Code;
 				gateway.Description = plugin.Description;
 				gateway.Settings = configuration;
-				ArrayList connectorIds = new ArrayList();
-				foreach (CD.Connector connector in server.Connectors)
-				{
-					connectorIds.Add(connector.Id);
-				}
-				server.AddGateway(gateway, (string[])connectorIds.ToArray(typeof(string)));
+				gateway.Enabled = info.DefaultEnabled;
+				gateway.SendEnabled = info.DefaultSend;
+				gateway.ReceiveEnabled = info.DefaultReceive;
+				newGateway = gateway;
 				gatewayId = gateway.Id;
 				gatewayTypes = WithType(gatewayTypes, plugin.Code);
 			}
 			else
 			{
+				CD.ConnectorUserInterfaceInfo info = (CD.ConnectorUserInterfaceInfo)plugins[pluginBox.SelectedIndex];
 				CD.Connector connector = new CD.Connector();
 				connector.Id = server.GenerateConnectorId();
 				connector.Name = server.CreateUniqueConnectorName(connector.Id, nameBox.Text);
 				connector.Type = plugin.Code;
 				connector.Description = plugin.Description;
 				connector.Settings = configuration;
-				foreach (CD.Gateway gateway in server.Gateways)
-				{
-					CD.Gateway route = new CD.Gateway();
-					route.Id = gateway.Id;
-					route.Name = gateway.Name;
-					route.Description = gateway.Description;
-					connector.Gateways.Add(route);
-				}
-				server.AddConnector(connector);
+				connector.Enabled = info.DefaultEnabled;
+				connector.SendEnabled = info.DefaultSend;
+				connector.ReceiveEnabled = info.DefaultReceive;
+				newConnector = connector;
 				connectorId = connector.Id;
 				connectorTypes = WithType(connectorTypes, plugin.Code);
 			}
@@ -263,11 +270,46 @@ namespace A
 			if (steps.Count > 0)
 			{
 				NextStep();
+				return;
 			}
-			else
+			if (newGateway != null)
 			{
-				DialogResult = DialogResult.OK;
+				ArrayList connectorIds = new ArrayList();
+				foreach (CD.Connector connector in server.Connectors)
+				{
+					connectorIds.Add(connector.Id);
+				}
+				server.AddGateway(newGateway, (string[])connectorIds.ToArray(typeof(string)));
 			}
+			if (newConnector != null)
+			{
+				foreach (CD.Gateway gateway in server.Gateways)
+				{
+					CD.Gateway route = new CD.Gateway();
+					route.Id = gateway.Id;
+					route.Name = gateway.Name;
+					route.Description = gateway.Description;
+					newConnector.Gateways.Add(route);
+				}
+				server.AddConnector(newConnector);
+			}
+			DialogResult = DialogResult.OK;
+		}
+
+		/// <summary>
+		/// Whether the plug-in allows one more gateway (connector) of its type than the server has.
+		/// </summary>
+		private bool CanAdd(object info)
+		{
+			long count = 0;
+			foreach (object item in gatewayStep ? server.Gateways : server.Connectors)
+			{
+				if ((item is CD.Gateway ? ((CD.Gateway)item).Type : ((CD.Connector)item).Type) == Source(info).Code)
+				{
+					count++;
+				}
+			}
+			return count < (info is CD.GatewayUserInterfaceInfo ? ((CD.GatewayUserInterfaceInfo)info).MaxInstances : ((CD.ConnectorUserInterfaceInfo)info).MaxInstances);
 		}
 
 		private static string[] WithType(string[] types, string type)
