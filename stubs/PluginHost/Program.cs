@@ -36,7 +36,7 @@ namespace PluginHost
         private static readonly Dictionary<string, Record> records = new Dictionary<string, Record>();
         private static readonly Dictionary<string, Record> recordsByMessageId = new Dictionary<string, Record>();
         private static readonly Queue<string> input = new Queue<string>();
-        /// <summary>The server's global options ("--option Key=Value"), handed to every plug-in started after them.</summary>
+        /// <summary>The server's global options ("--option Key=Value", never LicenseInfo), handed to every plug-in started after them.</summary>
         private static readonly Hashtable globalOptions = new Hashtable();
         private static int lastRecordId;
         private static IPluginThread testPlugin;
@@ -61,7 +61,11 @@ namespace PluginHost
                 else if (args[i] == "--option" && i + 1 < args.Length && args[i + 1].IndexOf('=') > 0)
                 {
                     string option = args[++i];
-                    globalOptions[option.Substring(0, option.IndexOf('='))] = option.Substring(option.IndexOf('=') + 1);
+                    string key = option.Substring(0, option.IndexOf('='));
+                    if (string.Equals(key.Trim(), "LicenseInfo", StringComparison.OrdinalIgnoreCase))
+                        Console.Error.WriteLine("PluginHost hands no licence: --option " + key + " is left out");
+                    else
+                        globalOptions[key] = option.Substring(option.IndexOf('=') + 1);
                 }
                 else
                     StartInstance(args[i]);
@@ -307,6 +311,7 @@ namespace PluginHost
                 if (connector == null)
                     return;
                 packet["GatewayId"] = source.Id;
+                packet["GatewayName"] = source.Id;
                 packet["ConnectorId"] = connectorId;
                 if (record != null)
                     foreach (string key in new string[] { "To", "From", "Message", "MessageGuid", "MessageInfo", "UserId", "UserInfo", "Accounting" })

@@ -120,7 +120,7 @@ namespace PluginHost
         /// </summary>
         private static string SettingsOf(string configuration)
         {
-            XmlDocument whole = new XmlDocument();
+            XmlDocument whole = new XmlDocument { PreserveWhitespace = true };
             whole.LoadXml(configuration);
             foreach (XmlNode node in whole.DocumentElement.ChildNodes)
                 if (node is XmlElement && node.Name.EndsWith("Info"))
@@ -135,9 +135,9 @@ namespace PluginHost
             Console.WriteLine("ui Configuration=" + configuration.Replace("\r", "").Replace("\n", "\\n"));
             if (instance == null || instance.Configuration == "")
                 return;
-            XmlDocument part = new XmlDocument();
+            XmlDocument part = new XmlDocument { PreserveWhitespace = true };
             part.LoadXml(configuration);
-            XmlDocument whole = new XmlDocument();
+            XmlDocument whole = new XmlDocument { PreserveWhitespace = true };
             whole.LoadXml(instance.Configuration);
             XmlNode old = whole.SelectSingleNode("//" + part.DocumentElement.Name);
             if (old == null)
