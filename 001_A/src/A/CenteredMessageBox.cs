@@ -132,8 +132,8 @@ namespace A
 		}
 
 		/// <summary>
-		/// The owner stays stored after the call, so later overloads without an owner still install
-		/// the hook and centre on it.
+		/// The owner is cleared once the box has been centred, so later overloads without an owner
+		/// install no hook.
 		/// </summary>
 		public static System.Windows.Forms.DialogResult Show(System.Windows.Forms.IWin32Window _owner, string text)
 		{
@@ -218,6 +218,7 @@ namespace A
 				{
 					CenteredMessageBox.UnhookWindowsHookEx(CenteredMessageBox._hHook);
 					CenteredMessageBox._hHook = System.IntPtr.Zero;
+					CenteredMessageBox._hOwner = null;
 				}
 			}
 			return CenteredMessageBox.CallNextHookEx(hHook, nCode, wParam, lParam);
