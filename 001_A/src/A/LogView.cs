@@ -654,7 +654,7 @@ namespace A
 
 						stw.Write(string.Concat("\"", log.DateTime.ToString().Replace("\"", "\"\""), "\","));
 						stw.Write(string.Concat("\"", log.Description.Replace("\"", "\"\""), "\","));
-						stw.Write(string.Concat("\"", log.PluginName.Replace("\"", "\"\""), "\"\r\n"));
+						stw.Write(string.Concat("\"", log.PluginName.Replace("\"", "\"\""), "\","));
 						stw.Write(string.Concat("\"", log.Message.Replace("\"", "\"\""), "\"\r\n"));
 					}
 				}
