@@ -71,7 +71,9 @@ namespace A
 			{
 				Font font = new Font(base.Font.FontFamily, base.Font.Size, base.Font.Style, base.Font.Unit);
 				TextRenderer.DrawText(graphics, this.WatermarkText, font, this.ClientRectangle, this.WatermarkColor, this.BackColor, TextFormatFlags.VerticalCenter);
+				font.Dispose();
 			}
+			graphics.Dispose();
 		}
 
 		private void HookEvents(bool hookEvents)
