@@ -75,10 +75,29 @@ namespace MessageServer
 
     private void LoadMessagesWorker()
     {
-      ArrayList theMessages = getareMessageSvr.GetStatistics(strMessagesFile, strMessageLogFile, _type);
+      ArrayList theMessages = null;
+      try
+      {
+        theMessages = getareMessageSvr.GetStatistics(strMessagesFile, strMessageLogFile, _type);
+      }
+      catch (Exception)
+      {
+        // A failed read is passed on as a null result so the buttons are re-enabled.
+      }
       // Invoke marshals the result back to the UI thread, since list view items and buttons may
       // only be touched there; this call blocks the worker until MessagesLoaded returns.
-      Invoke(new MessageCompletedDelegate(MessagesLoaded), new object[] { theMessages });
+      try
+      {
+        Invoke(new MessageCompletedDelegate(MessagesLoaded), new object[] { theMessages });
+      }
+      catch (ObjectDisposedException)
+      {
+        // The control was disposed during the load; there is nothing left to update.
+      }
+      catch (InvalidOperationException)
+      {
+        // The control's handle is gone; there is nothing left to update.
+      }
     }
 
     public void MessagesLoaded(ArrayList theMessages)
