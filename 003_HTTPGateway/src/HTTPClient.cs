@@ -122,17 +122,17 @@ namespace HTTPGateway
 				// written.
 				httpRequest.ContentLength = queryStringBytes.Length;
 
-				/* Submit the HTTP request */
-				using(Stream stm = httpRequest.GetRequestStream())
-				{
-					stm.ReadTimeout = httpTimeout;
-					stm.WriteTimeout = httpTimeout;
-					stm.Write(queryStringBytes, 0, queryStringBytes.Length);
-				}
-			
-				/* Get the response */
 				try
 				{
+					/* Submit the HTTP request */
+					using(Stream stm = httpRequest.GetRequestStream())
+					{
+						stm.ReadTimeout = httpTimeout;
+						stm.WriteTimeout = httpTimeout;
+						stm.Write(queryStringBytes, 0, queryStringBytes.Length);
+					}
+			
+					/* Get the response */
 					using (HttpWebResponse httpResponse = (HttpWebResponse)httpRequest.GetResponse())
 					{
 						httpResponseStatusCode = (int)httpResponse.StatusCode;
@@ -155,6 +155,7 @@ namespace HTTPGateway
 						httpResult = ((HttpWebResponse)e.Response).StatusCode.ToString();
 						httpResponseStatusCode = (int)((HttpWebResponse)e.Response).StatusCode;
 						AddTraceLog (TraceLogType.Receive, httpResponseStatusCode.ToString());
+						e.Response.Close();
 					}
 					else
 					{
@@ -210,6 +211,7 @@ namespace HTTPGateway
 						httpResult = ((HttpWebResponse)e.Response).StatusCode.ToString();
 						httpResponseStatusCode = (int)((HttpWebResponse)e.Response).StatusCode;
 						AddTraceLog (TraceLogType.Receive, httpResponseStatusCode.ToString());
+						e.Response.Close();
 					}
 					else
 					{
