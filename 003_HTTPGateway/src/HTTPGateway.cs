@@ -154,7 +154,7 @@ namespace HTTPGateway
 				InfoDatabase infoDatabase = new InfoDatabase(infoDatabaseName);
 
 				// Script from the gateway database, otherwise from the info database
-				string script = database.GetScript(gatewayConfiguration.gatewayInfo.scriptName, "");
+				string script = (database != null) ? database.GetScript(gatewayConfiguration.gatewayInfo.scriptName, "") : "";
 				// A script stored for this gateway takes precedence. An empty result falls back to
 				// the shared script of the same name in the info database.
 				if (script == "")
