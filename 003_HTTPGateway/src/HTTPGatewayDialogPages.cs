@@ -328,8 +328,9 @@ namespace HTTPGateway
 						gatewayConfiguration.scriptSourceCustomized = true;
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
+					MessageBox.Show("Unable to save the script: " + ex.Message, "HTTP gateway", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
 
 				gatewayConfiguration.scriptVariableList = ScriptingClient.GetScriptVariableValueList((Dictionary<string, Control>)scriptingTableLayoutPanel.Tag);
