@@ -182,7 +182,10 @@ namespace HTTPGateway
                                         // reader comes back to the ScriptVariable's own depth,
                                         // which is its end tag.
                                         int nodeDepth = textReader.Depth;
-                                        textReader.Read();
+                                        if (!textReader.IsEmptyElement)
+                                        {
+                                            textReader.Read();
+                                        }
                                         // Found a script variable
                                         string key = "";
                                         string value = "";
