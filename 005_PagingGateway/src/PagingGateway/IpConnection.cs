@@ -170,6 +170,11 @@ namespace PagingGateway
 
         private void AddMessageOutResult(string statusCode, string statusText)
         {
+            // A line that lost its port between batch messages has no message to report.
+            if (messageOut == null)
+            {
+                return;
+            }
             MessageOutResultInfo messageResult = new MessageOutResultInfo();
 
             messageResult.recordId = messageOut.recordId;
