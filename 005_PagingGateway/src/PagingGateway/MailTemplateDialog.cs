@@ -254,6 +254,7 @@ namespace PagingGateway
                         this.fromNameTemplateTextBox.Text = this.fromNameTemplateTextBox.Text + insertTemplateField;
                         this.fromNameTemplateTextBox.Select(this.fromNameTemplateTextBox.Text.Length, 0);
                     }
+                    this.fromNameTemplateTextBox.Focus();
                     break;
 
                 case 2:
@@ -268,6 +269,7 @@ namespace PagingGateway
                         this.subjectTemplateTextBox.Text = this.subjectTemplateTextBox.Text + insertTemplateField;
                         this.subjectTemplateTextBox.Select(this.subjectTemplateTextBox.Text.Length, 0);
                     }
+                    this.subjectTemplateTextBox.Focus();
                     break;
 
                 case 3:
