@@ -250,11 +250,11 @@ namespace PagingGateway
 			Weldador.PluginThread.MessageOutInfo messageOutInfo = null;
 			ArrayList messageOutListCopy = new ArrayList();
 			
-			messageOut = GetMessageOut(); // empty gateway plugin queue
-			while (messageOut != null)
+			messageOutInfo = GetMessageOut(); // empty gateway plugin queue
+			while (messageOutInfo != null)
 			{
-				messageOutListCopy.Add(messageOut);
-				messageOut = GetMessageOut();
+				messageOutListCopy.Add(messageOutInfo);
+				messageOutInfo = GetMessageOut();
 			}
 			while (messageOutListCopy != null && messageOutListCopy.Count > 0)
 			{
