@@ -285,6 +285,10 @@ namespace PagingGateway
 								// because AddTraceLog reads it through connectionLine.
 								AddTraceLog();
 								ArrayList result = connectionLine.GetMessageOutResultList(true);
+								if(result == null || result.Count == 0)
+								{
+									throw new Exception("The line reported no message result.");
+								}
 								if(result != null)
 								{
 									// Each result causes a reply, so a line that reports several
