@@ -235,7 +235,7 @@ namespace PagingGateway
                                         temp_connector.receiveEnabled = (reader.GetAttribute("Receive") == "1");
                                         try
                                         {
-                                            temp_connector.sendUsage = (PluginData.GatewaySendUsage)Enum.ToObject(typeof(PluginData.GatewaySendUsage), Convert.ToInt64(reader.GetAttribute("SendUsage")));
+                                            temp_connector.sendUsage = (PluginData.GatewaySendUsage)Enum.ToObject(typeof(PluginData.GatewaySendUsage), Int64.Parse(reader.GetAttribute("SendUsage")));
                                         }
                                         catch
                                         {
