@@ -199,9 +199,11 @@ namespace PagingGateway
 
 					lastSnppCommand = GetMessageString(messageOut.message, pagingServiceInfo.messageLength, pagingServiceInfo.characterset, true);
 
-					// If the filtered text contained a line with only a dot, it would end the
-					// block early, since no dot-stuffing is done here.
-					connection.SendComm(lastSnppCommand + "\r\n.\r\n");
+					// Lines starting with a dot get an extra dot, so a line with only a dot
+					// cannot end the block early.
+					string dataBlock = lastSnppCommand.Replace("\n.", "\n..").Replace("\r.", "\r..");
+					if (dataBlock.StartsWith(".")) dataBlock = "." + dataBlock;
+					connection.SendComm(dataBlock + "\r\n.\r\n");
 					lastSendTime = DateTime.Now;
 
 					this.state = State.WaitForMessageResponse;
