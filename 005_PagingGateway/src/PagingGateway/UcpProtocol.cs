@@ -177,6 +177,7 @@ namespace PagingGateway
         {
           // Counted only when another message is actually sent.
           batchcount++;
+          packetCount = 1;
           lastSentPacket = GetMessagePacket(
             messageOut.to,
             messageOut.from,
