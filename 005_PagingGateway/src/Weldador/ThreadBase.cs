@@ -761,7 +761,7 @@ namespace Weldador
 						{
 							depth = statusReader.Depth;
 							statusReader.Read();
-							while (statusReader.Depth != depth)
+							while (statusReader.Depth != depth && !statusReader.EOF)
 							{
 								if (statusReader.Name == "ServerStatusHash")
 								{
