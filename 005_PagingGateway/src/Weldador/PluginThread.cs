@@ -560,7 +560,7 @@ namespace Weldador
             PostMessageToHost(data);
         }
 
-        protected void PostMessageOutResult(MessageOutResultInfo messageOutResult)
+        protected virtual void PostMessageOutResult(MessageOutResultInfo messageOutResult)
         {
             Hashtable data = new Hashtable();
             data.Add("PacketName", "MessageOutResult");
@@ -590,7 +590,7 @@ namespace Weldador
             PostMessageToHost(data);
         }
 
-        protected void PostDispatchMessageOut(MessageOutInfo messageOut)
+        protected virtual void PostDispatchMessageOut(MessageOutInfo messageOut)
         {
             Hashtable data = new Hashtable();
             data.Add("PacketName", "DispatchMessageOut");

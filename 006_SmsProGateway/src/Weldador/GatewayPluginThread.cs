@@ -17,7 +17,7 @@ namespace Weldador
             this.ConcurrentCalls = 1; // Do not allow concurrency (for throttling support)
         }
         //----------
-        protected void PostMessageOutResult(PluginThread.MessageOutResultInfo messageOutResult)
+        protected override void PostMessageOutResult(PluginThread.MessageOutResultInfo messageOutResult)
         {
             // The base handling runs first, and the list entry is dropped only afterwards.
             base.PostMessageOutResult(messageOutResult);
@@ -43,7 +43,7 @@ namespace Weldador
             }
         }
         //----------
-        protected void PostDispatchMessageOut(PluginThread.MessageOutInfo messageOut)
+        protected override void PostDispatchMessageOut(PluginThread.MessageOutInfo messageOut)
         {
             base.PostDispatchMessageOut(messageOut);
 
