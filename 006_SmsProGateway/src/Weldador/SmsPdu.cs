@@ -1520,6 +1520,7 @@ namespace Weldador
             string[] returnValues = new string[0];
             string message2 = "";
             string message3 = "";
+            int partStart = 0;
             // Spaces in the escape table mark unused positions. They are stripped for the
             // membership test, while the index lookup uses the full table, because the position is
             // the septet code.
@@ -1565,11 +1566,10 @@ namespace Weldador
             {
                 // Counted in septets after expansion. Example: 200 septets at 153 per part give 1
                 // + 1 = 2 parts. With the cap, text beyond maxMessageParts parts is not sent.
-                pduCount = message2.Length / messageLenInCharacters;
-
-                if (message2.Length % messageLenInCharacters > 0)
+                pduCount = 0;
+                for (int p = 0; p < message2.Length; pduCount++)
                 {
-                    pduCount++;
+                    p += GetTextPartLength(message2, p, messageLenInCharacters);
                 }
 
                 if (maxMessageParts < pduCount)
@@ -1630,7 +1630,8 @@ namespace Weldador
                 }
 
                 pduInfo.messageReference = messageReference;
-                pduInfo.shortMessage = message2.Substring(i * messageLength);
+                pduInfo.shortMessage = message2.Substring(partStart, GetTextPartLength(message2, partStart, messageLength));
+                partStart += pduInfo.shortMessage.Length;
                 if (pduInfo.shortMessage.Length > messageLength)
                 {
                     pduInfo.shortMessage = pduInfo.shortMessage.Remove(messageLength);
@@ -1891,6 +1892,17 @@ namespace Weldador
 
             return ret;
 
+        }
+
+        private static int GetTextPartLength(string text, int start, int maxLength)
+        {
+            // An escape septet is kept in the same part as the character it prefixes.
+            int len = Math.Min(maxLength, text.Length - start);
+            if (start + len < text.Length && len > 1 && text[start + len - 1] == '\x1b')
+            {
+                len--;
+            }
+            return len;
         }
 
         static int GetNextMultipartConcatenationId(int lastConcatenationId, int minimumConcatenationId, int maximumConcatenationId)
