@@ -281,11 +281,11 @@ namespace ClickatellGateway
             ArrayList messageOutList = new ArrayList();
 
             // The queue is drained fully into a local list before any results are posted.
-            this.messageOut = GetMessageOut();
-            while (this.messageOut != null)
+            messageOut = GetMessageOut();
+            while (messageOut != null)
             {
-                messageOutList.Add(this.messageOut);
-                this.messageOut = GetMessageOut();
+                messageOutList.Add(messageOut);
+                messageOut = GetMessageOut();
             }
 
             while (messageOutList != null && messageOutList.Count > 0)
@@ -608,6 +608,12 @@ namespace ClickatellGateway
                     state = State.QueryBalance;
                     return;
                 }
+
+                if (IsTimeout(ref lastActivityTime, activityTimeout))
+                {
+                    state = State.SendPing;
+                    return;
+                }
             }
             else if (state == State.SendMessage)
             {
@@ -750,12 +756,13 @@ namespace ClickatellGateway
                         callCount++;
                         if (Stopping == false && callCount < ConcurrentCalls)
                         {
-                            // The next message is taken straight from the host queue. Unlike
-                            // StateMachine, this path does not apply the number template or set
-                            // sendStartTime.
+                            // The next message is taken straight from the host queue. As in
+                            // StateMachine, the number template is applied and sendStartTime set.
                             messageOut = GetMessageOut();
                             if (messageOut != null)
                             {
+                                messageOut.to = PluginThread.GetToAddressFromTemplate(gatewayConfiguration.gatewayInfo.numberTemplate, messageOut.to);
+                                messageOut.sendStartTime = DateTime.Now;
                                 state = State.SendMessage;
                             }
                         }
@@ -809,7 +816,7 @@ namespace ClickatellGateway
                         index1 = text.ToUpperInvariant().IndexOf("STATUS:");
                         index2 = text.ToUpperInvariant().IndexOf("CHARGE:");
                         // The charge is taken only when both labels are present, from the slice
-                        // lying between them.
+                        // starting at the CHARGE label.
                         if (index2 >= 0 && index1 >= 0)
                         {
                             if (index1 > index2)
@@ -818,7 +825,7 @@ namespace ClickatellGateway
                             }
                             else if (index2 > index1)
                             {
-                                chargeResultLines = text.Substring(index1, (index2 - index1)).Split(':');
+                                chargeResultLines = text.Substring(index2).Split(':');
                             }
                         }
 
