@@ -152,6 +152,7 @@ namespace ClickatellGateway {
                 //
                 // Report error
                 //
+                commandResult.Clear();
                 commandResult.Add("Command", GetHashtableValue(testCommand, "Command", ""));
                 commandResult.Add("CommandSource", GetHashtableValue(testCommand, "CommandSource", ""));
                 commandResult.Add("Destination", GetHashtableValue(testCommand, "CommandSource", ""));
@@ -163,10 +164,10 @@ namespace ClickatellGateway {
                 // Whatever log was collected before the failure is kept, with the exception
                 // message appended.
                 commandResult.Add("CommandResultLog", logString + "\r\n" + ex.Message);
-                PostMessageToHost(commandResult);
 
                 // The error path also stops, so a failing test is not retried.
                 this.Stop();
+                PostMessageToHost(commandResult);
             }
         }
 
