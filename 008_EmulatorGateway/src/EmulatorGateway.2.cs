@@ -224,6 +224,7 @@ namespace EmulatorGateway
       ArrayList messageOutList = new ArrayList();
 
       // Take them all out of the queue
+      if (messageOut != null) messageOutList.Add(messageOut);
       messageOut = GetMessageOut();
       while (messageOut != null)
       {
@@ -400,7 +401,7 @@ namespace EmulatorGateway
               MessageIdRecord idRecord = new MessageIdRecord();
               idRecord.messageId = messageOutResult.messageId;
               
-              messageIdRecordList.Add(idRecord);
+              if (!gatewayConfiguration.gatewayInfo.statusUpdateRequestNeeded) messageIdRecordList.Add(idRecord);
 
               statistics.sentMessages = statistics.sentMessages + 1;
 
@@ -545,9 +546,8 @@ namespace EmulatorGateway
             messageIn.to = "+22222222222";
             messageIn.message = gatewayConfiguration.gatewayInfo.emulatedMessage;
             messageIn.messageType = "sms.text";
-            // The id is the tick count of lastReceiveTime, which is set just above for each
-            // message.
-            messageIn.messageId = lastReceiveTime.Ticks.ToString();
+            // Each message gets a newly generated unique id.
+            messageIn.messageId = Guid.NewGuid().ToString();
             messageIn.messagePart = 1;
             messageIn.totalMessageParts = 1;
             messageIn.pdu = "4745D39E7FA7A65BCF4DE8757A8923";
