@@ -96,8 +96,7 @@ namespace ProtocolConnector
         {
             get
             {
-                ConnectorStatusInfo status = new ConnectorStatusInfo();
-                return status;
+                return this.connectorStatus;
             }
         }
 
