@@ -348,9 +348,9 @@ namespace ProtocolConnector
 									try
 									{
 										// A missing or non-numeric SendUsage attribute throws in
-										// Convert or Enum and falls back to Primary. An
+										// Parse or Enum and falls back to Primary. An
 										// out-of-range number is kept as an undefined value.
-										gateway.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(PluginData.GatewaySendUsage), Convert.ToInt64(reader.GetAttribute("SendUsage")));
+										gateway.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(PluginData.GatewaySendUsage), Int64.Parse(reader.GetAttribute("SendUsage")));
 									} catch
 									{
 										gateway.sendUsage = GatewaySendUsage.Primary;
