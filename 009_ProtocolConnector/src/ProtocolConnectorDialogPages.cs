@@ -444,6 +444,7 @@ namespace ProtocolConnector
                 {
                     this.ipServerConnectionHandlerComboBox.Visible = false;
                     ipServerConnectionHandlerLabel.Visible = false;
+                    this.ipServerPortNumericUpDown.Value = Convert.ToInt32(this.connectorConfiguration.ipServerConnectionString);
                 }
                 else if (this.connectorConfiguration.protocolType == PluginData.ProtocolType.SNPP)
                 {
