@@ -364,6 +364,7 @@ namespace ProtocolConnector
             }
             catch (Exception ex)
             {
+                responseCommand = new Hashtable();
                 responseCommand.Add("Command", GetHashtableValue(testCommand, "Command", ""));
                 responseCommand.Add("CommandSource", GetHashtableValue(testCommand, "CommandSource", ""));
                 responseCommand.Add("Destination", GetHashtableValue(testCommand, "CommandSource", ""));
