@@ -268,6 +268,8 @@ namespace ProtocolConnector
                                             {
                                                 this.connection.SendComm(snppConnection.connectionId, "250 Message sent OK\r\n");
                                             }
+                                            snppConnection.toNumberList.Clear();
+                                            snppConnection.message = "";
                                             if (connectionClosed)
                                             {
                                                 this.connection.SendComm(snppConnection.connectionId, "421 Message limit reached, connection closed\r\n");
