@@ -191,7 +191,7 @@ namespace ProtocolConnector {
 							    if(validatedOk && !connectorInfo.passwordCheckWithEveryCall) {
 							    	tapConnection.userValidated = true;
 							    }
-							    if(!tapConnection.userValidated) {
+							    if(!validatedOk) {
 							    	connection.CloseConnection(tapConnection.connectionId);
 							    }
 							}
@@ -258,7 +258,7 @@ namespace ProtocolConnector {
 							    if(validatedOk && !connectorInfo.passwordCheckWithEveryCall) {
 							    	tapConnection.userValidated = true;
 							    }
-							    if(!tapConnection.userValidated) {
+							    if(!validatedOk) {
 							    	connection.CloseConnection(tapConnection.connectionId);
 							    }
 							}
@@ -657,7 +657,7 @@ namespace ProtocolConnector {
                     returnValue = true;
                 }
             }
-            snppConnection.userValidated = returnValue;
+            snppConnection.userValidated = returnValue && !connectorInfo.passwordCheckWithEveryCall;
 			return returnValue;
 		}
 
