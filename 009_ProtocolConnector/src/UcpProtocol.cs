@@ -148,6 +148,7 @@ namespace ProtocolConnector
 					// a hangup rather than re-entering emulation.
 					if(this.connectorInfo.modemConnected && ModemHandler.ModemBreakDetected(ucpConnection, connection))
 					{
+						ucpConnection.state = ConnectionInfo.State.ModemCommandMode;
 						ucpConnection.modemState = ConnectionInfo.ModemState.ForceHangup;
 					}
 					else if(this.connectorInfo.modemEmulation && ModemHandler.ModemBreakDetected(ucpConnection, connection))
@@ -226,8 +227,9 @@ namespace ProtocolConnector
 									|| packetInfo.headerOperationType == "30"
 									|| packetInfo.headerOperationType == "51")
 								{
-									//if user validated or password list type is none
-									if(ucpConnection.userValidated || this.connectorInfo.passwordListType == PasswordListType.None) 
+									//if user validated, password list type is none or a per-message code is given
+									if(ucpConnection.userValidated || this.connectorInfo.passwordListType == PasswordListType.None
+										|| !string.IsNullOrEmpty(packetInfo.dataAuthenticationCode)) 
 									{
 										HandleMessageOut(ucpConnection, packetInfo);
 									}
