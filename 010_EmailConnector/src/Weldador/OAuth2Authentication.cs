@@ -227,7 +227,7 @@ namespace Weldador
                     {
                         refreshToken = dictionaryResponse["refresh_token"];
                     }
-                    else
+                    else if (isRefreshCode)
                     {
                         // The server may omit a new refresh token on refresh; the one just used is
                         // then handed back so the caller keeps a usable value.
@@ -405,10 +405,10 @@ namespace Weldador
                         {
                             refreshToken = dictionaryResponse["refresh_token"];
                         }
-                        else
+                        else if (isRefreshCode)
                         {
-                            // Same rule as the Microsoft path: without a returned refresh token,
-                            // the code passed in is reported back as the refresh token.
+                            // Same rule as the Microsoft path: without a returned refresh token on
+                            // refresh, the code passed in is reported back as the refresh token.
                             refreshToken = code;
                         }
                         try
@@ -509,8 +509,7 @@ namespace Weldador
                 }
                 else
                 {
-                    // Values taken from the query are not URL-decoded, so the state compare relies
-                    // on base64url characters needing no escaping.
+                    // Values taken from the query are URL-decoded when read by GetQueryValue.
                     var query = ParseQueryString(request.Uri.Query.TrimStart('?'));
                     code = GetQueryValue(query, "code");
                     returnedState = GetQueryValue(query, "state");
@@ -724,7 +723,7 @@ namespace Weldador
             // A missing name gives "" rather than null, which the empty checks on code rely on.
             if (query.ContainsKey(name))
             {
-                return query[name];
+                return HttpUtility.UrlDecode(query[name]);
             }
 
             return "";
