@@ -599,6 +599,12 @@ namespace SmppConnector
       {
         AddEventLog(EventType.Error, ex.Message, ex.ToString());
         AddTraceLog(ex.Message);
+
+        //Put the batch back in front of the queue so it is stored on a later pass
+        lock (this.messageInRecordListLock)
+        {
+          this.messageInRecordList.InsertRange(0, messageInList);
+        }
       }
     }
 
