@@ -735,6 +735,7 @@ namespace SmppConnector
                             // prefix, or with a prefix that is not a valid byte, is treated as
                             // network 1.
                             statusDestinationNetworkId = 1;
+                            messageId = messageIdItem;
                             statusSeparator = messageIdItem.IndexOf(':');
                             // A separator at position 0 (":abc") is not taken as a prefix, because
                             // there is no network id in front of it.
@@ -1233,8 +1234,8 @@ namespace SmppConnector
 
         /// <summary>
         /// Opens the connection only once and keeps it for the life of the worker. Table creation
-        /// runs on that first open. If opening fails, the error is logged and the caller fails on
-        /// the connection.
+        /// runs on that first open. If opening fails, the error is logged, the connection is
+        /// dropped so the next call opens it again, and the caller fails on it.
         /// </summary>
         private void OpenDatabase()
         {
@@ -1249,6 +1250,11 @@ namespace SmppConnector
                 {
                     this.AddEventLog(EventType.Error, ex.Message, ex.ToString());
                     AddTraceLog(ex.Message);
+                    if (this.sqlConnection != null)
+                    {
+                        this.sqlConnection.Dispose();
+                        this.sqlConnection = null;
+                    }
                 }
 
                 if (this.sqlConnection != null)
