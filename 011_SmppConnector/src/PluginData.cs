@@ -188,7 +188,7 @@ namespace SmppConnector
 			// Clearing the resolver stops external entities and DTDs from being fetched while
 			// parsing.
 			xmlReader.XmlResolver = null;
-			while(xmlReader.Read())
+			while((xmlReader.NodeType == XmlNodeType.Element && (xmlReader.Name == "Gateway" || xmlReader.Name == "Connector")) || xmlReader.Read())
 			{
 				if(xmlReader.Name=="Gateway")
 				{
