@@ -427,13 +427,7 @@ namespace SmppConnector
                             }
                             else
                             {
-                                if (connectorInfo.combineMultipartMessages)
-                                {
-                                    if (smppResponseRecord.concatTotalMessageParts == 1)
-                                    { HandleSubmitSm(smppResponseRecord); }
-                                }
-                                else
-                                { HandleSubmitSm(smppResponseRecord); }
+                                HandleSubmitSm(smppResponseRecord);
 
                                 ResetKeepAlive();
                             }
