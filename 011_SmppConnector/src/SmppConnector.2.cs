@@ -1164,6 +1164,18 @@ namespace SmppConnector
                 if (clientInfo != null)
                 {
                     CloseConnection(clientInfo);
+
+                    if (clientInfo.sslStream != null)
+                    {
+                        clientInfo.sslStream.Dispose();
+                        clientInfo.sslStream = null;
+                    }
+
+                    if (clientInfo.tcpClient != null)
+                    {
+                        clientInfo.tcpClient.Close();
+                        clientInfo.tcpClient = null;
+                    }
                 }
             }
         }
@@ -1365,6 +1377,10 @@ namespace SmppConnector
             messageOutResult = GetMessageOutResult();
             while (messageOutResult != null)
             {
+                // Reset for each result, so a value left by an earlier one does not skip 201 and
+                // 301 updates.
+                sendDeliveryReceipt = true;
+
                 //  handle http callback messageLog
                 if (this.connectorConfiguration.connectorInfo.enableHttpCallBacks &&
                     GlobalOptions.httpCallbacksEnabled &&
@@ -1514,10 +1530,6 @@ namespace SmppConnector
                 else if (statusCodeNumber == 201 ||
                     statusCodeNumber == 301)
                 {
-                    // sendDeliveryReceipt is not reset for this result, so it carries the value
-                    // left by the last item of an earlier result in the same pass; after an item
-                    // with "0:" prefix, 201 and 301 updates are skipped until another result sets
-                    // it back.
                     if (sendDeliveryReceipt)
                     {
                         resultRecord = new MessageOutDatabaseThread.MessageOutResultRecord();
