@@ -43,6 +43,7 @@ namespace SmppConnector
                     // Errors other than SocketException are logged here instead of being replied
                     // to the host.
                     PostEventLog(DateTime.Now, EventError, e.Message, e.ToString());
+                    Stop();
                 }
 
                 Thread.Sleep(250);
