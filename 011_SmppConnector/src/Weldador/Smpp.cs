@@ -1724,7 +1724,7 @@ namespace Weldador
             {
                 try
                 {
-                    smsSubmit.dataCoding = Convert.ToByte(smsSubmit.manualDataCoding);
+                    smsSubmit.dataCoding = Convert.ToByte(smsSubmit.manualDataCoding, 16);
                 }
                 catch { }
             }
@@ -1878,7 +1878,7 @@ namespace Weldador
             {
                 try
                 {
-                    smsSubmit.dataCoding = Convert.ToByte(smsSubmit.manualDataCoding);
+                    smsSubmit.dataCoding = Convert.ToByte(smsSubmit.manualDataCoding, 16);
                 }
                 catch { }
             }
@@ -3294,7 +3294,7 @@ namespace Weldador
                 }
 
                 // Characters beyond maxMessageParts * part length are dropped.
-                if (maxMessageParts < messageParts)
+                if (maxMessageParts > 0 && maxMessageParts < messageParts)
                 {
                     messageParts = maxMessageParts;
                 }
