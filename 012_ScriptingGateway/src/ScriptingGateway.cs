@@ -581,6 +581,10 @@ namespace ScriptingGateway
 			CompilerResults results;
 			String errorText = "";
 
+			if (database == null)
+			{
+				return isLoaded;
+			}
 			results = CompileScript(database.GetScript(gatewayConfiguration.gatewayInfo.scriptName, ""), this.scriptInterfaceFileName, gatewayConfiguration.gatewayInfo.scriptLanguage);
 			if (results.Errors.Count == 0)
 			{
@@ -609,6 +613,10 @@ namespace ScriptingGateway
 						errorText += exception.Message;
 					}
 					PostEventLog(System.DateTime.Now, EventError, Resources.GetString("Gateway.Error.ScriptLoad"), Resources.GetString("Gateway.Error.ScriptLoad") + "\r\n    " + errorText);
+				}
+				catch (Exception exception)
+				{
+					PostEventLog(System.DateTime.Now, EventError, Resources.GetString("Gateway.Error.ScriptLoad"), Resources.GetString("Gateway.Error.ScriptLoad") + "\r\n    " + exception.ToString());
 				}
 			}
 			else
