@@ -368,11 +368,13 @@ namespace GsmModemGateway
             List<Weldador.PluginThread.MessageOutInfo> removeFromList = new List<Weldador.PluginThread.MessageOutInfo>();
             // All messages the host offers are pulled in first, so nothing is left half handed
             // over. Only the current messageOut is kept.
+            Weldador.PluginThread.MessageOutInfo currentMessageOut = this.messageOut;
             GetMessageOutList();
+            this.messageOut = currentMessageOut;
             foreach (Weldador.PluginThread.MessageOutInfo messageOut in pendingMessageOutList)
             {
-                // GetMessageOutList just set this.messageOut to null, so this comparison keeps
-                // nothing at that point.
+                // The message being sent is restored after GetMessageOutList, so this comparison
+                // keeps it.
                 if (messageOut != this.messageOut)
                 {
                     removeFromList.Add(messageOut);
@@ -4296,7 +4298,7 @@ namespace GsmModemGateway
                     {
                         this.currentModemErrorCount += 1;
                     }
-                    if (this.currentModemErrorCount >= this.disableOnModemErrorCount)
+                    if ((errorCode == this.disableOnModemErrorCode) && (this.currentModemErrorCount >= this.disableOnModemErrorCount))
                     {
                         string eventString = string.Format("The set limit of {0} failed message parts with error code {1} reached, gateway will be disabled.", this.disableOnModemErrorCount, this.disableOnModemErrorCode);
                         PostEventLog(DateTime.Now, ThreadBase.EventWarning, eventString, "");
