@@ -2071,6 +2071,7 @@ namespace GsmModemGateway
 			this.modemPortInfoList[0] = new ModemPortInfo();
 			this.modemPortInfoList[0].modemPort = modemPort;
 			this.modemPortInfoList[0].phoneNumber = phoneNumber.Trim();
+			this.modemPortInfoList[0].pinCode = GetHashtableValue(testCommand, "PINCode", "");
 
 			this.modemPortInfoList[0].modemInfo.port = modemPort;
 
