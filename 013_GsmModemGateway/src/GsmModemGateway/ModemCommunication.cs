@@ -1060,7 +1060,7 @@ namespace GsmModemGateway
                 string [] parameters = connectionString.Split(new char[] {':'});
                 if(parameters.Length > 2)
                 {
-                    host = parameters[2];
+                    host = parameters[parameters.Length > 3 ? 2 : 1];
                 }
                 return host;
             }
@@ -1070,11 +1070,11 @@ namespace GsmModemGateway
                 int port = 23;
                 // Format = TCP/IP:IPHOST:IPPORT
                 string [] parameters = connectionString.Split(new char[] {':'});
-                if(parameters.Length > 3)
+                if(parameters.Length > 2)
                 {
                     try
                     {
-                        port = Convert.ToInt32(parameters[3]);
+                        port = Convert.ToInt32(parameters[parameters.Length > 3 ? 3 : 2]);
                     }
                     catch
                     {
