@@ -196,6 +196,10 @@ namespace SmppGateway
             // Drops any partly received packet, for example to start again cleanly after a
             // reconnect.
             receiveBufferArray = new byte[0];
+            lock (asyncReadLock)
+            {
+                _asyncBufferList.Clear();
+            }
         }
 
         public void SendPacket(byte[] data)
@@ -266,13 +270,18 @@ namespace SmppGateway
                         // Reads the first four bytes as a big-endian unsigned length that counts
                         // the whole packet, header included. For example 00 00 00 10 gives 16, so
                         // a 16-byte packet is taken out once at least 16 bytes are buffered. A
-                        // first byte of 128 or more overflows int to a negative value, which
-                        // passes the size check below and makes the copy throw.
+                        // first byte of 128 or more overflows int to a negative value; such a
+                        // length, like one below four, cannot frame a packet, so the buffered
+                        // bytes are dropped.
                         int sequenceSize = (((((receiveBufferArray[0] * 256) + receiveBufferArray[1]) * 256) + receiveBufferArray[2]) * 256) + receiveBufferArray[3];
                         // A packet that is not yet complete stays in the buffer, and an empty
                         // array is returned until more data arrives. Only one packet is taken per
                         // call, so the caller has to keep calling until the result is empty.
-                        if (sequenceSize <= receiveBufferArray.Length)
+                        if (sequenceSize < 4)
+                        {
+                            receiveBufferArray = new byte[0];
+                        }
+                        else if (sequenceSize <= receiveBufferArray.Length)
                         {
                             packetArray = new byte[sequenceSize];
                             Array.ConstrainedCopy(receiveBufferArray, 0, packetArray, 0, sequenceSize);
@@ -429,11 +438,14 @@ namespace SmppGateway
                 }
                 if (bytesRead > 0)
                 {
-                    byte[] buffer = new byte[bytesRead];
-                    Array.Copy(state.buffer, buffer, bytesRead);
-                    AsyncBufferList = buffer;
+                    if (IsCurrentStream(state))
+                    {
+                        byte[] buffer = new byte[bytesRead];
+                        Array.Copy(state.buffer, buffer, bytesRead);
+                        AsyncBufferList = buffer;
+                    }
                 }
-                else
+                else if (IsCurrentStream(state))
                 {
                     // A zero-byte read means the remote side closed the connection. This flag is
                     // the only signal the receive side gives to the owner.
@@ -443,24 +455,26 @@ namespace SmppGateway
             catch (Exception exception)
             {
                 AddEventLog(exception.Message, exception.ToString());
-                HasDisconnected = true;
+                if (IsCurrentStream(state))
+                {
+                    HasDisconnected = true;
+                }
             }
             try
             {
                 // The read loop re-arms itself only while no disconnect has been flagged. Once the
                 // flag is set, no further reads are started on this connection.
-                if (!HasDisconnected)
+                if (!HasDisconnected && IsCurrentStream(state))
                 {
                     if (state.sslStream != null)
                     {
-                        // Re-arms the read on the class fields rather than on the stream held in
-                        // state. This relies on the fields still referring to the stream the read
-                        // started on.
-                        sslClientStream.BeginRead(state.buffer, 0, state.buffer.Length, new AsyncCallback(AsyncReadCallback), state);
+                        // Re-arms the read on the stream held in state, which is still the
+                        // current connection's stream.
+                        state.sslStream.BeginRead(state.buffer, 0, state.buffer.Length, new AsyncCallback(AsyncReadCallback), state);
                     }
                     else if (state.networkStream != null)
                     {
-                        tcpClientStream.BeginRead(state.buffer, 0, state.buffer.Length, new AsyncCallback(AsyncReadCallback), state);
+                        state.networkStream.BeginRead(state.buffer, 0, state.buffer.Length, new AsyncCallback(AsyncReadCallback), state);
                     }
                 }
             }
@@ -470,6 +484,15 @@ namespace SmppGateway
             }
         }
 
+
+        private bool IsCurrentStream(StateObject state)
+        {
+            if (state.sslStream != null)
+            {
+                return state.sslStream == sslClientStream;
+            }
+            return (state.networkStream != null) && (state.networkStream == tcpClientStream);
+        }
 
         /// <summary>
         /// Event logger	
