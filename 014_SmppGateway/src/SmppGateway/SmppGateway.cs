@@ -311,11 +311,6 @@ namespace SmppGateway
 				{
 					deleteMessageList.Add(record);
 				}
-                else
-                    if (IsSendLimitErrorCodeException("timeout"))
-                    {
-                        UpdateSendLimit(-1);
-                    }
 			}
 			foreach (PendingMessageRecord record in deleteMessageList)
 			{
