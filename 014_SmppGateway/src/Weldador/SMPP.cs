@@ -2682,7 +2682,7 @@ namespace Weldador
 				} else if(this.defaultTextCodingReceive == DataCoding.GSMDefaultAlphabet7BitsPacked || 
 					(userDataHeader != null && this.defaultTextCodingReceive == DataCoding.GSMDefaultAlphabet7BitsPackedIfUDH))
 				{
-					returnValue = Decode7BitsPackedData(userData, smLength, userDataHeader, characterSetReceiveMapping);
+					returnValue = Decode7BitsPackedData(userData, (smLength > 0) ? smLength : userData.Length, userDataHeader, characterSetReceiveMapping);
 				} else
 				{
 					Dictionary<byte, char> singleCharacterSet = SmsCharacterSetTables.DefaultCharacterSet;
@@ -3982,6 +3982,10 @@ namespace Weldador
 			}
 			
 			smppDeliver.dataCoding = (byte) this.defaultBinaryCoding;
+			if(dataCoding != null && dataCoding != "")
+			{
+				smppDeliver.dataCoding = Convert.ToByte(dataCoding, 16);
+			}
 
 			if(messageReference < 255)
 			{
