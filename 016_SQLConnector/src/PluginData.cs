@@ -225,7 +225,7 @@ namespace SQLConnector
 			
 			r = new XmlTextReader(new StringReader(xmlString));
 			
-			while(r.Read())
+			while((r.NodeType == XmlNodeType.Element && (r.Name == "Gateway" || r.Name == "Connector")) || r.Read())
 			{				
 				if(r.Name == "Gateway")
 				{
@@ -274,9 +274,8 @@ namespace SQLConnector
 				{
 					connectorId = r.GetAttribute("Id");
 
-					// ReadOuterXml moves the reader to the node after this element, and the outer
-					// Read then skips that node. A Gateway element placed directly after a
-					// Connector element may therefore never be seen.
+					// ReadOuterXml moves the reader to the node after this element. The loop
+					// condition only reads on when that node is not a Gateway or Connector element.
 					string content = r.ReadOuterXml();
 
 					// Connector elements for other modules are still consumed by ReadOuterXml so
@@ -379,7 +378,7 @@ namespace SQLConnector
 										// Convert throw, and the gateway then falls back to
 										// Primary. A numeric value outside the enum range is kept
 										// as an unnamed value without an error.
-										gateway.sendUsage = (GatewaySendUsage) Enum.ToObject(typeof(GatewaySendUsage),System.Convert.ToInt64(r.GetAttribute("SendUsage")));
+										gateway.sendUsage = (GatewaySendUsage) Enum.ToObject(typeof(GatewaySendUsage),Int64.Parse(r.GetAttribute("SendUsage")));
 									} 
 									catch
 									{
@@ -1031,7 +1030,7 @@ namespace SQLConnector
 
 					while(r.Depth != depth)
 					{
-						if(r.Name == "Connector")
+						if(r.Name == "Connector" && !r.IsEmptyElement)
 						{
 							string id = r.GetAttribute("Id");
 
