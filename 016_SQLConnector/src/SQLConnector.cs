@@ -1407,6 +1407,18 @@ public class SQLConnector : ConnectorPluginThread
                                     }
                                 }
 
+                                // An empty whitelist means every number passes. Otherwise a number
+                                // missing from the list is dropped with a warning instead of being
+                                // posted.
+                                if (sendMessage && (connectorConfiguration.connectorInfo.numberWhitelist.Length > 0)) {
+                                    sendMessage = BlackWhiteList.CheckWhiteList(messageOut.to, connectorConfiguration.connectorInfo.numberWhitelist);
+
+                                    if (!sendMessage) {
+                                        PostEventLog(DateTime.Now, ThreadBase.EventWarning, String.Format(Resources.GetString("InvalidDestinationNumber"), messageOut.to), "");
+                                        SaveTraceLogLine(DateTime.Now, ThreadBase.TraceLogType.General, String.Format(Resources.GetString("InvalidDestinationNumber"), messageOut.to));
+                                    }
+                                }
+
                                 if (sendMessage) {
                                     PostMessageOut(messageOut);
                                 }
@@ -1726,6 +1738,18 @@ public class SQLConnector : ConnectorPluginThread
                                         if (TraceLogEnabled) {
                                             SaveTraceLogLine(ThreadBase.TraceLogType.General, "    exception: " + shortDescription + " " + messageOut.httpCallbackException.Message);
                                         }
+                                    }
+                                }
+
+                                // An empty whitelist means every number passes. Otherwise a number
+                                // missing from the list is dropped with a warning instead of being
+                                // posted.
+                                if (sendMessage && (connectorConfiguration.connectorInfo.numberWhitelist.Length > 0)) {
+                                    sendMessage = BlackWhiteList.CheckWhiteList(messageOut.to, connectorConfiguration.connectorInfo.numberWhitelist);
+
+                                    if (!sendMessage) {
+                                        PostEventLog(DateTime.Now, ThreadBase.EventWarning, String.Format(Resources.GetString("InvalidDestinationNumber"), messageOut.to), "");
+                                        SaveTraceLogLine(DateTime.Now, ThreadBase.TraceLogType.General, String.Format(Resources.GetString("InvalidDestinationNumber"), messageOut.to));
                                     }
                                 }
 
