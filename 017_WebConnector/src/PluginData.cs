@@ -792,6 +792,12 @@ namespace WebConnector
 			// Calculate expires time
 			switch(connectorInfo.messageInReplyToUserExpiresTimePeriod)
 			{
+				case TimePeriod.Second:
+					connectorInfo.messageInReplyToUserExpiresTimeSpan = new TimeSpan(0, 0, connectorInfo.messageInReplyToUserExpiresNumber);
+					break;
+				case TimePeriod.Minute:
+					connectorInfo.messageInReplyToUserExpiresTimeSpan = new TimeSpan(0, connectorInfo.messageInReplyToUserExpiresNumber, 0);
+					break;
 				case TimePeriod.Day:
 					connectorInfo.messageInReplyToUserExpiresTimeSpan = new TimeSpan(connectorInfo.messageInReplyToUserExpiresNumber, 0, 0, 0);
 					break;
