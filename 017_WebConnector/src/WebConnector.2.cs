@@ -61,7 +61,7 @@ namespace WebConnector
 					{
 						remember = (rd.ReadString() == "1");
 					}
-					if (rd.Name.ToLowerInvariant() == "logonid")
+					if (rd.Name.ToLowerInvariant() == "loginid")
 					{
 						loginId = rd.ReadString();
 					}
@@ -388,7 +388,7 @@ namespace WebConnector
 						xmlSendMessage = new XmlSendMessageRecord();
 						int depth = rd.Depth;
 						rd.Read();
-						while (rd.Depth != depth)
+						while ((rd.Depth != depth) && (rd.EOF == false))
 						{
 							if (rd.Name.ToLowerInvariant() == "index")
 							{
