@@ -426,12 +426,12 @@ namespace WebConnector
 							{
 								// A page value that is not an integer leaves the default of page
 								// 1.
-								try { page = xmlRequestMessage.ReadElementContentAsInt(); } catch { }
+								try { page = Convert.ToInt32(xmlRequestMessage.ReadString()); } catch { }
 							}
 							if (xmlRequestMessage.Name.ToLowerInvariant() == "pagelength")
 							{
 								// A page length that is not an integer leaves the default of 25.
-								try { pageLength = xmlRequestMessage.ReadElementContentAsInt(); } catch { }
+								try { pageLength = Convert.ToInt32(xmlRequestMessage.ReadString()); } catch { }
 							}
 							if (xmlRequestMessage.Name.ToLowerInvariant() == "contactid")
 							{
