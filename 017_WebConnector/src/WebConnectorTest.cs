@@ -83,8 +83,7 @@ namespace WebConnector
                 try
                 {
                     // A missing port defaults to -1, which IPEndPoint rejects with an
-                    // ArgumentOutOfRangeException; that is not a SocketException, so it escapes
-                    // this catch and is logged by the caller's loop.
+                    // ArgumentOutOfRangeException; that is reported as a failed test below.
                     tcpListener = new System.Net.Sockets.TcpListener(new System.Net.IPEndPoint(System.Net.IPAddress.Any, (int)GetHashtableValue(this.testCommand, "HTTPServerPort", -1L)));
                     // Binding succeeds only if no other listener holds the port, which is the
                     // whole test; the listener is stopped again in the finally block.
@@ -97,6 +96,12 @@ namespace WebConnector
                 {
                     result.Add("CommandResult", "1");
                     result.Add("CommandResultText", String.Format("The HTTP server did not start. Port {0} might already be in use by another service.", GetHashtableValue(this.testCommand, "HTTPServerPort", "")));
+                    result.Add("CommandResultLog", ex.Message);
+                }
+                catch (ArgumentOutOfRangeException ex)
+                {
+                    result.Add("CommandResult", "1");
+                    result.Add("CommandResultText", String.Format("HTTP server port {0} is not valid.", GetHashtableValue(this.testCommand, "HTTPServerPort", "")));
                     result.Add("CommandResultLog", ex.Message);
                 }
                 finally
@@ -172,7 +177,15 @@ namespace WebConnector
                 fileList = GetHashtableValue(this.testCommand, "FileList", "").Split(new char[] { ',' });
 
                 // Get file list from HTML folder
-                String[] directory = System.IO.Directory.GetFiles(htmlFolder);
+                String[] directory = null;
+                try
+                {
+                    directory = System.IO.Directory.GetFiles(htmlFolder);
+                }
+                catch (Exception ex)
+                {
+                    PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+                }
 
                 // Remove files
                 foreach (String filename in fileList)
