@@ -64,7 +64,7 @@ namespace WebConnector
 
 						xmlReader.Read();
 
-						while (xmlReader.Depth != subTreeDepth)
+						while (xmlReader.Depth != subTreeDepth && !xmlReader.EOF)
 						{
 							// Element names are compared in lower case, so LoginId, loginid and
 							// LOGINID all match; only the outer Request name is case-sensitive.
