@@ -232,7 +232,7 @@ namespace HTTPGateway
                                             // A missing or non-numeric SendUsage makes the
                                             // conversion throw, and the connector then defaults to
                                             // Primary.
-                                            connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(readerXml.GetAttribute("SendUsage")));
+                                            connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(readerXml.GetAttribute("SendUsage")));
                                         }
                                         catch
                                         {

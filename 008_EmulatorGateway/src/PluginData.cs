@@ -200,7 +200,7 @@ namespace EmulatorGateway
 										connector.receiveEnabled = xmlReader.GetAttribute("Receive") == "1";
 										try
 										{
-											connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), System.Convert.ToInt64(xmlReader.GetAttribute("SendUsage")));
+											connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(xmlReader.GetAttribute("SendUsage")));
 										}
 										catch
 										{

@@ -295,10 +295,10 @@ namespace SmppConnector
 									try
 									{
 										// A missing or non-numeric SendUsage attribute makes
-										// Convert throw, and the gateway then falls back to
+										// Parse throw, and the gateway then falls back to
 										// Primary. Numbers outside the enum are kept as they are,
 										// without a check.
-										gateway.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(xmlReader.GetAttribute("SendUsage")));
+										gateway.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(xmlReader.GetAttribute("SendUsage")));
 									}
 									catch
 									{

@@ -125,11 +125,10 @@ namespace ScriptingGateway
 										
 										try
 										{
-											// A missing SendUsage attribute converts to 0, which
-											// is None. Non-numeric text throws and falls back to
-											// Primary. An out-of-range number such as 5 is kept as
-											// a raw enum value.
-											connector.sendUsage = (GatewaySendUsage) Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(xmlReader.GetAttribute("SendUsage")));
+											// A missing or non-numeric SendUsage attribute throws
+											// and falls back to Primary. An out-of-range number
+											// such as 5 is kept as a raw enum value.
+											connector.sendUsage = (GatewaySendUsage) Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(xmlReader.GetAttribute("SendUsage")));
 										}
 										catch
 										{

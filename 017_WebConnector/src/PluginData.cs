@@ -375,11 +375,11 @@ namespace WebConnector
 
 									try
 									{
-										// A missing attribute converts to 0 and gives None. A
-										// non-numeric value lands in the catch and gives Primary.
+										// A missing or non-numeric value lands in the catch and
+										// gives Primary.
 										// Enum.ToObject does not check the range, so out-of-range
 										// numbers pass through unchanged.
-										gateway.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(t.GetAttribute("SendUsage")));
+										gateway.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(t.GetAttribute("SendUsage")));
 									}
 									catch
 									{

@@ -219,7 +219,7 @@ namespace SmsProGateway
 										{
 											// A missing or non-numeric SendUsage falls back to
 											// Primary.
-											connectorConfiguration.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), System.Convert.ToInt64(xmlReader.GetAttribute("SendUsage")));
+											connectorConfiguration.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(xmlReader.GetAttribute("SendUsage")));
 										}
 										catch
 										{

@@ -245,7 +245,7 @@ namespace ClickatellGateway
 											// A missing or non-numeric SendUsage makes the
 											// conversion throw, and the connector then falls back
 											// to Primary.
-											connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(xmlTextReader.GetAttribute("SendUsage")));
+											connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(xmlTextReader.GetAttribute("SendUsage")));
 										}
 										catch
 										{

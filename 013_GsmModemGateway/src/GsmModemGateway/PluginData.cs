@@ -141,11 +141,9 @@ public static readonly string GsmEscapeCharSet = "          \u000C         ^    
                                         // determine whether connector is primary (default) or backup
                                         try
                                         {
-                                            // A missing SendUsage attribute converts to 0 (None),
-                                            // because Convert.ToInt64 of a null string is 0. Only
-                                            // non-numeric text reaches the catch and falls back to
-                                            // Primary.
-                                            connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(xmlReader.GetAttribute("SendUsage")));
+                                            // A missing or non-numeric SendUsage attribute reaches
+                                            // the catch and falls back to Primary.
+                                            connector.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(xmlReader.GetAttribute("SendUsage")));
                                         }
                                         catch
                                         {

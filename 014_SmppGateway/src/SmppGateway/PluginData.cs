@@ -331,10 +331,9 @@ namespace SmppGateway
                                         cInfo.receiveEnabled = reader.GetAttribute("Receive") == "1";
                                         try
                                         {
-                                            // A missing SendUsage attribute converts to 0 and
-                                            // gives None. Only text that is not a number throws
-                                            // and falls back to Primary.
-                                            cInfo.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Convert.ToInt64(reader.GetAttribute("SendUsage")));
+                                            // A missing SendUsage attribute, or text that is not a
+                                            // number, throws and falls back to Primary.
+                                            cInfo.sendUsage = (GatewaySendUsage)Enum.ToObject(typeof(GatewaySendUsage), Int64.Parse(reader.GetAttribute("SendUsage")));
                                         }
                                         catch
                                         {
