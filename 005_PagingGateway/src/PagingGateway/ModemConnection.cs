@@ -456,6 +456,11 @@ namespace PagingGateway
         /// <param name="statusText">The status text message</param>
         private void AddMessageOutResult(string statusCode, string statusText)
         {
+            // A line that lost its port between batch messages has no message to report.
+            if (messageOut == null)
+            {
+                return;
+            }
             Weldador.PluginThread.MessageOutResultInfo tmpMessageOutResult = new Weldador.PluginThread.MessageOutResultInfo();
             tmpMessageOutResult.recordId = messageOut.recordId;
             tmpMessageOutResult.message = messageOut.message;

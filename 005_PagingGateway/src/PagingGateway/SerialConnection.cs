@@ -214,6 +214,10 @@ namespace PagingGateway
 		/// <param name="statusText">Additional status text</param>
 		void AddMessageOutResult(string statusCode, string statusText)
 		{
+			// A line that lost its port between batch messages has no message to report.
+			if (messageOut == null) {
+				return;
+			}
 			MessageOutResultInfo messageOutResult = new MessageOutResultInfo();
 
 			// A snapshot of the message fields is stored, so the result stays correct after
