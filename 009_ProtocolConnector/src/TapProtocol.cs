@@ -97,6 +97,7 @@ namespace ProtocolConnector {
 				else if(currentConnection.state == ConnectionInfo.State.Connected) {
 					if(connectorInfo.modemConnected && ModemHandler.ModemBreakDetected(currentConnection, connection)) {
                         currentConnection.tapState = ConnectionInfo.TAPState.Idle;
+						currentConnection.state = ConnectionInfo.State.ModemCommandMode;
 						currentConnection.modemState = ConnectionInfo.ModemState.ForceHangup;
 					}
                     else if(connectorInfo.modemEmulation && ModemHandler.ModemBreakDetected(currentConnection, connection)) {
