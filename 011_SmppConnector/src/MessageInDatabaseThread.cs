@@ -933,7 +933,7 @@ namespace SmppConnector
 
     /// <summary>
     /// The connection is opened lazily once and reused by every method. If Open throws, the error
-    /// is logged and the field may still hold the unopened connection object.
+    /// is logged and the field is cleared, so the next call tries to open it again.
     /// </summary>
     private void OpenDatabase()
     {
@@ -949,6 +949,11 @@ namespace SmppConnector
         {
           AddEventLog(EventType.Error, ex.Message, ex.ToString());
           AddTraceLog(ex.Message);
+          if (this.sqlConnection != null)
+          {
+            this.sqlConnection.Dispose();
+            this.sqlConnection = null;
+          }
         }
 
 

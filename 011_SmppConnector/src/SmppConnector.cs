@@ -142,9 +142,12 @@ namespace SmppConnector
             // is created at that point.
             if (sqlConnection == null)
             {
-                sqlConnection = new SQLiteConnection(databaseconnectionString);
+                // The field is set only once the connection is open, so a failed open is
+                // tried again on the next call.
+                SQLiteConnection connection = new SQLiteConnection(databaseconnectionString);
 
-                sqlConnection.Open();
+                connection.Open();
+                sqlConnection = connection;
 
                 if (sqlConnection != null)
                 {
