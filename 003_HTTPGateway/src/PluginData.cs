@@ -171,7 +171,7 @@ namespace HTTPGateway
             Gateway gateway;
             ArrayList gatewayList = new ArrayList();
             XmlTextReader readerXml = new XmlTextReader(new StringReader(xmlString));
-            while (readerXml.Read())
+            while ((readerXml.NodeType == XmlNodeType.Element && readerXml.Name == "Gateway") || readerXml.Read())
             {
                 if (readerXml.Name == "Gateway")
                 {

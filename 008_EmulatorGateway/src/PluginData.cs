@@ -131,7 +131,7 @@ namespace EmulatorGateway
 			xmlReader.XmlResolver = null;
 			
 			// Read through XML
-			while (xmlReader.Read())
+			while ((xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Gateway") || xmlReader.Read())
 			{
 				int depth;
 

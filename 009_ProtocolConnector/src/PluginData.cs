@@ -221,7 +221,7 @@ namespace ProtocolConnector
 
 			ArrayList gatewayList = new ArrayList();
 			System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(new StringReader(xmlString));
-			while (reader.Read())
+			while ((reader.NodeType == System.Xml.XmlNodeType.Element && (reader.Name == "Gateway" || reader.Name == "Connector")) || reader.Read())
 			{
 				// ReadOuterXml moves the reader past the element, so the outer loop carries on
 				// after this gateway with no further Read.

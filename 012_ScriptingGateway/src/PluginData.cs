@@ -57,7 +57,7 @@ namespace ScriptingGateway
 			StringReader stringReader = new StringReader(xmlString);
 			XmlTextReader xmlReader = new XmlTextReader(stringReader);
 			xmlReader.XmlResolver = null;
-			while (xmlReader.Read())
+			while ((xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Gateway") || xmlReader.Read())
 			{
 				// Get configuration for the specified module.
 				if (xmlReader.Name == "Gateway")

@@ -229,7 +229,7 @@ namespace WebConnector
 			// With no resolver, external DTDs and entities in the input are not fetched.
 			r.XmlResolver = null;
 
-			while(r.Read())
+			while((r.NodeType == XmlNodeType.Element && (r.Name == "Gateway" || r.Name == "Connector")) || r.Read())
 			{
 				// Check for supported <Gateway ...> configuration
 				if (r.Name == "Gateway")

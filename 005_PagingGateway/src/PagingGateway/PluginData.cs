@@ -184,7 +184,7 @@ namespace PagingGateway
             ArrayList connectorList = new ArrayList();
             XmlTextReader reader = new XmlTextReader(new StringReader(xmlString));
 
-            while (reader.Read())
+            while ((reader.NodeType == XmlNodeType.Element && reader.Name == "Gateway") || reader.Read())
             {
                 if (reader.Name == "Gateway")
                 {

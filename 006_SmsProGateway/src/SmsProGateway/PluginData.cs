@@ -159,7 +159,7 @@ namespace SmsProGateway
 
 			XmlTextReader xmlReader = new XmlTextReader(new StringReader(xmlString));
 
-			while (xmlReader.Read())
+			while ((xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Gateway") || xmlReader.Read())
 			{
 				if (xmlReader.Name == "Gateway")
 				{

@@ -177,7 +177,7 @@ namespace ClickatellGateway
 			ArrayList connectorList = new ArrayList();
 
 			XmlTextReader xmlTextReader = new XmlTextReader(new StringReader(xmlString));
-			while (xmlTextReader.Read())
+			while ((xmlTextReader.NodeType == XmlNodeType.Element && xmlTextReader.Name == "Gateway") || xmlTextReader.Read())
 			{
 				//Scan for Gateway with moduleId
 				if (xmlTextReader.Name == "Gateway")

@@ -73,7 +73,7 @@ public static readonly string GsmEscapeCharSet = "          \u000C         ^    
 			XmlTextReader xmlReader = new XmlTextReader(new StringReader(xmlString));
             // With no resolver, a DTD or external entity in the input is never fetched.
             xmlReader.XmlResolver = null;
-			while(xmlReader.Read())
+			while((xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Gateway") || xmlReader.Read())
 			{
                 if (xmlReader.Name == "Gateway")
                 {

@@ -271,7 +271,7 @@ namespace SmppGateway
 			// With no resolver, external entities and DTDs are never fetched while parsing.
 			reader.XmlResolver = null;
 
-			while (reader.Read())
+			while ((reader.NodeType == XmlNodeType.Element && reader.Name == "Gateway") || reader.Read())
 			{
 				if (reader.Name == "Gateway")
 				{
