@@ -1424,7 +1424,7 @@ namespace Weldador
                 {
                     pduCount++;
                 }
-                if (maxMessageParts < pduCount)
+                if (maxMessageParts > 0 && maxMessageParts < pduCount)
                 {
                     pduCount = maxMessageParts;
                 }
@@ -1572,7 +1572,7 @@ namespace Weldador
                     p += GetTextPartLength(message2, p, messageLenInCharacters);
                 }
 
-                if (maxMessageParts < pduCount)
+                if (maxMessageParts > 0 && maxMessageParts < pduCount)
                 {
                     pduCount = maxMessageParts;
                 }

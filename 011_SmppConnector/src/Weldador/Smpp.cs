@@ -3539,7 +3539,7 @@ namespace Weldador
                     messageParts++;
                 }
 
-                if (maxMessageParts < messageParts)
+                if (maxMessageParts > 0 && maxMessageParts < messageParts)
                 {
                     messageParts = maxMessageParts;
                 }
@@ -3948,7 +3948,7 @@ namespace Weldador
                     messageParts++;
                 }
 
-                if (maxMessageParts < messageParts)
+                if (maxMessageParts > 0 && maxMessageParts < messageParts)
                 {
                     messageParts = maxMessageParts;
                 }
@@ -4165,7 +4165,7 @@ namespace Weldador
                     messageParts++;
                 }
 
-                if (maxMessageParts < messageParts)
+                if (maxMessageParts > 0 && maxMessageParts < messageParts)
                 {
                     messageParts = maxMessageParts;
                 }
