@@ -4399,6 +4399,10 @@ namespace Weldador
             }
 
             smsDeliver.dataCoding = (byte)this.defaultBinaryCoding;
+            if (dataCoding != null && dataCoding != "")
+            {
+                smsDeliver.dataCoding = Convert.ToByte(dataCoding, 16);
+            }
 
             if (messageReference < 0xff)
             {
