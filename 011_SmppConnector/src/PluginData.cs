@@ -573,7 +573,7 @@ namespace SmppConnector
 					xmlReader.Read();
 					while (xmlReader.Depth != depth)
 					{
-						if(xmlReader.Name == "Connector")
+						if(xmlReader.Name == "Connector" && !xmlReader.IsEmptyElement)
 						{
 							string connectorIdInStatistics = xmlReader.GetAttribute("Id");
 							int depth2 = xmlReader.Depth;

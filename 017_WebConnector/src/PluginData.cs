@@ -1021,7 +1021,7 @@ namespace WebConnector
 					t.Read();
 					while(t.Depth != startingDepth)
 					{
-						if (t.Name == "Connector")
+						if (t.Name == "Connector" && !t.IsEmptyElement)
 						{
 							string connectorXmlTemp = t.GetAttribute("Id");
 							int startingDepth2 = t.Depth;
