@@ -1894,7 +1894,7 @@ namespace Weldador
 
         }
 
-        private static int GetTextPartLength(string text, int start, int maxLength)
+        internal static int GetTextPartLength(string text, int start, int maxLength)
         {
             // An escape septet is kept in the same part as the character it prefixes.
             int len = Math.Min(maxLength, text.Length - start);

@@ -3218,6 +3218,7 @@ namespace Weldador
             int maxMessagePartLength;
             string transformedMessage = "";
             string partialMessage;
+            int partStart = 0;
             string gsmEscapeCharSet = GsmEscapeCharSet.Replace(" ", "");
             SmppAddress address;
 
@@ -3286,11 +3287,12 @@ namespace Weldador
             }
             else
             {
-                // Rounds up. For example, 200 characters at 153 per part gives 2 parts.
-                messageParts = transformedMessage.Length / multiPartLength;
-                if (transformedMessage.Length % multiPartLength > 0)
+                // Rounds up, and an escape septet stays in the part of the character it
+                // prefixes. For example, 200 characters at 153 per part gives 2 parts.
+                messageParts = 0;
+                for (int p = 0; p < transformedMessage.Length; messageParts++)
                 {
-                    messageParts++;
+                    p += SmsPdu.GetTextPartLength(transformedMessage, p, multiPartLength);
                 }
 
                 // Characters beyond maxMessageParts * part length are dropped.
@@ -3370,7 +3372,8 @@ namespace Weldador
                 }
                 smsSubmit.messageReference = messageReference;
 
-                partialMessage = transformedMessage.Substring(n * maxMessagePartLength);
+                partialMessage = transformedMessage.Substring(partStart, SmsPdu.GetTextPartLength(transformedMessage, partStart, maxMessagePartLength));
+                partStart += partialMessage.Length;
                 if (partialMessage.Length > maxMessagePartLength)
                 {
                     partialMessage = partialMessage.Substring(0, maxMessagePartLength);
@@ -3886,6 +3889,7 @@ namespace Weldador
             int maxMessagePartLength;
             string transformedMessage = "";
             string partialMessage;
+            int partStart = 0;
             string gsmEscapeCharSet = GsmEscapeCharSet.Replace(" ", "");
             SmppAddress address;
 
@@ -3942,10 +3946,10 @@ namespace Weldador
             }
             else
             {
-                messageParts = transformedMessage.Length / multiPartLength;
-                if (transformedMessage.Length % multiPartLength > 0)
+                messageParts = 0;
+                for (int p = 0; p < transformedMessage.Length; messageParts++)
                 {
-                    messageParts++;
+                    p += SmsPdu.GetTextPartLength(transformedMessage, p, multiPartLength);
                 }
 
                 if (maxMessageParts > 0 && maxMessageParts < messageParts)
@@ -4014,7 +4018,8 @@ namespace Weldador
                 }
                 smsDeliver.messageReference = messageReference;
 
-                partialMessage = transformedMessage.Substring(n * maxMessagePartLength);
+                partialMessage = transformedMessage.Substring(partStart, SmsPdu.GetTextPartLength(transformedMessage, partStart, maxMessagePartLength));
+                partStart += partialMessage.Length;
                 if (partialMessage.Length > maxMessagePartLength)
                 {
                     partialMessage = partialMessage.Substring(0, maxMessagePartLength);
