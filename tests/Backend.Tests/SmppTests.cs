@@ -37,8 +37,8 @@ namespace Backend.Tests
             // Admin-only users, decimal message ids (the gateway reads them as numbers), parts
             // combined, and clients dropped after 3 s without a packet.
             connector.Start("<Connector Id=\"smppc\" Name=\"SMPP connector\" Type=\"SmppConnector\"><Enabled>1</Enabled><SendEnabled>1</SendEnabled><ReceiveEnabled>1</ReceiveEnabled>"
-                + "<ConnectorInfo><Port>" + port + "</Port><PasswordListType>0</PasswordListType><MessageIdFormat>1</MessageIdFormat>"
-                + "<CombineMultipartMessages>1</CombineMultipartMessages><ConnectionTimeout>3</ConnectionTimeout></ConnectorInfo></Connector>",
+                + "<ConnectorInfo>\n<Port>" + port + "</Port>\n<PasswordListType>0</PasswordListType>\n<MessageIdFormat>1</MessageIdFormat>\n"
+                + "<CombineMultipartMessages>1</CombineMultipartMessages>\n<ConnectionTimeout>3</ConnectionTimeout>\n</ConnectorInfo></Connector>",
                 "ConnectorName", GlobalOptions);
             // Active once the server listens.
             connector.WaitFor(p => (p["PacketName"] as string) == "Status" && "True".Equals(p["Active"]?.ToString()));
