@@ -98,12 +98,23 @@ namespace Backend.Tests
                 peer.Expect("250 Message OK");
                 peer.Send("SEND\r\n");
                 peer.Expect("250 Message sent OK");
+                // A second page in the same session starts with an empty pager list and message.
+                peer.Received = "";
+                peer.Send("PAGE 5555678\r\n");
+                peer.Expect("250 Pager ID accepted");
+                peer.Send("MESS Second page\r\n");
+                peer.Expect("250 Message OK");
+                peer.Send("SEND\r\n");
+                peer.Expect("250 Message sent OK");
                 peer.Send("QUIT\r\n");
                 peer.Expect("221");
 
                 Hashtable messageOut = WaitForMessageOut(harness);
                 Assert.Equal("5551234", messageOut["To"]);
                 Assert.Equal("Hello pager", messageOut["Message"]);
+                Hashtable second = harness.WaitFor(p => (p["PacketName"] as string) == "MessageOut" && (p["Message"] as string) == "Second page");
+                Assert.Equal("5555678", second["To"]);
+                Assert.Single(harness.Seen, p => (p["PacketName"] as string) == "MessageOut" && (p["To"] as string) == "5551234");
 
                 harness.Post(PluginHarness.Packet("PacketName", "MessageOutResult", "StatusCode", "200", "MessageGuid", (string)messageOut["MessageGuid"]));
                 harness.WaitFor(p => (p["PacketName"] as string) == "Statistics" && ((string)p["Statistics"]).Contains("<SentMessages>1<"));

@@ -186,6 +186,9 @@ namespace Backend.Tests
             Assert.Contains("<To>+15550004</To>", page);
             Assert.Contains("<MessageText>from the web</MessageText>", page);
             Assert.Contains("<WebServerErrorCode>305</WebServerErrorCode>", web.Post("/xml/request-sent-messages", "<Request><LoginId>unknown</LoginId></Request>"));
+            // Logging out ends the login, so its id is refused afterwards.
+            Assert.Contains("<Logout>1</Logout>", web.Post("/xml/login", "<Request><LoginId>" + loginId + "</LoginId><Logout>1</Logout></Request>"));
+            Assert.Contains("<WebServerErrorCode>305</WebServerErrorCode>", web.Post("/xml/request-sent-messages", "<Request><LoginId>" + loginId + "</LoginId></Request>"));
             // The web application's own files are not in the repository.
             Assert.Equal("404 File Not Found", web.Post("/index.html", ""));
         }
