@@ -75,7 +75,8 @@ namespace Backend.Tests
                 "SMSIn.Enabled", "1", "SMSIn.TableName", prefix + "_in", "SMSIn.From", "FromAddress", "SMSIn.To", "ToAddress",
                 "SMSIn.Text", "Body", "SMSIn.ReceiveTime", "ReceiveTime",
                 "Log.Enabled", "1", "Log.TableName", prefix + "_log", "Log.Index", "Id", "Log.SendTime", "SendTime", "Log.StatusCode", "StatusCode",
-                "Log.To", "ToAddress", "Log.Text", "Body", "Log.MessageId", "MessageId", "Log.StatusText", "StatusText", "Log.ReceiveTime", "ReceiveTime" };
+                "Log.To", "ToAddress", "Log.Text", "Body", "Log.MessageId", "MessageId", "Log.StatusText", "StatusText", "Log.ReceiveTime", "ReceiveTime",
+                "NumberWhiteList", "+15550001\n+15550002\n+15550003" };
             System.Text.StringBuilder info = new System.Text.StringBuilder();
             for (int i = 0; i < settings.Length; i += 2)
                 info.Append("<" + settings[i] + ">" + System.Security.SecurityElement.Escape(settings[i + 1]) + "</" + settings[i] + ">");
@@ -102,18 +103,22 @@ namespace Backend.Tests
                 "+15550001;+15550002", "+15559999", "Hello", "sms.text", 1);
             Execute(connectionString, "INSERT INTO " + prefix + "_out (ToAddress, FromAddress, Body, MessageType, Priority, Scheduled) VALUES (?, ?, ?, ?, ?, ?)",
                 "+15550003", "+15559999", "Later", "sms.text", 1, DateTime.Now.AddDays(1));
+            Execute(connectionString, "INSERT INTO " + prefix + "_out (ToAddress, FromAddress, Body, MessageType, Priority) VALUES (?, ?, ?, ?, ?)",
+                "+15550006", "+15559999", "Not on the whitelist", "sms.text", 1);
 
             using (PluginHarness host = new PluginHarness(new SQLConnector.SQLConnectorPluginThread(), prefix))
             {
                 host.Start(Configuration(connectionString, flavor, prefix, removeAfterSend), "ConnectorName");
 
-                // One MessageOut per receiver of the due row; the scheduled row waits.
+                // One MessageOut per receiver of the due row; the scheduled row waits, and the
+                // number missing from the whitelist gets none.
                 Hashtable first = host.WaitFor(p => (string)p["PacketName"] == "MessageOut" && (string)p["To"] == "+15550001");
                 Hashtable second = host.WaitFor(p => (string)p["PacketName"] == "MessageOut" && (string)p["To"] == "+15550002");
                 Assert.Equal("Hello", first["Message"]);
                 Assert.Equal("sms.text", second["MessageType"]);
                 System.Threading.Thread.Sleep(1500);
                 Assert.DoesNotContain(host.Seen, p => (string)p["PacketName"] == "MessageOut" && (string)p["To"] == "+15550003");
+                Assert.DoesNotContain(host.Seen, p => (string)p["PacketName"] == "MessageOut" && (string)p["To"] == "+15550006");
                 if (removeAfterSend)
                     Assert.Equal(1L, Convert.ToInt64(Scalar(connectionString, "SELECT COUNT(*) FROM " + prefix + "_out")));
                 else
