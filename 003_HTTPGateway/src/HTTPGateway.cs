@@ -15,9 +15,9 @@ namespace HTTPGateway
 	{
 		private Database database;
 		private HTTPCallbacks httpCallbacks;
-		// #2560 for scripted http gateways we need to use the update methods with these vars
+		// For scripted http gateways we need to use the update methods with these vars
 		private bool scriptHasErrors;
-		// #2595 Pause/Resume scripted http gateways
+		// Pause/Resume scripted http gateways
 		private bool isQuietHour;
 		private string gatewayId = "";
 		private string gatewayName = "";
@@ -67,7 +67,6 @@ namespace HTTPGateway
 			{
 				this.TraceLogFolderPath = logFolderPath;
 			}
-			// #1345 update for PluginInterface changes
 			this.scriptInterfaceFileName = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 			this.scriptInterfaceFileName = Path.Combine(scriptInterfaceFileName, "PluginInterface.dll");
 
@@ -166,7 +165,7 @@ namespace HTTPGateway
 				if (scriptingClient.LoadScript(script, scriptInterfaceFileName, gatewayConfiguration.gatewayInfo.scriptLanguage, gatewayConfiguration.gatewayInfo.scriptVariableList, scriptParameters) == false)
 				{
 					UpdateStatus(false, false, false, Resources.GetString("Gateway.Error.ScriptErrors"));
-					// #2560 for scripted http gateways we need to use the update methods with these vars
+					// For scripted http gateways we need to use the update methods with these vars
 					scriptHasErrors = true;
 				}
 			}
@@ -589,7 +588,7 @@ namespace HTTPGateway
 					ThreadBase.GlobalOptions.httpCallBacksTimeout);
 			}
 
-			// #2595 Pause/Resume scripted http gateways
+			// Pause/Resume scripted http gateways
 			CheckPauseResume();
 
 			if (messageOut == null)
@@ -776,10 +775,10 @@ namespace HTTPGateway
 			PostStatistics(PluginData.SetStatisticsToXml(statistics));
 		}
 
-		// #2595 Pause/Resume scripted http gateways
+		// Pause/Resume scripted http gateways
 		private void CheckPauseResume()
 		{
-			// #3051 we need to flag the state change event
+			// We need to flag the state change event
 			bool changeStateFlag = false;
 			// Acts only on a change between quiet and normal hours, not on every pass. The change
 			// sets the same pause or resume flags a user request would.
@@ -811,7 +810,7 @@ namespace HTTPGateway
 
 			if (this.PauseSending)
 			{
-				// #2560 for scripted http gateways we need to use the update methods with these vars
+				// For scripted http gateways we need to use the update methods with these vars
 				if (!scriptHasErrors)
 				{
 					// Zero capacity stops the host from handing out messages while paused. Resume
@@ -834,7 +833,7 @@ namespace HTTPGateway
 					// Messages already queued are failed rather than held through the pause.
 					CleanupUnhandledMessageOutList();
 
-					// #3051 Prevents double entries in the event log, when quiet hours sets pause.
+					// Prevents double entries in the event log, when quiet hours sets pause.
 					if (!changeStateFlag)
 					{
 						this.PostEventLog(DateTime.Now, ThreadBase.EventWarning, "Sending messages paused", "");
@@ -850,7 +849,7 @@ namespace HTTPGateway
 			}
 			if (this.ResumeSending)
 			{
-				// #2560 for scripted http gateways we need to use the update methods with these vars
+				// For scripted http gateways we need to use the update methods with these vars
 				if (!scriptHasErrors)
 				{
 					this.ConcurrentCalls = gatewayConfiguration.gatewayInfo.maximumBatchSize;
@@ -869,7 +868,7 @@ namespace HTTPGateway
 					}
 					this.UpdateStatus(true, SendEnabled, ReceiveEnabled, gatewayStatus);
 
-					// #3051 Prevents double entries in the event log, when quiet hours sets pause.
+					// Prevents double entries in the event log, when quiet hours sets pause.
 					if (!changeStateFlag)
 					{
 						this.PostEventLog(DateTime.Now, ThreadBase.EventWarning, "Sending messages resumed", "");
