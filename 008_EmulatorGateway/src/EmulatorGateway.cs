@@ -1,767 +1,697 @@
 using System;
-using System.Drawing;
-using System.Threading;
-using System.Windows.Forms;
+using System.Net.Sockets;
+using System.Text;
 using System.Collections;
-using WeldadorMessageServer;
-using System.Collections.Generic;
+using System.Threading;
+using System.Runtime.InteropServices;
+using Microsoft.Win32;
+using Weldador;
 
 namespace EmulatorGateway
 {
+  /// <summary>
+  /// EmulatorGateway Client.
+  /// </summary>
+  public class EmulatorGateway : GatewayPluginThread
+  {        
+
+    private string gatewayId;
+    private string gatewayName;
+    private string gatewayStatus = "";
+
+    private HTTPCallbacks httpCallbacks;
+
     /// <summary>
-    /// Single-page setup wizard page; it talks to the host only through PostMessageToHost messages.
+    /// These defaults stay in place if parsing the configuration fails.
     /// </summary>
-    public class EmulatorGatewayWizardPages : System.Windows.Forms.UserControl
-    {
-        private WeldadorMessageServer.IPluginHost pluginHost;
-        private bool page1Tested = false;
-        private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.NumericUpDown sendDelayNumericUpDown;
-        private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.Label label7;
-        private System.Windows.Forms.CheckBox messageLoopbackCheckBox;
-        private System.Windows.Forms.TextBox emulatedMessageTextBox;
-        private System.Windows.Forms.Label label5;
-        private System.Windows.Forms.Label label2;
-        private System.Windows.Forms.NumericUpDown messageCountUpDown;
-        private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.ComboBox timeComboBox;
-        private System.Windows.Forms.Label label4;
-        private System.Windows.Forms.GroupBox groupBox1;
-        private System.Windows.Forms.GroupBox groupBox2;
-        public System.Windows.Forms.TabControl tabControl;
-        private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.NumericUpDown failurePercentageUpDown;
-        private System.Windows.Forms.TabPage tabPage1;
+    private PluginData.Gateway gatewayConfiguration = new PluginData.Gateway();
+    private PluginData.GatewayStatistics statistics = new PluginData.GatewayStatistics();
 
-        public EmulatorGatewayWizardPages()
-        {
-            InitializeComponent();
+    private MessageOutInfo messageOut;
+   
+    private DateTime lastCleanupTime = DateTime.Now;
+    private TimeSpan sendActivityTimeout = new TimeSpan(0, 2, 0);
 
-            // Reading Handle forces the native tab control to be created now, in the constructor;
-            // the value is discarded, so the line looks removable, but removing it changes when
-            // the control comes into existence relative to later SelectedIndex reads.
-            IntPtr forceHandleCreation = tabControl.Handle;
+    private DateTime lastAcceptMessageOut = DateTime.Now;
+    private TimeSpan acceptMessageOutTimeout = new TimeSpan(0, 2, 0);
+    private TimeSpan sendDelay = new TimeSpan(0, 0, 0);
+    private DateTime sendStartTime = DateTime.Now;
 
-            PluginData.GatewayInfo gatewayInfo = new PluginData.GatewayInfo();
-            // NumericUpDown.Value throws ArgumentOutOfRangeException outside Minimum..Maximum, and
-            // the designer leaves both controls at the default 0..100, so GatewayInfo defaults for
-            // percentage and delay must stay in that range.
-            failurePercentageUpDown.Value = gatewayInfo.failedCallsPercentage;
-            sendDelayNumericUpDown.Value = gatewayInfo.sendDelay;
-            // Item order must match the switch in SendConfigurationToHost: 0 second, 1 minute, 2
-            // hour, 3 day.
-            timeComboBox.Items.Add("second");
-            timeComboBox.Items.Add("minute");
-            timeComboBox.Items.Add("hour");
-            timeComboBox.Items.Add("day");
-            // Index 1 selects "minute", the same period the switch falls back to by default.
-            timeComboBox.SelectedIndex = 1;
-        }
+    private bool isQuietHour;
+    
+    /// <summary>
+    /// Set one minute in the past so that, with the default one-minute callInterval, the first
+    /// batch of incoming messages is due at once.
+    /// </summary>
+    private DateTime lastReceiveTime = DateTime.Now - new TimeSpan(0, 1, 0);
+    private TimeSpan callInterval = new TimeSpan(0, 1, 0);
+    private Random random = new Random();
 
-        public WeldadorMessageServer.IPluginHost PluginHost
-        {
-            get
-            {
-                return pluginHost;
-            }
-            set
-            {
-                pluginHost = value;
-            }
-        }
+    private ArrayList messageIdRecordList = new ArrayList();
+    
+    private DateTime lastConnectionCheck = DateTime.Now;
+        
+    private DateTime tempStartTime = DateTime.Now;
+        
+    private string[] quietHoursList = new string[] {};
 
-        /// <summary>
-        /// Marks the page as tested and enables Next.
-        /// </summary>
-        private void GsmModemTestButtonClick(object sender, EventArgs e)
-        {
-            page1Tested = true;
-            EnableNextButton(page1Tested);
-        }
+    public EmulatorGateway(string gatewayId, Hashtable configuration) : base(gatewayId, "", configuration)
+    {  
+      this.gatewayId = gatewayId;
 
-        public void PostMessageToUserInterface(Hashtable message)
-        {
-            // A missing Command yields "", which matches no branch above but still reaches the
-            // page 0 block below.
-            string command = Weldador.ThreadBase.GetHashtableValue(message, "Command", "");
+      // moduleName is the name used in every event and trace log line.
+      gatewayName = ThreadBase.GetHashtableValue(configuration, "GatewayName", "");
+      moduleName = gatewayName;
+      Configuration = ThreadBase.GetHashtableValue(configuration, "Configuration", "");
 
-            if (command == "NextButtonClicked")
-            {
-                // Configuration is posted before the finish pages are requested, so the host has
-                // the settings before it leaves this page.
-                SendConfigurationToHost();
-                ShowFinishPages();
-            }
-            else if (command == "PreviousButtonClicked")
-            {
-                if (tabControl.SelectedIndex == 1)
-                {
-                    tabControl.SelectedIndex = 0;
-                    FirstPageReached();
-                }
-                else if (tabControl.SelectedIndex == 0)
-                {
-                    // Going back from the first page hands control back to the host's start pages.
-                    ShowStartPages();
-                }
-            }
-            else if (command == "ShowWizardPages")
-            {
-                if (tabControl.SelectedIndex == 0)
-                    FirstPageReached();
-                else if (tabControl.SelectedIndex == 1)
-                    LastPageReached();
-            }
+      string tempLogFolderPath = ThreadBase.GetHashtableValue(configuration, "LogFolderPath", "");
+      // An empty LogFolderPath leaves TraceLogFolderPath unchanged.
+      if (tempLogFolderPath != "") TraceLogFolderPath = tempLogFolderPath;
 
-            // Runs after every command, including an empty one: while on page 0, Next is
-            // re-enabled and the title reset, except on Previous, where the page is being left,
-            // and on "Setup".
-            if (tabControl.SelectedIndex == 0)
-            {
-                if ((command != "PreviousButtonClicked") && (command != "Setup"))
-                {
-                    EnableNextButton(true);
-                    SetPageTitle("Emulation", "Enter the send and receive SMS emulation settings.");
-                }
-            }
-        }
-
-        /// <summary>
-        /// Every host message from this page carries Destination "SetupWizard" and a Command; extra
-        /// keys are command arguments.
-        /// </summary>
-        private void SetPageTitle(string title, string question)
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", "SetPageTitle");
-            queryCommand.Add("PageTitle", title);
-            queryCommand.Add("PageQuestion", question);
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void FirstPageReached()
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", "FirstPage");
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void LastPageReached()
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", "LastPage");
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void ShowStartPages()
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", "ShowStartPages");
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void ShowFinishPages()
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", "ShowFinishPages");
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void EnableNextButton(bool show)
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", show ? "EnableNextButton" : "DisableNextButton");
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void EnablePreviousButton(bool show)
-        {
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", show ? "EnablePreviousButton" : "DisablePreviousButton");
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-
-        private void SendConfigurationToHost()
-        {
-            PluginData.GatewayInfo gatewayInfo = new PluginData.GatewayInfo();
-            // The decimal-to-long casts lose nothing because DecimalPlaces is left at 0;
-            // percentage and delay arrive as 0..100, message count as 0..100000.
-            gatewayInfo.failedCallsPercentage = (long)failurePercentageUpDown.Value;
-            gatewayInfo.sendDelay = (long)sendDelayNumericUpDown.Value;
-            gatewayInfo.statusUpdateRequestNeeded = false;
-            gatewayInfo.messageCount = (long)messageCountUpDown.Value;
-            // The default branch covers index 1 and also -1 (nothing selected), so an unset combo
-            // box is sent as Minute.
-            switch (timeComboBox.SelectedIndex)
-            {
-                case 0: gatewayInfo.timePeriod = PluginData.TimePeriod.Second; break;
-                case 2: gatewayInfo.timePeriod = PluginData.TimePeriod.Hour; break;
-                case 3: gatewayInfo.timePeriod = PluginData.TimePeriod.Day; break;
-                default: gatewayInfo.timePeriod = PluginData.TimePeriod.Minute; break;
-            }
-            gatewayInfo.emulatedMessage = emulatedMessageTextBox.Text;
-            gatewayInfo.loopbackMessages = messageLoopbackCheckBox.Checked;
-
-            Hashtable queryCommand = new Hashtable();
-            queryCommand.Add("Destination", "SetupWizard");
-            queryCommand.Add("Command", "SetConfiguration");
-            // The host receives the settings only as the XML string built by PluginData, not as
-            // the GatewayInfo object.
-            queryCommand.Add("Configuration", PluginData.SetGatewayInfoToXml(gatewayInfo));
-            pluginHost.PostMessageToHost(queryCommand);
-        }
-        /// <summary> 
-        /// Clean up any resources being used.
-        /// </summary>
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
-        #region Component Designer generated code
-        /// <summary> 
-        /// Required method for Designer support - do not modify 
-        /// the contents of this method with the code editor.
-        /// </summary>
-        private void InitializeComponent()
-        {
-            this.tabControl = new System.Windows.Forms.TabControl();
-            this.tabPage1 = new System.Windows.Forms.TabPage();
-            this.groupBox2 = new System.Windows.Forms.GroupBox();
-            this.messageLoopbackCheckBox = new System.Windows.Forms.CheckBox();
-            this.emulatedMessageTextBox = new System.Windows.Forms.TextBox();
-            this.label4 = new System.Windows.Forms.Label();
-            this.timeComboBox = new System.Windows.Forms.ComboBox();
-            this.label3 = new System.Windows.Forms.Label();
-            this.messageCountUpDown = new System.Windows.Forms.NumericUpDown();
-            this.label2 = new System.Windows.Forms.Label();
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.label7 = new System.Windows.Forms.Label();
-            this.sendDelayNumericUpDown = new System.Windows.Forms.NumericUpDown();
-            this.label6 = new System.Windows.Forms.Label();
-            this.label5 = new System.Windows.Forms.Label();
-            this.label1 = new System.Windows.Forms.Label();
-            this.failurePercentageUpDown = new System.Windows.Forms.NumericUpDown();
-            this.tabControl.SuspendLayout();
-            this.tabPage1.SuspendLayout();
-            this.groupBox2.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.messageCountUpDown)).BeginInit();
-            this.groupBox1.SuspendLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.sendDelayNumericUpDown)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.failurePercentageUpDown)).BeginInit();
-            this.SuspendLayout();
-            // 
-            // tabControl
-            // 
-            this.tabControl.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
-            | System.Windows.Forms.AnchorStyles.Left) 
-            | System.Windows.Forms.AnchorStyles.Right)));
-            this.tabControl.Controls.Add(this.tabPage1);
-            this.tabControl.Location = new System.Drawing.Point(0, 0);
-            this.tabControl.Name = "tabControl";
-            this.tabControl.SelectedIndex = 0;
-            this.tabControl.Size = new System.Drawing.Size(542, 312);
-            this.tabControl.TabIndex = 0;
-            // 
-            // tabPage1
-            // 
-            this.tabPage1.Controls.Add(this.groupBox2);
-            this.tabPage1.Controls.Add(this.groupBox1);
-            this.tabPage1.Location = new System.Drawing.Point(4, 22);
-            this.tabPage1.Name = "tabPage1";
-            this.tabPage1.Padding = new System.Windows.Forms.Padding(3);
-            this.tabPage1.Size = new System.Drawing.Size(534, 286);
-            this.tabPage1.TabIndex = 0;
-            this.tabPage1.Text = "Page 1";
-            this.tabPage1.UseVisualStyleBackColor = true;
-            // 
-            // groupBox2
-            // 
-            this.groupBox2.Controls.Add(this.messageLoopbackCheckBox);
-            this.groupBox2.Controls.Add(this.emulatedMessageTextBox);
-            this.groupBox2.Controls.Add(this.label4);
-            this.groupBox2.Controls.Add(this.timeComboBox);
-            this.groupBox2.Controls.Add(this.label3);
-            this.groupBox2.Controls.Add(this.messageCountUpDown);
-            this.groupBox2.Controls.Add(this.label2);
-            this.groupBox2.Location = new System.Drawing.Point(6, 87);
-            this.groupBox2.Name = "groupBox2";
-            this.groupBox2.Size = new System.Drawing.Size(522, 154);
-            this.groupBox2.TabIndex = 1;
-            this.groupBox2.TabStop = false;
-            this.groupBox2.Text = "Receive message emulation";
-            // 
-            // messageLoopbackCheckBox
-            // 
-            this.messageLoopbackCheckBox.Location = new System.Drawing.Point(6, 122);
-            this.messageLoopbackCheckBox.Name = "messageLoopbackCheckBox";
-            this.messageLoopbackCheckBox.Size = new System.Drawing.Size(510, 24);
-            this.messageLoopbackCheckBox.TabIndex = 6;
-            this.messageLoopbackCheckBox.Text = "Loop back successfully sent messages as received messages";
-            this.messageLoopbackCheckBox.UseVisualStyleBackColor = true;
-            // 
-            // emulatedMessageTextBox
-            // 
-            this.emulatedMessageTextBox.Location = new System.Drawing.Point(61, 47);
-            this.emulatedMessageTextBox.Multiline = true;
-            this.emulatedMessageTextBox.Name = "emulatedMessageTextBox";
-            this.emulatedMessageTextBox.Size = new System.Drawing.Size(455, 69);
-            this.emulatedMessageTextBox.TabIndex = 5;
-            // 
-            // label4
-            // 
-            this.label4.Location = new System.Drawing.Point(6, 50);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(67, 23);
-            this.label4.TabIndex = 4;
-            this.label4.Text = "&Message:";
-            // 
-            // timeComboBox
-            // 
-            this.timeComboBox.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            this.timeComboBox.FormattingEnabled = true;
-            this.timeComboBox.Location = new System.Drawing.Point(226, 18);
-            this.timeComboBox.Name = "timeComboBox";
-            this.timeComboBox.Size = new System.Drawing.Size(120, 21);
-            this.timeComboBox.TabIndex = 3;
-            // 
-            // label3
-            // 
-            this.label3.Location = new System.Drawing.Point(141, 21);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(79, 23);
-            this.label3.TabIndex = 2;
-            this.label3.Text = "messages per";
-            // 
-            // messageCountUpDown
-            // 
-            this.messageCountUpDown.Location = new System.Drawing.Point(61, 19);
-            this.messageCountUpDown.Maximum = new decimal(new int[] {
-            100000,
-            0,
-            0,
-            0});
-            this.messageCountUpDown.Name = "messageCountUpDown";
-            this.messageCountUpDown.Size = new System.Drawing.Size(74, 20);
-            this.messageCountUpDown.TabIndex = 1;
-            // 
-            // label2
-            // 
-            this.label2.Location = new System.Drawing.Point(6, 21);
-            this.label2.Name = "label2";
-            this.label2.Size = new System.Drawing.Size(100, 23);
-            this.label2.TabIndex = 0;
-            this.label2.Text = "Receive";
-            // 
-            // groupBox1
-            // 
-            this.groupBox1.Controls.Add(this.label7);
-            this.groupBox1.Controls.Add(this.sendDelayNumericUpDown);
-            this.groupBox1.Controls.Add(this.label6);
-            this.groupBox1.Controls.Add(this.label5);
-            this.groupBox1.Controls.Add(this.label1);
-            this.groupBox1.Controls.Add(this.failurePercentageUpDown);
-            this.groupBox1.Location = new System.Drawing.Point(6, 6);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new System.Drawing.Size(522, 75);
-            this.groupBox1.TabIndex = 0;
-            this.groupBox1.TabStop = false;
-            this.groupBox1.Text = "Send message emulation";
-            // 
-            // label7
-            // 
-            this.label7.Location = new System.Drawing.Point(167, 47);
-            this.label7.Name = "label7";
-            this.label7.Size = new System.Drawing.Size(100, 23);
-            this.label7.TabIndex = 5;
-            this.label7.Text = "seconds";
-            // 
-            // sendDelayNumericUpDown
-            // 
-            this.sendDelayNumericUpDown.Location = new System.Drawing.Point(112, 45);
-            this.sendDelayNumericUpDown.Name = "sendDelayNumericUpDown";
-            this.sendDelayNumericUpDown.Size = new System.Drawing.Size(49, 20);
-            this.sendDelayNumericUpDown.TabIndex = 4;
-            // 
-            // label6
-            // 
-            this.label6.Location = new System.Drawing.Point(6, 47);
-            this.label6.Name = "label6";
-            this.label6.Size = new System.Drawing.Size(100, 23);
-            this.label6.TabIndex = 3;
-            this.label6.Text = "Send delay:";
-            // 
-            // label5
-            // 
-            this.label5.Location = new System.Drawing.Point(167, 19);
-            this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(100, 23);
-            this.label5.TabIndex = 2;
-            this.label5.Text = "%";
-            // 
-            // label1
-            // 
-            this.label1.Location = new System.Drawing.Point(5, 19);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(100, 23);
-            this.label1.TabIndex = 0;
-            this.label1.Text = "Failure percentage:";
-            // 
-            // failurePercentageUpDown
-            // 
-            this.failurePercentageUpDown.Location = new System.Drawing.Point(111, 19);
-            this.failurePercentageUpDown.Name = "failurePercentageUpDown";
-            this.failurePercentageUpDown.Size = new System.Drawing.Size(50, 20);
-            this.failurePercentageUpDown.TabIndex = 1;
-            // 
-            // EmulatorGatewayWizardPages
-            // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.tabControl);
-            this.Name = "EmulatorGatewayWizardPages";
-            this.Size = new System.Drawing.Size(542, 312);
-            this.tabControl.ResumeLayout(false);
-            this.tabPage1.ResumeLayout(false);
-            this.groupBox2.ResumeLayout(false);
-            this.groupBox2.PerformLayout();
-            ((System.ComponentModel.ISupportInitialize)(this.messageCountUpDown)).EndInit();
-            this.groupBox1.ResumeLayout(false);
-            ((System.ComponentModel.ISupportInitialize)(this.sendDelayNumericUpDown)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.failurePercentageUpDown)).EndInit();
-            this.ResumeLayout(false);
-
-        }
-        #endregion
+      httpCallbacks = new HTTPCallbacks(ThreadBase.GlobalOptions.httpCallBacksWebPage, 
+                                        ThreadBase.GlobalOptions.httpCallBacksUsePostMethod, 
+                                        ThreadBase.GlobalOptions.httpCallBacksUseMinimalClient,
+                                        ThreadBase.GlobalOptions.httpCallBacksTimeout);
+      LoadStatistics(configuration);
     }
 
     /// <summary>
-    /// Keeps one EmulatorGateway, each running on its own thread, per gateway id, plus at most one
-    /// tracked test run.
+    /// Main function, entry point of the plugin gateway
     /// </summary>
-    public class EmulatorGatewayPluginThread : WeldadorMessageServer.IPluginThread
+    public void Run()
     {
-        EmulatorGatewayTest dummyGatewayTest = null;
-        System.Threading.Thread dummyGatewayTestThread = null;
+      Start();
 
-        private string manifest = "";
-        Dictionary<string, GatewayThread> gatewayThreadList = new Dictionary<string, GatewayThread>();
+      try
+      {
+        LoadConfiguration();
+                    
+        UpdateStatus("Status", "Initializing");
+        PostEventLog(DateTime.Now, EventInformation, "Gateway \"" + moduleName + "\" started.", "");
+        if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "Gateway \"" + moduleName + "\" started.");
 
-        private class GatewayThread
+      }
+      catch (Exception ex)
+      {
+        PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+      }
+
+      // Set even if LoadConfiguration failed, since it logs its own errors and leaves the default
+      // configuration in place.
+      AcceptMessageOut = true;
+      UpdateStatus(true, SendEnabled, ReceiveEnabled, "Ready to send and receive messages");
+
+      while (!Stopping)
+      {
+        try
         {
-            public System.Threading.Thread gatewayThread = null;
-            public object gateway = null;
-            public string gatewayId = "";
-        }
+          // Refreshed on every pass while AcceptMessageOut is true, so the cleanup check on it
+          // measures how long it has been false.
+          if (AcceptMessageOut) lastAcceptMessageOut = DateTime.Now;
 
-        public EmulatorGatewayPluginThread()
-        {
-            manifest = PluginData.GetManifest();
-        }
+          HandleMessageListFromHost();
 
-        public string Manifest
-        {
-            get
+          StateMachine();
+
+          if (ClearStatistics)
+          {
+            statistics = PluginData.ClearStatistics(statistics);
+            PostStatistics(PluginData.SetStatisticsToXml(statistics));
+            ClearStatistics = false;
+          }
+
+          // Every two minutes: if messages have not been accepted for two minutes, the held
+          // message and all queued ones are failed; otherwise only a held message past
+          // sendActivityTimeout is failed.
+          if (IsTimeout(ref lastCleanupTime, new TimeSpan(0, 2, 0)))
+          {
+            if (IsTimeout(ref lastAcceptMessageOut, new TimeSpan(0, 2, 0)))
             {
-                return manifest;
+              CleanupAllMessages();
             }
-        }
-
-        public void Start(string gatewayId, System.Collections.Hashtable configuration)
-        {
-            // A second Start for an id already in the list is ignored, including its
-            // configuration; Unload must run first.
-            if (!gatewayThreadList.ContainsKey(gatewayId))
+            else
             {
-                EmulatorGateway gateway = new EmulatorGateway(gatewayId, configuration);
-                GatewayThread gatewayThreadInfo = new GatewayThread();
-                gatewayThreadInfo.gateway = gateway as object;
-                gatewayThreadInfo.gatewayId = gatewayId;
-                gatewayThreadInfo.gatewayThread = new Thread(gateway.Run);
-                gatewayThreadInfo.gatewayThread.Start();
-                gatewayThreadList.Add(gatewayId, gatewayThreadInfo);
+              CleanupTimedOutMessage();
             }
+            lastCleanupTime = DateTime.Now;
+          }
         }
-
-        /// <summary>
-        /// Stop leaves the entry in the list, so GetStatus still reaches the gateway and Start for
-        /// the same id stays a no-op.
-        /// </summary>
-        public void Stop(string gatewayId)
+        catch (Exception ex)
         {
-            if (gatewayThreadList.ContainsKey(gatewayId))
-            {
-                EmulatorGateway gateway = (EmulatorGateway)gatewayThreadList[gatewayId].gateway;
-                gateway.Stop();
-            }
+          PostEventLog(DateTime.Now, Weldador.ThreadBase.EventError, ex.Message, ex.ToString());
         }
 
-        /// <summary>
-        /// Requests a stop and drops the entry without waiting for the thread to end.
-        /// </summary>
-        public void Unload(string gatewayId)
-        {
-            if (gatewayThreadList.ContainsKey(gatewayId))
-            {
-                EmulatorGateway gateway = (EmulatorGateway)gatewayThreadList[gatewayId].gateway;
-                gateway.Stop();
-                gatewayThreadList.Remove(gatewayId);
-            }
-        }
+        // Polls faster while outgoing messages are pending.
+        if (PendingMessageOutCount > 0) Thread.Sleep(10);
+        else Thread.Sleep(250);
+      }
 
-        public System.Collections.Hashtable GetStatus(string gatewayId)
-        {
-            System.Collections.Hashtable status = new System.Collections.Hashtable();
-            // An unknown id returns an empty table, not "Stopped"; "Stopped" is reported only when
-            // a listed gateway returns null.
-            if (gatewayThreadList.ContainsKey(gatewayId))
-            {
-                EmulatorGateway gateway = (EmulatorGateway)gatewayThreadList[gatewayId].gateway;
-                status = gateway.GetStatus();
-            }
-            if (status == null)
-            {
-                status = new System.Collections.Hashtable();
-                status.Add("Status", "Stopped");
-            }
-            return status;
-        }
+      try
+      {
+       
+        UpdateStatus(false, false, false, "Initializing");
 
-        public void PostMessageList(string gatewayId, System.Collections.ArrayList messageList)
-        {
-            if (gatewayThreadList.ContainsKey(gatewayId))
-            {
-                EmulatorGateway gateway = (EmulatorGateway)gatewayThreadList[gatewayId].gateway;
-                gateway.PostMessageListToThread(messageList);
-            }
-        }
+        // Out-messages are refused before the final cleanup, so the queue stays empty once
+        // drained.
+        AcceptMessageOut = false;
 
-        /// <summary>
-        /// Returns null, not an empty list, for an unknown id; callers must check.
-        /// </summary>
-        public System.Collections.ArrayList PeekMessageList(string gatewayId, int maxMessages)
-        {
-            System.Collections.ArrayList messageList = null;
+        CleanupAllMessages();
 
-            if (gatewayThreadList.ContainsKey(gatewayId))
-            {
-                EmulatorGateway gateway = (EmulatorGateway)gatewayThreadList[gatewayId].gateway;
-                messageList = gateway.PeekMessageListFromThread(maxMessages);
-            }
-            return messageList;
-        }
+        PostStatistics(PluginData.SetStatisticsToXml(statistics));
 
-        public void StartTest(System.Collections.Hashtable testCommand)
-        {
-            dummyGatewayTest = new EmulatorGatewayTest(testCommand);
-            dummyGatewayTestThread = new System.Threading.Thread(dummyGatewayTest.Run);
-            dummyGatewayTestThread.Start();
-        }
+        PostEventLog(DateTime.Now, EventInformation, "Gateway \"" + moduleName + "\" stopped.", "");
+        if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "Gateway \"" + moduleName + "\" stopped.");
 
-        /// <summary>
-        /// Null when no test has been started or after UnloadTest.
-        /// </summary>
-        public System.Collections.ArrayList PeekTestMessageList(int maxMessages)
-        {
-            System.Collections.ArrayList messageList = null;
-            if (dummyGatewayTest != null)
-            {
-                messageList = dummyGatewayTest.PeekMessageListFromThread(maxMessages);
-            }
-            return messageList;
-        }
+      }
+      catch (Exception ex)
+      {
+        PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+      }
 
-        public void UnloadTest()
-        {
-            if (dummyGatewayTest != null)
-            {
-                dummyGatewayTest.Stop();
-            }
-            dummyGatewayTest = null;
-            dummyGatewayTestThread = null;
-        }
+      SetStopped();
+      UpdateStatus("Status", "Stopped");
     }
 
     /// <summary>
-    /// Plugin UI entry point: routes host messages to the current wizard page, dialog page or
-    /// per-gateway status panels.
+    /// Returns all messages to SMSServer as "failed"
     /// </summary>
-    public class GatewayUserInterface : WeldadorMessageServer.IPluginUserInterface
+    private void CleanupAllMessages()
     {
-        private WeldadorMessageServer.IPluginHost pluginHost;
-        private string manifest = "";
-        private System.Collections.ArrayList gatewayPanelList = new System.Collections.ArrayList();
-        private EmulatorGatewayDialogPages setupDialogPages = new EmulatorGatewayDialogPages();
-        private EmulatorGatewayWizardPages setupWizardPages = new EmulatorGatewayWizardPages();
+      // The held message is failed first, then the queue is drained. Each message counts as failed
+      // and is marked as no send attempt.
+      MessageOutResultInfo messageOutResult = null;
+      MessageOutInfo message = null;
 
-        private class GatewayPanel
+      if (messageOut != null)
+      {
+        messageOutResult = new MessageOutResultInfo();
+        messageOutResult.recordId = messageOut.recordId;
+        messageOutResult.statusCode = STATUSCODE_SENDERROR;
+        messageOutResult.statusText = Resources.GetString("Status.Error") + ": " + Resources.GetString("Gateway.Error.GatewayStopped");
+        messageOutResult.messageType = messageOut.messageType;
+        messageOutResult.isSendAttempt = false;
+        PostMessageOutResult(messageOutResult);
+
+        statistics.failedMessages = statistics.failedMessages + 1;
+        messageOut = null;
+      }
+
+      message = GetMessageOut();
+      while (message != null)
+      {
+        messageOutResult = new MessageOutResultInfo();
+        messageOutResult.recordId = message.recordId;
+        messageOutResult.statusCode = STATUSCODE_SENDERROR;
+        messageOutResult.statusText = Resources.GetString("Status.Error") + ": " + Resources.GetString("Gateway.Error.GatewayStopped");
+        messageOutResult.messageType = message.messageType;
+        messageOutResult.isSendAttempt = false;
+        PostMessageOutResult(messageOutResult);
+
+        statistics.failedMessages = statistics.failedMessages + 1;
+
+        message = GetMessageOut();
+      }
+    }
+    
+    /// <summary>
+    /// Returns all messages to SMSServer as "failed"
+    /// </summary>
+    private void CleanupUnhandledMessageOutList()
+    {
+      MessageOutResultInfo messageOutResult = null;
+      MessageOutInfo message = null;
+      // The whole queue is drained into this local list before any of it is reported.
+      ArrayList messageOutList = new ArrayList();
+
+      // Take them all out of the queue
+      if (messageOut != null) messageOutList.Add(messageOut);
+      messageOut = GetMessageOut();
+      while (messageOut != null)
+      {
+        messageOutList.Add(messageOut);
+        messageOut = GetMessageOut();
+      }
+
+      while (messageOutList != null && messageOutList.Count > 0)
+      {
+        message = (MessageOutInfo)messageOutList[0];
+        messageOutList.RemoveAt(0);
+
+        messageOutResult = new MessageOutResultInfo();
+        messageOutResult.recordId = message.recordId;
+        messageOutResult.statusCode = STATUSCODE_SENDERROR;
+        messageOutResult.statusText = Resources.GetString("Status.Error") + ": " + Resources.GetString("Gateway.Error.GatewayStopped");
+        messageOutResult.messageType = message.messageType;
+        messageOutResult.isSendAttempt = false;
+        PostMessageOutResult(messageOutResult);
+
+        statistics.failedMessages = statistics.failedMessages + 1;
+      }
+    }
+    
+    private void CleanupTimedOutMessage()
+    {
+      if (messageOut != null)
+      {        
+        // sendActivityTimeout is two minutes, counted from messageOut.sendStartTime.
+        if (IsTimeout(ref messageOut.sendStartTime, sendActivityTimeout))
         {
-            public string gatewayId = "";
-            public EmulatorGatewayStatusPanel statusPanel = null;
+          MessageOutResultInfo messageOutResult = new MessageOutResultInfo();
+          messageOutResult.recordId = messageOut.recordId;
+          messageOutResult.statusCode = STATUSCODE_SENDERROR;
+          messageOutResult.statusText = Resources.GetString("GatewayBase.Error") + ": " + Resources.GetString("GSMModemGateway.Error.Timeout");
+          messageOutResult.messageType = messageOut.messageType;
+          messageOutResult.isSendAttempt = false;
+          PostMessageOutResult(messageOutResult);
+
+          messageOut = null;
+
+          statistics.failedMessages = statistics.failedMessages + 1;
+        }  
+
+        // Posted on every cleanup check while a message is held, whether or not it timed out.
+        PostStatistics(PluginData.SetStatisticsToXml(statistics));
+      }
+    }
+
+    /// <summary>
+    /// Loads the configuration to local memory
+    /// </summary>
+    private void LoadConfiguration()
+    {
+      try
+      {
+        gatewayConfiguration = PluginData.GetGatewayConfigurationFromXml(Configuration);
+
+        SendEnabled = gatewayConfiguration.sendEnabled;
+        ReceiveEnabled = gatewayConfiguration.receiveEnabled;
+
+        // This is also the value restored when sending resumes.
+        ConcurrentCalls = gatewayConfiguration.gatewayInfo.maximumBatchSize;
+
+        // Any other time period keeps the current callInterval.
+        if (gatewayConfiguration.gatewayInfo.timePeriod == PluginData.TimePeriod.Second) callInterval = new TimeSpan(0, 0, 1);
+        if (gatewayConfiguration.gatewayInfo.timePeriod == PluginData.TimePeriod.Minute) callInterval = new TimeSpan(0, 1, 0);
+        if (gatewayConfiguration.gatewayInfo.timePeriod == PluginData.TimePeriod.Hour) callInterval = new TimeSpan(1, 0, 0);
+        if (gatewayConfiguration.gatewayInfo.timePeriod == PluginData.TimePeriod.Day) callInterval = new TimeSpan(1, 0, 0, 0);
+
+        // With both directions disabled, gatewayStatus keeps its previous value.
+        if (SendEnabled && ReceiveEnabled) gatewayStatus = "GatewayBase.Status.SendReceiveReady";
+        else if (SendEnabled) gatewayStatus = "GatewayBase.Status.SendReady";
+        else if (ReceiveEnabled) gatewayStatus = "GatewayBase.Status.ReceiveReady";
+
+        TraceLogEnabled = gatewayConfiguration.gatewayInfo.logCommunicationToFile;
+        
+        // Interpreted as whole seconds.
+        sendDelay = new TimeSpan(0, 0, (int)gatewayConfiguration.gatewayInfo.sendDelay);
+
+        // Re-parsed on every configuration change.
+        quietHoursList = Weldador.PluginThread.ParseQuietHourList(gatewayConfiguration.gatewayInfo.quietHours);
+      }
+      catch (Exception ex)
+      {
+        PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+      }
+
+    }
+
+    private void LoadStatistics(Hashtable message)
+    {
+      try
+      {
+        // On any failure, the statistics object created with the instance is kept.
+        statistics = PluginData.GetStatisticsFromXml(ThreadBase.GetHashtableValue(message, "Statistics", ""));
+      }
+      catch { }
+    }
+
+    /// <summary>
+    /// Sends, receives and updates the status of the emulated messages
+    /// </summary>
+    private void StateMachine()
+    {
+      if (ConfigurationChanged)
+      {
+        LoadConfiguration();
+        UpdateStatus(true, SendEnabled, ReceiveEnabled, gatewayStatus);
+      }
+
+      if (GlobalOptionsChanged)
+      {        
+        httpCallbacks.ChangeSettings(ThreadBase.GlobalOptions.httpCallBacksWebPage, 
+                                     ThreadBase.GlobalOptions.httpCallBacksUsePostMethod,
+                                     ThreadBase.GlobalOptions.httpCallBacksUseMinimalClient,
+                                     ThreadBase.GlobalOptions.httpCallBacksTimeout);
+      }
+
+      CheckPauseResume();
+
+      // Send
+      if (SendEnabled)
+      {
+        // Only one outgoing message is held at a time; the next is taken only once messageOut has
+        // been cleared.
+        if (messageOut == null) 
+        {
+          messageOut = GetMessageOut();
+          // The send delay is timed from when the message is taken here, not from when it was
+          // queued.
+          tempStartTime = DateTime.Now;
         }
-
-        public GatewayUserInterface()
+        
+        if (messageOut != null)
         {
-            manifest = PluginData.GetManifest();
-        }
+          DateTime now = DateTime.Now;
 
-        /// <summary>
-        /// The getter reads the wizard page's host; the setter stores the host here too so that
-        /// pages built later get it.
-        /// </summary>
-        public WeldadorMessageServer.IPluginHost PluginHost
-        {
-            get
+          // With sendDelay at zero the message is handled on the same pass in which it was taken.
+          if (now.Subtract(tempStartTime) >= sendDelay)
+          {
+            // Simulate random errors
+            if (gatewayConfiguration.gatewayInfo.failedCallsPercentage != 0 && 
+                random.Next(0, 100) < gatewayConfiguration.gatewayInfo.failedCallsPercentage)
             {
-                return setupWizardPages.PluginHost;
-            }
-            set
-            {
-                pluginHost = value;
-                setupWizardPages.PluginHost = value;
-            }
-        }
+              MessageOutResultInfo messageOutResult = new MessageOutResultInfo();
+              messageOutResult.recordId = messageOut.recordId;
+              messageOutResult.statusCode = STATUSCODE_SENDERROR;
+              messageOutResult.statusText = "Error: Message rejected by the emulator gateway.";
+              messageOutResult.errorCode = "1640";
+              messageOutResult.errorText = "Randomly generated error";
+              messageOutResult.pdu = "876234A7865982346FE58773468734658234";
+              messageOutResult.accounting = messageOut.accounting;
 
-        public string Manifest
-        {
-            get
-            {
-                return manifest;
+              statistics.failedMessages = statistics.failedMessages + 1;
+              
+              PostMessageOutResult(messageOutResult);
+              messageOut = null;
             }
-        }
+            else
+            {
+              MessageOutResultInfo messageOutResult = new MessageOutResultInfo();
+              messageOutResult.recordId = messageOut.recordId;
+              messageOutResult.statusCode = STATUSCODE_SENDSUCCESS;
+              messageOutResult.statusText = "Success: Message accepted by the emulator gateway.";
+              messageOutResult.pdu = "A865BCD75AD78E90765ABC876765EFA";
+              messageOutResult.messageType = messageOut.messageType;
+              messageOutResult.messageId = Guid.NewGuid().ToString(); 
+              messageOutResult.sendTime = DateTime.Now;
+              messageOutResult.accounting = messageOut.accounting;
 
-        /// <summary>
-        /// Goes to whichever dialog instance is current; fetching SetupDialogPages replaces it, so
-        /// a value set before that fetch is not on the new instance.
-        /// </summary>
-        public string Configuration
-        {
-            get
-            {
-                return setupDialogPages.Configuration;
-            }
-            set
-            {
-                setupDialogPages.Configuration = value;
-            }
-        }
+              // MessageIdRecord.sendTime defaults to the time of creation, so the delivery delay
+              // is counted from acceptance.
+              MessageIdRecord idRecord = new MessageIdRecord();
+              idRecord.messageId = messageOutResult.messageId;
+              
+              if (!gatewayConfiguration.gatewayInfo.statusUpdateRequestNeeded) messageIdRecordList.Add(idRecord);
 
-        public System.Windows.Forms.UserControl SetupDialogPages
-        {
-            get
-            {
-                // Each fetch builds a fresh control, and later SetupDialog messages go only to
-                // this newest one.
-                setupDialogPages = new EmulatorGatewayDialogPages();
-                setupDialogPages.PluginHost = pluginHost;
-                return setupDialogPages;
-            }
-        }
+              statistics.sentMessages = statistics.sentMessages + 1;
 
-        public System.Windows.Forms.UserControl SetupWizardPages
-        {
-            get
-            {
-                // Each fetch builds a fresh wizard page, and later SetupWizard messages go only to
-                // this newest one.
-                setupWizardPages = new EmulatorGatewayWizardPages();
-                setupWizardPages.PluginHost = pluginHost;
-                return setupWizardPages;
-            }
-        }
+              PostMessageOutResult(messageOutResult);
 
-        public System.Windows.Forms.UserControl RemoveWizardPages
-        {
-            get
-            {
-                return null;
-            }
-        }
+              // Simulate loopback
+              if (gatewayConfiguration.gatewayInfo.loopbackMessages)
+              {
+                MessageInInfo messageIn = new MessageInInfo();
+                messageIn.from = messageOut.to;
+                messageIn.to = messageOut.from;
+                messageIn.message = messageOut.message;
+                messageIn.messageType = messageOut.messageType;
+                messageIn.messageId = Guid.NewGuid().ToString();
+                messageIn.messagePart = 1;
+                messageIn.totalMessageParts = 1;
+                messageIn.sendTime = DateTime.Now;
+                messageIn.receiveTime = DateTime.Now;
 
-        public System.Windows.Forms.UserControl AddStatusPanel(string pluginId)
-        {
-            GatewayPanel gatewayPanel;
-            System.Collections.ArrayList deleteList = new System.Collections.ArrayList();
-            // Existing panels with the same id are collected first and removed afterwards, because
-            // removing from an ArrayList while enumerating it throws; this keeps at most one panel
-            // per id.
-            foreach (GatewayPanel gp in gatewayPanelList)
-            {
-                if (gp.gatewayId == pluginId)
+                try
                 {
-                    deleteList.Add(gp as object);
-                }
-            }
-            foreach (GatewayPanel gp in deleteList)
-            {
-                gatewayPanelList.Remove(gp as object);
-            }
+                  // HTTP callback "message_in"
+                  bool messageAccepted = !(gatewayConfiguration.gatewayInfo.enableHttpCallBacks && ThreadBase.GlobalOptions.httpCallbacksEnabled && ThreadBase.GlobalOptions.httpCallBacksPostMessageIn);
+                  if (!messageAccepted)
+                  {
+                    messageAccepted = httpCallbacks.SendMessageInCallback(moduleName, messageIn,
+                                                                          ThreadBase.GlobalOptions.httpCallBacksMessageInResponse, true);
 
-            gatewayPanel = new GatewayPanel();
-            gatewayPanel.gatewayId = pluginId;
-            gatewayPanel.statusPanel = new EmulatorGatewayStatusPanel(pluginId);
-            gatewayPanel.statusPanel.PluginHost = pluginHost;
-            gatewayPanelList.Add(gatewayPanel as object);
-            return gatewayPanel.statusPanel;
-        }
-
-        public void PostMessageToUserInterface(Hashtable message)
-        {
-            // A message with no Destination, or an unknown one, is dropped.
-            string destination = Weldador.ThreadBase.GetHashtableValue(message, "Destination", "");
-            if (destination == "SetupWizard")
-            {
-                setupWizardPages.PostMessageToUserInterface(message);
-            }
-            else if (destination == "SetupDialog")
-            {
-                setupDialogPages.PostMessageToUserInterface(message);
-            }
-            else if (destination == "StatusPanel")
-            {
-                string moduleId = Weldador.ThreadBase.GetHashtableValue(message, "ModuleId", "");
-                // Every panel whose id matches gets the message; AddStatusPanel keeps that to one.
-                for (int i = 0; i < gatewayPanelList.Count; ++i)
-                {
-                    GatewayPanel gp = (GatewayPanel)gatewayPanelList[i];
-                    if (gp.gatewayId == moduleId)
+                    if (TraceLogEnabled && messageIn.httpCallbackInfo != "")
                     {
-                        EmulatorGatewayStatusPanel statusPanel = gp.statusPanel;
-                        statusPanel.PostMessageToUserInterface(message);
+                      SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, messageIn.httpCallbackInfo);
+                      SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    query:     " + messageIn.httpCallbackQuery);
+                      SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    result:    " + messageIn.httpCallbackResult);
+                      SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    action:    " + (messageAccepted ? "message accepted" : "message blocked"));
                     }
+
+                    // The accept decision was already returned by the callback; this block only
+                    // logs the failure.
+                    if (messageIn.httpCallbackException != null)
+                    {
+                      string errorString = "HTTP callback 'message_in' failed, " +
+                                (ThreadBase.GlobalOptions.httpCallBacksMessageOutResponse ? "message accepted." : "message blocked.");
+
+                      PostEventLog(DateTime.Now, ThreadBase.EventError, errorString, messageIn.httpCallbackException.ToString());
+                      if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    exception: " + errorString + " " + messageIn.httpCallbackException.Message);
+                    }
+                  }
+
+                  if (messageAccepted)
+                  {
+                    PostMessageIn(messageIn);
+
+                    statistics.receivedMessages = statistics.receivedMessages + 1;
+
+                    PostStatistics(PluginData.SetStatisticsToXml(statistics));
+                  }
                 }
+                catch (Exception ex)
+                {
+                  PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+                  if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, ex.Message);
+                }
+              }
+
+              // Cleared only after the loopback block, which reads the from, to, message and type
+              // of this message.
+              messageOut = null;
             }
+
+            // Posted after every send attempt, whether it failed or was accepted.
+            PostStatistics(PluginData.SetStatisticsToXml(statistics));
+          }
+        }
+        
+        // Simulate delivery status
+        if (!gatewayConfiguration.gatewayInfo.statusUpdateRequestNeeded && 
+            messageIdRecordList.Count > 0 &&
+            IsTimeout(ref ((MessageIdRecord)messageIdRecordList[0]).sendTime, new TimeSpan(0, 0, (int)gatewayConfiguration.gatewayInfo.deliveryDelayTime)))
+        {
+          MessageOutResultInfo messageOutResult = new MessageOutResultInfo();
+          messageOutResult.messageId = ((MessageIdRecord)messageIdRecordList[0]).messageId;
+
+          // Simulate random delivery status errors
+          if (gatewayConfiguration.gatewayInfo.dlrFailedCallsPercentage != 0 && 
+              random.Next(0, 100) < gatewayConfiguration.gatewayInfo.dlrFailedCallsPercentage)
+          {
+            messageOutResult.statusCode = STATUSCODE_STATUSERROR;
+            messageOutResult.statusText = "Error: Status error received after the message was accepted by the Emulator Gateway.";
+            messageOutResult.errorCode = "888";
+            messageOutResult.errorText = "Undeliverable";
+          }
+          else
+          {
+            messageOutResult.statusCode = STATUSCODE_RECEIVESUCCESS;
+            messageOutResult.statusText = "Success: Message delivered by the emulator gateway.";
+          }
+
+          messageOutResult.receiveTime = DateTime.Now;
+          PostMessageOutResultUpdate(messageOutResult);
+
+          // Removed only after the report is posted, so the next record becomes the head.
+          messageIdRecordList.RemoveAt(0);
         }
 
-        /// <summary>
-        /// Only drops the panels from the routing list, so they stop receiving status messages.
-        /// </summary>
-        public void RemoveStatusPanel(string pluginId)
+        Thread.Sleep(10);
+      }
+
+      //
+      // Status Updates
+      //
+      StatusUpdateRequestInfo statusUpdateRequest = GetStatusUpdateRequest();
+      while (statusUpdateRequest != null)
+      {
+        MessageOutResultInfo messageOutResult = new MessageOutResultInfo();
+        messageOutResult.messageId = statusUpdateRequest.messageId;
+
+        messageOutResult.statusCode = STATUSCODE_RECEIVESUCCESS;
+        messageOutResult.statusText = "Success: Message delivered by the emulator gateway.";
+
+        messageOutResult.receiveTime = DateTime.Now;
+        PostMessageOutResultUpdate(messageOutResult);
+     
+        statusUpdateRequest = GetStatusUpdateRequest();
+      }
+
+      //
+      // Receive
+      //
+      if (ReceiveEnabled)
+      {
+        // Every callInterval, messageCount messages are generated. A count of zero generates none
+        // but still restarts the interval.
+        if (IsTimeout(ref lastReceiveTime, callInterval))
         {
-            System.Collections.ArrayList deleteList = new System.Collections.ArrayList();
-            foreach (GatewayPanel gp in gatewayPanelList)
+          for (int i = 0; i < gatewayConfiguration.gatewayInfo.messageCount; i++)
+          {
+            lastReceiveTime = DateTime.Now;
+
+            // Message received
+            MessageInInfo messageIn = new MessageInInfo();
+            messageIn.from = "+11111111111";
+            messageIn.to = "+22222222222";
+            messageIn.message = gatewayConfiguration.gatewayInfo.emulatedMessage;
+            messageIn.messageType = "sms.text";
+            // Each message gets a newly generated unique id.
+            messageIn.messageId = Guid.NewGuid().ToString();
+            messageIn.messagePart = 1;
+            messageIn.totalMessageParts = 1;
+            messageIn.pdu = "4745D39E7FA7A65BCF4DE8757A8923";
+            messageIn.smsc = "+33333333333";
+            // sendTime is placed 2 minutes 30 seconds before receiveTime.
+            messageIn.sendTime = DateTime.Now.Subtract(new TimeSpan(0, 2, 30));
+            messageIn.receiveTime = DateTime.Now;
+
+            try
             {
-                if (gp.gatewayId == pluginId)
+              // HTTP callback "message_in"
+              bool messageAccepted = !(gatewayConfiguration.gatewayInfo.enableHttpCallBacks && ThreadBase.GlobalOptions.httpCallbacksEnabled && ThreadBase.GlobalOptions.httpCallBacksPostMessageIn);
+              if (!messageAccepted)
+              {
+                messageAccepted = httpCallbacks.SendMessageInCallback(moduleName, messageIn,
+                                                                      ThreadBase.GlobalOptions.httpCallBacksMessageInResponse, true);
+
+                if (TraceLogEnabled && messageIn.httpCallbackInfo != "")
                 {
-                    deleteList.Add(gp as object);
+                  SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, messageIn.httpCallbackInfo);
+                  SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    query:     " + messageIn.httpCallbackQuery);
+                  SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    result:    " + messageIn.httpCallbackResult);
+                  SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    action:    " + (messageAccepted ? "message accepted" : "message blocked"));
                 }
+
+                if (messageIn.httpCallbackException != null)
+                {
+                  string errorString = "HTTP callback 'message_in' failed, " +
+                            (ThreadBase.GlobalOptions.httpCallBacksMessageOutResponse ? "message accepted." : "message blocked.");
+                  
+                  PostEventLog(DateTime.Now, ThreadBase.EventError, errorString, messageIn.httpCallbackException.ToString());
+                  if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "    exception: " + errorString + " " + messageIn.httpCallbackException.Message);
+                }
+              }
+                          
+              if (messageAccepted)
+              {
+                PostMessageIn(messageIn);
+                
+                statistics.receivedMessages = statistics.receivedMessages + 1;
+
+                PostStatistics(PluginData.SetStatisticsToXml(statistics));
+              }
             }
-            foreach (GatewayPanel gp in deleteList)
+            catch (Exception ex)
             {
-                gatewayPanelList.Remove(gp as object);
+              PostEventLog(DateTime.Now, EventError, ex.Message, ex.ToString());
+              if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, ex.Message);
             }
-        }
+          }
+
+          // Statistics are already posted per accepted message; this posts once more after a
+          // non-empty batch.
+          if (gatewayConfiguration.gatewayInfo.messageCount > 0) PostStatistics(PluginData.SetStatisticsToXml(statistics));
+
+          // The interval restarts when the batch ends, not when it began.
+          lastReceiveTime = DateTime.Now;
+        }    
+      }           
     }
+        
+    private void CheckPauseResume()
+    {
+      bool eventSent = false;
+
+      // Acts only on a change of state, so each start or end of quiet hours is logged once.
+      // isQuietHour starts false, so starting inside quiet hours pauses on the first pass.
+      if (Weldador.PluginThread.IsQuietHour(quietHoursList) != isQuietHour)
+      {
+        isQuietHour = !isQuietHour;
+
+        if (isQuietHour)
+        {
+          // Handled by the PauseSending block below in this same call.
+          PauseSending = true;
+
+          PostEventLog(DateTime.Now, EventWarning, "Quiet hours started, sending messages paused", "");
+          if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "Quiet hours started, sending messages paused");
+        }
+              
+        if (!isQuietHour)
+        {
+          // Handled by the ResumeSending block below in this same call.
+          ResumeSending = true;
+          
+          PostEventLog(DateTime.Now, EventWarning, "Quiet hours ended, sending messages resumed", "");
+          if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "Quiet hours ended, sending messages resumed");
+        }
+
+        eventSent = true;
+      }
+
+      // eventSent keeps a quiet-hour change from also being logged as a plain pause or resume.
+      if (PauseSending)
+      {
+        // Capacity stays zero while paused; resuming restores maximumBatchSize.
+        ConcurrentCalls = 0;
+        UpdateMessageOutCapacity();
+
+        if (SendEnabled && ReceiveEnabled) gatewayStatus = Resources.GetString("Status.SendPausedReceiveReady");
+        else if (SendEnabled) gatewayStatus = Resources.GetString("Status.SendPaused");
+        else if (ReceiveEnabled) gatewayStatus = Resources.GetString("Status.ReceiveReady");
+        UpdateStatus(true, SendEnabled, ReceiveEnabled, gatewayStatus);
+
+        // Everything already queued is failed back to the server rather than held until resume.
+        CleanupUnhandledMessageOutList();
+   
+        if (!eventSent)
+        {
+          PostEventLog(DateTime.Now, EventWarning, "Sending messages paused", "");
+          if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "Sending messages paused");
+        }
+
+        PauseSending = false;
+      }
+
+      if (ResumeSending)
+      {
+        // Restores the configured batch size that pausing set to zero.
+        ConcurrentCalls = gatewayConfiguration.gatewayInfo.maximumBatchSize;
+        UpdateMessageOutCapacity();
+
+        if (SendEnabled && ReceiveEnabled) gatewayStatus = Resources.GetString("Status.SendReceiveReady");
+        else if (SendEnabled) gatewayStatus = Resources.GetString("Status.SendReady");
+        else if (ReceiveEnabled) gatewayStatus = Resources.GetString("Status.ReceiveReady");
+        UpdateStatus(true, SendEnabled, ReceiveEnabled, gatewayStatus);
+
+        if (!eventSent)
+        {
+          PostEventLog(DateTime.Now, EventWarning, "Sending messages resumed", "");
+          if (TraceLogEnabled) SaveTraceLogLine(DateTime.Now, Weldador.ThreadBase.TraceLogType.General, "Sending messages resumed");
+        }
+
+        ResumeSending = false;
+      }
+    }
+
+    /// <summary>
+    /// Tracks an accepted message until its simulated delivery report is posted.
+    /// </summary>
+    private class MessageIdRecord
+    {
+      public DateTime sendTime = DateTime.Now;
+      public string messageId = "";
+    }
+  }
 }
