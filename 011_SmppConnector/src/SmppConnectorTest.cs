@@ -59,20 +59,20 @@ namespace SmppConnector
 
             // A ConnectorTestCommand whose name is not SMPPServerPortTest sends no reply, but the
             // thread still stops.
-            if ((string)GetHashtableValue(testCommand, "Command", "") == "ConnectorTestCommand")
+            if (GetHashtableValue(testCommand, "Command", "") == "ConnectorTestCommand")
             {
-                string testCommandName = (string)GetHashtableValue(testCommand, "ConnectorTestCommand", "");
+                string testCommandName = GetHashtableValue(testCommand, "ConnectorTestCommand", "");
 
                 if (testCommandName == "SMPPServerPortTest")
                 {
                     // The reply is addressed back to the sender, and the request fields are echoed
                     // so the host can match the reply to its request.
-                    testCommandResult.Add("Destination", (string)GetHashtableValue(testCommand, "CommandSource", ""));
-                    testCommandResult.Add("Command", (string)GetHashtableValue(testCommand, "Command", ""));
-                    testCommandResult.Add("CommandSource", (string)GetHashtableValue(testCommand, "CommandSource", ""));
-                    testCommandResult.Add("ConnectorTestCommand", (string)GetHashtableValue(testCommand, "ConnectorTestCommand", ""));
-                    testCommandResult.Add("PluginName", (string)GetHashtableValue(testCommand, "PluginName", ""));
-                    testCommandResult.Add("PluginType", (string)GetHashtableValue(testCommand, "PluginType", ""));
+                    testCommandResult.Add("Destination", GetHashtableValue(testCommand, "CommandSource", ""));
+                    testCommandResult.Add("Command", GetHashtableValue(testCommand, "Command", ""));
+                    testCommandResult.Add("CommandSource", GetHashtableValue(testCommand, "CommandSource", ""));
+                    testCommandResult.Add("ConnectorTestCommand", GetHashtableValue(testCommand, "ConnectorTestCommand", ""));
+                    testCommandResult.Add("PluginName", GetHashtableValue(testCommand, "PluginName", ""));
+                    testCommandResult.Add("PluginType", GetHashtableValue(testCommand, "PluginType", ""));
 
                     TcpListener smppServer = null;
                     try
@@ -84,12 +84,12 @@ namespace SmppConnector
                         // "0" means success and "1" means failure, for both the port test and an
                         // unknown command.
                         testCommandResult.Add("CommandResult", "0");
-                        testCommandResult.Add("CommandResultText", string.Format("SMPP server port {0} available.", (string)GetHashtableValue(testCommand, "SMPPServerPort", "")));
+                        testCommandResult.Add("CommandResultText", string.Format("SMPP server port {0} available.", GetHashtableValue(testCommand, "SMPPServerPort", "")));
                     }
                     catch (SocketException se)
                     {
                         testCommandResult.Add("CommandResult", "1");
-                        testCommandResult.Add("CommandResultText", string.Format("The SMPP server did not start. Port {0} might already be in use by another service.", (string)GetHashtableValue(testCommand, "SMPPServerPort", "")));
+                        testCommandResult.Add("CommandResultText", string.Format("The SMPP server did not start. Port {0} might already be in use by another service.", GetHashtableValue(testCommand, "SMPPServerPort", "")));
                         testCommandResult.Add("CommandResultLog", se.Message);
                     }
                     finally
@@ -113,11 +113,11 @@ namespace SmppConnector
             }
             else
             {
-                testCommandResult.Add("Command", (string)GetHashtableValue(testCommand, "Command", ""));
-                testCommandResult.Add("CommandSource", (string)GetHashtableValue(testCommand, "CommandSource", ""));
-                testCommandResult.Add("ConnectorTestCommand", (string)GetHashtableValue(testCommand, "ConnectorTestCommand", ""));
-                testCommandResult.Add("PluginName", (string)GetHashtableValue(testCommand, "PluginName", ""));
-                testCommandResult.Add("PluginType", (string)GetHashtableValue(testCommand, "PluginType", ""));
+                testCommandResult.Add("Command", GetHashtableValue(testCommand, "Command", ""));
+                testCommandResult.Add("CommandSource", GetHashtableValue(testCommand, "CommandSource", ""));
+                testCommandResult.Add("ConnectorTestCommand", GetHashtableValue(testCommand, "ConnectorTestCommand", ""));
+                testCommandResult.Add("PluginName", GetHashtableValue(testCommand, "PluginName", ""));
+                testCommandResult.Add("PluginType", GetHashtableValue(testCommand, "PluginType", ""));
 
                 testCommandResult.Add("CommandResult", "1");
                 testCommandResult.Add("CommandResultText", "Unknown command");
