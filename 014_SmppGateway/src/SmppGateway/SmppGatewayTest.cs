@@ -196,7 +196,7 @@ namespace SmppGateway
                                         transmitConnection.SendPacket(encodedPacket);
                                         // Reads the unbind response only so that its trace lines
                                         // reach the log. Its contents are not checked.
-                                        smppResp = smpp.GetSmppResponseRecord(transmitConnection.GetSmppPacket());
+                                        smpp.GetSmppResponseRecord(transmitConnection.GetSmppPacket());
                                         transmitConnection.ClosePort();
                                         CheckTracelog();
                                         // Success is the only case that reports
