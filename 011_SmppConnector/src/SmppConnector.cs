@@ -1443,20 +1443,27 @@ namespace SmppConnector
                 try
                 {
                     // statusCode is text from the host; anything not convertible to a number falls
-                    // back to -1 so it reaches the generic result branch.
+                    // back to -1, a failed send.
                     statusCodeNumber = Convert.ToInt64(messageOutResult.statusCode);
                 }
                 catch
                 {
                     statusCodeNumber = -1;
                 }
+                // A status outside 200-299 other than 300 and 301 is a failed send, as the
+                // statistics below count it, so it gets the receipts of 300.
+                if ((statusCodeNumber < 200 || statusCodeNumber > 299) && statusCodeNumber != 300 && statusCodeNumber != 301)
+                {
+                    statusCodeNumber = 300;
+                    messageOutResult.statusCode = "300";
+                }
 
                 //  statistics
                 if (!messageOutResult.update)
                 {
                     // Only results that are not updates are counted, so a message is counted once
-                    // even if later updates arrive; a status that fails to parse becomes -1 and
-                    // counts as failed.
+                    // even if later updates arrive; a status that fails to parse counts as
+                    // failed.
                     if (statusCodeNumber >= 200 &&
                         statusCodeNumber <= 299)
                     {

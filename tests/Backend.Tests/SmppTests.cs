@@ -95,6 +95,12 @@ namespace Backend.Tests
                 gateway.Post(PluginHarness.Packet("PacketName", "MessageOut", "RecordId", "2", "To", "+15550001", "From", "+15550002", "Message", longText));
                 Hashtable longMessage = connector.WaitFor(p => Is(p, "MessageOut", "Message", longText));
                 Assert.Contains(",", (string)longMessage["UserInfo"]);
+
+                // A result with a status that is neither sent nor a known failure returns to the
+                // gateway as a failure receipt.
+                connector.Post(PluginHarness.Packet("PacketName", "MessageOutResult", "StatusCode", "-1", "MessageId", "GW-2",
+                    "To", "+15550001", "From", "+15550002", "UserId", "admin", "UserInfo", (string)longMessage["UserInfo"]));
+                gateway.WaitFor(p => Is(p, "MessageOutResultUpdate", "StatusCode", "301"));
                 Assert.DoesNotContain(gateway.Seen, p => Is(p, "EventLog", "EventType", "3"));
             }
         }
@@ -119,11 +125,17 @@ namespace Backend.Tests
             {
                 using (PluginHarness gateway = new PluginHarness(new SmppGateway.SmppGatewayPluginThread()))
                 {
-                    gateway.Thread.StartTest(SmppGateway.SmppGatewayWizardPages.MakeTestCommand(
-                    SmppGateway.PluginData.GetGatewayInfoFromXml("<GatewayInfo><Port>" + port + "</Port><TransceiverMode>1</TransceiverMode><UserName>admin</UserName><Password>" + AdminPassword + "</Password></GatewayInfo>"), "SetupWizard"));
+                    // Transceiver mode 2 falls back to a transmitter bind; here the transceiver
+                    // bind works, and the test answers once.
+                    Hashtable command = SmppGateway.SmppGatewayWizardPages.MakeTestCommand(
+                    SmppGateway.PluginData.GetGatewayInfoFromXml("<GatewayInfo><Port>" + port + "</Port><UserName>admin</UserName><Password>" + AdminPassword + "</Password></GatewayInfo>"), "SetupWizard");
+                    command["TransceiverMode"] = "2";
+                    gateway.Thread.StartTest(command);
                     Hashtable bind = gateway.WaitForTest(p => p.ContainsKey("CommandResult"));
+                    Assert.Throws<TimeoutException>(() => gateway.WaitForTest(p => p.ContainsKey("CommandResult"), 1000));
                     gateway.Thread.UnloadTest();
                     Assert.Equal("0", bind["CommandResult"]);
+                    Assert.Single(gateway.Seen, p => p.ContainsKey("CommandResult"));
                 }
 
                 connector.Thread.StartTest(SmppConnector.SmppConnectorWizardPages.MakeTestCommand(port, "SetupWizard"));
