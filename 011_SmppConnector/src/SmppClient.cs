@@ -1349,7 +1349,10 @@ namespace SmppConnector
                         SendPacket(messageInInfo.pdu.packet);
                         if (!pendingMessageInPacketList.ContainsKey(messageInInfo.pdu.sequenceNumber))
                         {
-                            pendingMessageInPacketList.Add(messageInInfo.pdu.sequenceNumber, messageInInfo.messageInRecord);
+                            // Each part has its own entry with the message's record id, so a
+                            // resend repeats that part.
+                            pendingMessageInPacketList.Add(messageInInfo.pdu.sequenceNumber, new MessageInDatabaseThread.MessageInRecord());
+                            pendingMessageInPacketList[messageInInfo.pdu.sequenceNumber].recordId = messageInInfo.messageInRecord.recordId;
                             pendingMessageInPacketList[messageInInfo.pdu.sequenceNumber].lastSubmitTime = DateTime.Now;
                             pendingMessageInPacketList[messageInInfo.pdu.sequenceNumber].pduPacket = new byte[messageInInfo.pdu.packet.Length];
                             messageInInfo.pdu.packet.CopyTo(pendingMessageInPacketList[messageInInfo.pdu.sequenceNumber].pduPacket, 0);
@@ -1376,7 +1379,23 @@ namespace SmppConnector
         {
             if (pendingMessageInPacketList.ContainsKey(sequenceNumber))
             {
-                if (responseStatus == Weldador.SMPP.Ok)
+                // The record goes once the last part of its message is acknowledged. A failed
+                // part keeps it for a later resend: its unsent parts are dropped, and its pending
+                // parts no longer count for it.
+                long recordId = pendingMessageInPacketList[sequenceNumber].recordId;
+                bool partsLeft = pendingMessageInPduList != null && messageInInfo.messageInRecord.recordId == recordId;
+                if (partsLeft && responseStatus != Weldador.SMPP.Ok)
+                { pendingMessageInPduList = null; }
+                foreach (MessageInDatabaseThread.MessageInRecord part in pendingMessageInPacketList.Values)
+                {
+                    if (part != pendingMessageInPacketList[sequenceNumber] && part.recordId == recordId)
+                    {
+                        partsLeft = true;
+                        if (responseStatus != Weldador.SMPP.Ok)
+                        { part.recordId = -1; }
+                    }
+                }
+                if (responseStatus == Weldador.SMPP.Ok && !partsLeft && recordId != -1)
                 { messageInDatabaseThread.RemoveMessageIn(pendingMessageInPacketList[sequenceNumber].recordId); }
                 pendingMessageInPacketList.Remove(sequenceNumber);
             }
