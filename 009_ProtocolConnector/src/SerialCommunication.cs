@@ -163,9 +163,9 @@ namespace ProtocolConnector
 		// ========================================================================
 		public void DiscardReceiveBuffer()
 		{
-			// Throws if the port was never opened or has been closed, since serialPort is then
-			// null.
-			serialPort.DiscardInBuffer();
+			// Does nothing if the port was never opened or has been closed, since serialPort is
+			// then null.
+			if (serialPort != null) serialPort.DiscardInBuffer();
 		}
 		
 		// ========================================================================
@@ -323,10 +323,11 @@ namespace ProtocolConnector
 			string[] portSettings = connectionString.Split(':', ',');
 			if (portSettings.Length > 2)
 			{
-				// Only "o", "e" and "m" are recognised; any other parity letter gives None.
+				// Only "o", "e", "m" and "s" are recognised; any other parity letter gives None.
 				if (portSettings[2]=="o") returnValue = Parity.Odd;
 				if (portSettings[2]=="e") returnValue = Parity.Even;
 				if (portSettings[2]=="m") returnValue = Parity.Mark;
+				if (portSettings[2]=="s") returnValue = Parity.Space;
 			}
 			return returnValue;
 		}

@@ -188,9 +188,11 @@ namespace PagingGateway
 		/// </summary>
 		public void DiscardReceiveBuffer()
 		{
-			// Requires a port: serialPort is null before OpenPort, after ClosePort and after a
-			// failed open.
-			serialPort.DiscardInBuffer();
+			// serialPort is null before OpenPort, after ClosePort and after a failed open.
+			if(serialPort != null)
+			{
+				serialPort.DiscardInBuffer();
+			}
 			receiveBufferString = "";
 		}
 
@@ -398,7 +400,12 @@ namespace PagingGateway
 			string[] strr = connectionString.Split(new char[]{':',','});
 			if(strr.Length > 2)
 			{
-				// Only lowercase "e" and "m" are recognised; any other text keeps Parity.None.
+				// Only lowercase "o", "e", "m" and "s" are recognised; any other text keeps
+				// Parity.None.
+				if(strr[2] == "o")
+				{
+					retVal = Weldador.SerialPort.Parity.Odd;
+				}
 				if(strr[2] == "e")
 				{
 					retVal = Weldador.SerialPort.Parity.Even;
@@ -406,6 +413,10 @@ namespace PagingGateway
 				if(strr[2] == "m")
 				{
 					retVal = Weldador.SerialPort.Parity.Mark;
+				}
+				if(strr[2] == "s")
+				{
+					retVal = Weldador.SerialPort.Parity.Space;
 				}
 			}
 

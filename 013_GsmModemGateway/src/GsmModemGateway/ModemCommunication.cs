@@ -585,8 +585,8 @@ namespace GsmModemGateway
             }
 
             /// <summary>
-            /// Only "e" and "m" are recognised, and matching is case-sensitive. Any other value,
-            /// including "o" and "s", gives no parity.
+            /// Only "o", "e", "m" and "s" are recognised, and matching is case-sensitive. Any other
+            /// value gives no parity.
             /// </summary>
             private Parity GetSerialPortParity(string connectionString)
             {
@@ -598,6 +598,10 @@ namespace GsmModemGateway
                     parameters = parameters[1].Split(new char[] {','});
                     if(parameters.Length > 1)
                     {
+                        if(parameters[1] == "o")
+                        {
+                            parity = Parity.Odd;
+                        }
                         if(parameters[1] == "e")
                         {
                             parity = Parity.Even;
@@ -605,6 +609,10 @@ namespace GsmModemGateway
                         if(parameters[1] == "m")
                         {
                             parity = Parity.Mark;
+                        }
+                        if(parameters[1] == "s")
+                        {
+                            parity = Parity.Space;
                         }
                     }
                 }
