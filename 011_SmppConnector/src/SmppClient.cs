@@ -1382,13 +1382,14 @@ namespace SmppConnector
                 // The record goes once the last part of its message is acknowledged. A failed
                 // part keeps it for a later resend: its unsent parts are dropped, and its pending
                 // parts no longer count for it.
-                long recordId = pendingMessageInPacketList[sequenceNumber].recordId;
+                MessageInDatabaseThread.MessageInRecord handledPart = pendingMessageInPacketList[sequenceNumber];
+                long recordId = handledPart.recordId;
                 bool partsLeft = pendingMessageInPduList != null && messageInInfo.messageInRecord.recordId == recordId;
                 if (partsLeft && responseStatus != Weldador.SMPP.Ok)
                 { pendingMessageInPduList = null; }
                 foreach (MessageInDatabaseThread.MessageInRecord part in pendingMessageInPacketList.Values)
                 {
-                    if (part != pendingMessageInPacketList[sequenceNumber] && part.recordId == recordId)
+                    if (part != handledPart && part.recordId == recordId)
                     {
                         partsLeft = true;
                         if (responseStatus != Weldador.SMPP.Ok)
